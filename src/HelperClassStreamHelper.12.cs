@@ -522,6 +522,7 @@ namespace K3Daten
         {
             Google.Apis.Translate.v2.TranslateService service = new Google.Apis.Translate.v2.TranslateService(new BaseClientService.Initializer() 
             {
+                BaseUri = K3.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse,
                 ApiKey = K3.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey
             });
            TranslationClientImpl client = new TranslationClientImpl(service);

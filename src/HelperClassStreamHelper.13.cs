@@ -363,7 +363,7 @@ namespace K3Daten
       // The Google Translate API key comes from the application properties. Every TranslateHtml
       // call below depends on it.
       var apikey = publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey;
-      TranslateService service = new TranslateService(new BaseClientService.Initializer() { ApiKey = apikey});
+      TranslateService service = new TranslateService(new BaseClientService.Initializer() { ApiKey = apikey, BaseUri = publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse});
       // ServiceDefault leaves the choice of translation model to the service.
       TranslationClient client = new TranslationClientImpl(service, TranslationModel.ServiceDefault);
       // SET LANGUAGEINFORMATION

@@ -196,6 +196,7 @@ namespace K3Daten
             var service = new TranslateService(
                     new Google.Apis.Services.BaseClientService.Initializer()
                     {
+                        BaseUri = publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse,
                         ApiKey = publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey,
                     });
 

@@ -26,7 +26,7 @@ namespace K3Daten
             // The API key is read once per run. The same key and client serve every course, which
             // avoids a new connection for each call.
             string key = MITETOR.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey;
-            var service = new Google.Apis.Translate.v2.TranslateService(new Google.Apis.Services.BaseClientService.Initializer { ApiKey = key });
+            var service = new Google.Apis.Translate.v2.TranslateService(new Google.Apis.Services.BaseClientService.Initializer { ApiKey = key, BaseUri = MITETOR.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse });
             // One client is shared by every HTML and text translation in the loop.
             var client = new Google.Cloud.Translation.V2.TranslationClientImpl(service);
 

@@ -35,6 +35,7 @@ namespace K3Daten
             // settings instance. An empty key only fails when the first request is made.
             var service = new TranslateService(new BaseClientService.Initializer()
             {
+                BaseUri = publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse,
                 ApiKey = publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey,
             });
 

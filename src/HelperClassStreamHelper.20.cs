@@ -23,6 +23,7 @@ namespace K3Daten
         {
             var service = new TranslateService(new BaseClientService.Initializer
             {
+                BaseUri = publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse,
                 ApiKey = publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey
             });
             // The service default model is used. Quality and the formatting of the returned HTML

@@ -1,0 +1,15 @@
+// Stand-in for MailBee.NET, which no registry serves here: IMAP date text such as 01-Jan-2024.
+using System;
+using System.Globalization;
+
+namespace MailBee.ImapMail
+{
+    public static class ImapUtils
+    {
+        public static string GetImapDateString(DateTime date) => date.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture);
+    }
+
+    public class ImapEnvelopeDownloadedEventArgs : EventArgs
+    {
+    }
+}
