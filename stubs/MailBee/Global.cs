@@ -1,4 +1,4 @@
-// Stand-in for MailBee.NET, which no registry serves here: the component-wide licence key.
+// Stand-in for MailBee.NET, which no registry serves here: the component-wide licence key and the login methods.
 namespace MailBee
 {
     public static class Global

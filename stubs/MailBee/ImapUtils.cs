@@ -1,4 +1,4 @@
-// Stand-in for MailBee.NET, which no registry serves here: IMAP date text such as 01-Jan-2024.
+// Stand-in for MailBee.NET, which no registry serves here: IMAP date text such as 01-Jan-2024, and the envelope event's arguments.
 using System;
 using System.Globalization;
 
