@@ -11,9 +11,9 @@ namespace DevExpress.Xpo
     /// <summary>
     /// Replaces each XPQuery source by the objects loaded into its session and rewrites the lambdas:
     /// a member or method on a null row value gives the default instead of throwing; comparisons go
-    /// through ValueComparer (null-safe paths count as NULL, persistent objects by key, strings without
-    /// case), also in list.Contains(x); string Contains/StartsWith/EndsWith/CompareTo and OrderBy on
-    /// strings ignore case.
+    /// through ValueComparer (a null on the path counts as NULL, persistent objects by key, strings
+    /// without case), also list.Contains(x) of strings and objects; string Contains, StartsWith,
+    /// EndsWith, CompareTo and OrderBy on strings ignore case.
     /// </summary>
     internal class QueryRewriter : ExpressionVisitor
     {
@@ -48,7 +48,9 @@ namespace DevExpress.Xpo
                 if (name != null)
                     return Expression.Call(Helper(name, 2), m.IsStatic ? Visit(args[0]) : Visit(node.Object), Visit(args.Last()));
             }
+            var item = args.LastOrDefault()?.Type;
             if (m.Name == "Contains" && m.DeclaringType != typeof(Queryable) && m.DeclaringType != typeof(string) && Depends(args.Last())
+                && (item == typeof(string) || item == typeof(object) || typeof(PersistentBase).IsAssignableFrom(item))
                 && (m.IsStatic ? args.Count == 2 : args.Count == 1 && typeof(IEnumerable).IsAssignableFrom(m.DeclaringType)))
                 return Expression.Call(Helper("In", 2), Expression.Convert(Visit(m.IsStatic ? args[0] : node.Object), typeof(IEnumerable)), Box(args.Last()));
             if (!m.IsStatic && m.Name == "Equals" && args.Count == 1 && (Depends(node.Object) || Depends(args[0])))

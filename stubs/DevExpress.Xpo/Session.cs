@@ -12,12 +12,12 @@ using MySqlConnector;
 namespace DevExpress.Xpo
 {
     /// <summary>
-    /// Has its own connection, held open from its first raw SQL statement on (so that SET affects the
-    /// statements after it) and otherwise taken from the pool per statement, and one object per row
-    /// (identity map by class and key). Loading a
-    /// row sets its references through the map, so cycles and repeated references are one object; an
-    /// object without local changes takes the values of a changed row. Save() and Delete() write at once
-    /// (Delete sets GCRecord); a UnitOfWork defers them to CommitChanges().
+    /// Has its own connection: taken from the pool per statement until the first raw SQL statement,
+    /// then held open (so that SET affects the statements after it). Keeps one object per row (identity
+    /// map by class and key); loading a row sets its references through the map, so cycles and repeated
+    /// references are one object, and an object without local changes takes the values of a changed
+    /// row. Save() and Delete() write at once (Delete sets GCRecord); a UnitOfWork defers them to
+    /// CommitChanges().
     /// </summary>
     public class Session : IDisposable
     {
