@@ -41,7 +41,7 @@ namespace DevExpress.Xpo
             var args = node.Arguments;
             if (m.DeclaringType == typeof(string) && (Depends(node.Object) || args.Any(Depends)))
             {
-                var name = m.IsStatic ? (m.Name == "Compare" && args.Count == 2 ? "StrCompare" : null)
+                var name = m.IsStatic ? (m.Name == "Compare" && args.Count == 2 ? "StrCompareTo" : null)
                     : args.Count == 1 && args[0].Type == typeof(string) && new[] { "Contains", "StartsWith", "EndsWith", "CompareTo" }.Contains(m.Name) ? "Str" + m.Name : null;
                 if (m.Name == "Equals" && args.Count == (m.IsStatic ? 2 : 1))
                     return Comparison(ExpressionType.Equal, m.IsStatic ? args[0] : node.Object, args.Last());

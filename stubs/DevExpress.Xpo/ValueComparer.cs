@@ -92,6 +92,6 @@ namespace DevExpress.Xpo
         internal static bool StrContains(string a, string b) => a != null && b != null && a.IndexOf(b, StringComparison.OrdinalIgnoreCase) >= 0;
         internal static bool StrStartsWith(string a, string b) => a != null && b != null && a.StartsWith(b, StringComparison.OrdinalIgnoreCase);
         internal static bool StrEndsWith(string a, string b) => a != null && b != null && a.EndsWith(b, StringComparison.OrdinalIgnoreCase);
-        internal static int StrCompare(string a, string b) => string.Compare(a, b, StringComparison.InvariantCultureIgnoreCase);
+        internal static int StrCompareTo(string a, string b) => string.Compare(a, b, StringComparison.InvariantCultureIgnoreCase);
     }
 }
