@@ -55,7 +55,7 @@ namespace DevExpress.Xpo
                 return Expression.Call(Helper("In", 2), Expression.Convert(Visit(m.IsStatic ? args[0] : node.Object), typeof(IEnumerable)), Box(args.Last()));
             if (!m.IsStatic && m.Name == "Equals" && args.Count == 1 && (Depends(node.Object) || Depends(args[0])))
                 return Comparison(ExpressionType.Equal, node.Object, args[0]);
-            if (m.DeclaringType == typeof(Queryable) && m.Name.StartsWith("OrderBy") | m.Name.StartsWith("ThenBy") && args.Count == 2 && m.GetGenericArguments()[1] == typeof(string))
+            if (m.DeclaringType == typeof(Queryable) && (m.Name.StartsWith("OrderBy") || m.Name.StartsWith("ThenBy")) && args.Count == 2 && m.GetGenericArguments()[1] == typeof(string))
             {
                 var withComparer = typeof(Queryable).GetMethods().First(x => x.Name == m.Name && x.GetParameters().Length == 3).MakeGenericMethod(m.GetGenericArguments());
                 return Expression.Call(withComparer, Visit(args[0]), Visit(args[1]), Expression.Constant(StringComparer.InvariantCultureIgnoreCase, typeof(IComparer<string>)));

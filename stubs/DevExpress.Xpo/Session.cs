@@ -128,7 +128,8 @@ namespace DevExpress.Xpo
             {
                 if (o.IsDeleted)
                     return;
-                o.gcRecord = random.Next(1, int.MaxValue);
+                lock (random)
+                    o.gcRecord = random.Next(1, int.MaxValue);
                 o.RemoveFromAssociations();
                 if (!s.Deferred)
                     s.Write(o);
