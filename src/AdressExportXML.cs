@@ -142,7 +142,7 @@ namespace K3Daten
             aR.Adressat = allAdressen.ToArray();
             try
             {
-                var FilePath = System.IO.Path.Combine(streamHelper.AssemblyDirectory, System.IO.Path.Combine("abacus", "AddressToXML.xml"));
+                var FilePath = System.IO.Path.Combine(HelperClassStreamHelper.AssemblyDirectory, System.IO.Path.Combine("abacus", "AddressToXML.xml"));
                 SaveFileDialog sD = new SaveFileDialog();
                 sD.Filter = "abacus xml (*.xml|*.xml";
                 sD.FileName = "AddressToXML.xml";

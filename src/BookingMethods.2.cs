@@ -186,7 +186,7 @@ namespace K3Daten
                 {
                     // The same amount is subtracted from every instalment. Example: 30.00 gross
                     // extra costs over 3 payments gives 10.00 per instalment.
-                    extraKostenCorrection = Helpers.getExtraKostenBruttoSumme(dtExtraKosten) / anzahlZahlungen;
+                    extraKostenCorrection = HelperClassStreamHelper.getExtraKostenBruttoSumme(dtExtraKosten) / anzahlZahlungen;
 
                     for (int i = 0; i < anzahlZahlungen; i++)
                     {
@@ -197,7 +197,7 @@ namespace K3Daten
                             foreach (DataRow dr in dtExtraKosten.Rows)
                             {
                                 dr["AnzahlEinheiten"] = 0;
-                                Helpers.getCalculatedDataRowExtrakosten(dr);
+                                HelperClassStreamHelper.getCalculatedDataRowExtrakosten(dr);
                             }
                             dtExtrakostenTabelleZahlungssatz.Add(dtExtraKosten.Copy());
                         }
@@ -206,13 +206,13 @@ namespace K3Daten
                 }
                 else if (publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == CProperties.teilZahlungsRegelExtrakosten._auf_alle_Zahlungstranchen)
                 {
-                    extraKostenCorrection = Helpers.getExtraKostenBruttoSumme(dtExtraKosten) / anzahlZahlungen;
+                    extraKostenCorrection = HelperClassStreamHelper.getExtraKostenBruttoSumme(dtExtraKosten) / anzahlZahlungen;
                     foreach (DataRow dr in dtExtraKosten.Rows)
                     {
                         string temp2 = dr["AnzahlEinheiten"].ToString();
                         decimal val2 = Convert.ToDecimal(temp2, CultureInfo.InvariantCulture);
                         dr["AnzahlEinheiten"] = val2 / anzahlZahlungen;
-                        Helpers.getCalculatedDataRowExtrakosten(dr);
+                        HelperClassStreamHelper.getCalculatedDataRowExtrakosten(dr);
                     }
                     // The same table instance is added for every instalment, not a copy, so all
                     // entries share the divided rows.
@@ -445,18 +445,18 @@ namespace K3Daten
                 // snapshots. Every other case stores the unsplit copies taken before division.
                 if (publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung._keine_neue_Rechnung && anzahlZahlungen == 1)
                 {
-                    cashText.ExtraKostenTabelle = Helpers.getStringFromTabelle(extrakostenSingular);
-                    cashText.RabattkartenSpeicher = Helpers.getStringFromTabelle(rabattkartenSingular);
+                    cashText.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(extrakostenSingular);
+                    cashText.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(rabattkartenSingular);
                 }
                 else if (publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung._keine_neue_Rechnung && anzahlZahlungen > 1)
                 {
-                    cashText.ExtraKostenTabelle = Helpers.getStringFromTabelle(extrakostenSingular);
-                    cashText.RabattkartenSpeicher = Helpers.getStringFromTabelle(rabattkartenSingular);
+                    cashText.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(extrakostenSingular);
+                    cashText.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(rabattkartenSingular);
                 }
                 else if (publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung._neue_Rechnungserzeugung_pro_Zahlungssatz && anzahlZahlungen == 1)
                 {
-                    cashText.ExtraKostenTabelle = Helpers.getStringFromTabelle(extrakostenSingular);
-                    cashText.RabattkartenSpeicher = Helpers.getStringFromTabelle(rabattkartenSingular);
+                    cashText.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(extrakostenSingular);
+                    cashText.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(rabattkartenSingular);
 
                 }    
                 else if (publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung._neue_Rechnungserzeugung_pro_Zahlungssatz && anzahlZahlungen > 1)
@@ -465,13 +465,13 @@ namespace K3Daten
                     // took place or the configured rule matched neither branch.
                     if (i >= dtExtrakostenTabelleZahlungssatz.Count)
                     {
-                        cashText.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtrakostenTabelleZahlungssatz[0]);
-                        cashText.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtRabattkartenTabelleZahlungssatz[0]);
+                        cashText.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtrakostenTabelleZahlungssatz[0]);
+                        cashText.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtRabattkartenTabelleZahlungssatz[0]);
                     }
                     else
                     {
-                        cashText.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtrakostenTabelleZahlungssatz[i]);
-                        cashText.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtRabattkartenTabelleZahlungssatz[i]);
+                        cashText.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtrakostenTabelleZahlungssatz[i]);
+                        cashText.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtRabattkartenTabelleZahlungssatz[i]);
                     }
                 }
 
@@ -503,7 +503,7 @@ namespace K3Daten
                     cashText.VeranstalterAdresse = null;
                 }
 
-                cashText.UmsatzsteuerDetailBetraege = Helpers.getStringFromTabelle(dtUmsatzsteuer);
+                cashText.UmsatzsteuerDetailBetraege = HelperClassStreamHelper.getStringFromTabelle(dtUmsatzsteuer);
                 cashText.IsGutschrift = false;
                 cashText.inBuchhaltungUebertragen = false;
                 cashText.entwertet = false;
@@ -618,7 +618,7 @@ namespace K3Daten
         /// </summary>
         public static void setSEPAMandatsnummer(tblTarifeTeilnehmer tarif)
         {
-            Helpers.reloadTarif(tarif);
+            HelperClassStreamHelper.reloadTarif(tarif);
             CProperties prop = K3.classes.publicProperties.Instance().PropertiesClass;
 
             if (prop.SEPAMandatsIDErmittlung == CProperties.sepaMandatsIDErmittlung._je_einzelnem_Tarif_auf_TarifID_generieren)
@@ -654,7 +654,7 @@ namespace K3Daten
             foreach (tblTarifeTeilnehmer tt in xpRabattKarte)
             {
                 // Each card is reloaded so cached objects reflect stored values.
-                Helpers.reloadTarif(tt);
+                HelperClassStreamHelper.reloadTarif(tt);
             }
         }
 

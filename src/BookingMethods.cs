@@ -109,13 +109,13 @@ namespace K3Daten
                     baseRabattkarten.Add(dtRabattkartenTabelle.Copy());
                 }
 
-                if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == K3.classes.publicProperties.Instance().PropertiesClass.teilZahlungsRegelExtrakosten.extraKostenNurBeiErsterZahlung)
+                if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == KursOrganizer.CProperties.teilZahlungsRegelExtrakosten.extraKostenNurBeiErsterZahlung)
                 {
 
                     // extraKostenPreis holds the gross extra-cost total per instalment and is
                     // subtracted from every CashBetrag below. Example: 60 gross over 3 payments
                     // gives 20.
-                    extraKostenPreis = Helpers.getExtraKostenBruttoSumme(dtExtraKosten) / Zahlung;
+                    extraKostenPreis = HelperClassStreamHelper.getExtraKostenBruttoSumme(dtExtraKosten) / Zahlung;
                     for (int i = 0; i < Zahlung; i++)
                     {
                         // The first instalment keeps a copy with the original units. Every later
@@ -128,16 +128,16 @@ namespace K3Daten
                             foreach (DataRow item in dtExtraKosten.Rows)
                             {
                                 item["AnzahlEinheiten"] = 0;
-                                Helpers.getCalculatedDataRowExtrakosten(item);
+                                HelperClassStreamHelper.getCalculatedDataRowExtrakosten(item);
                             }
                             dtExtraKostenCol.Add(dtExtraKosten.Copy());
                         }
                     }
 
                 }
-                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == K3.classes.publicProperties.Instance().PropertiesClass.teilZahlungsRegelExtrakosten.extraKostenAufAlleZahlungenAufteilen)
+                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == KursOrganizer.CProperties.teilZahlungsRegelExtrakosten.extraKostenAufAlleZahlungenAufteilen)
                 {
-                    extraKostenPreis = Helpers.getExtraKostenBruttoSumme(dtExtraKosten) / Zahlung;
+                    extraKostenPreis = HelperClassStreamHelper.getExtraKostenBruttoSumme(dtExtraKosten) / Zahlung;
                     foreach (DataRow temp in dtExtraKosten.Rows)
                     {
                         string helpValue = temp["AnzahlEinheiten"].ToString();
@@ -145,7 +145,7 @@ namespace K3Daten
                         // Units are divided in place, so every instalment shows a fractional unit
                         // count. Example: 3 units over 2 payments gives 1.5 per payment.
                         temp["AnzahlEinheiten"] = helpCount / Zahlung;
-                        Helpers.getCalculatedDataRowExtrakosten(temp);
+                        HelperClassStreamHelper.getCalculatedDataRowExtrakosten(temp);
                     }
                     for (int i = 0; i < Zahlung; i++)
                     {
@@ -187,7 +187,7 @@ namespace K3Daten
                 // With the per-instalment grouping rule, each instalment gets its own group
                 // number, starting at MehrfachbuchungCashNummer and counting up. Otherwise all
                 // instalments share one number.
-                if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == K3.classes.publicProperties.Instance().PropertiesClass.teilzahlungsRegelRechnungsnummerErzeugung.teilzahlungNeuenGrupierungsspeicher)
+                if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == KursOrganizer.CProperties.teilzahlungsRegelRechnungsnummerErzeugung.teilzahlungNeuenGrupierungsspeicher)
                     dataCash.GroupForSummaryInt = MehrfachbuchungCashNummer + i;
                 else
                     dataCash.GroupForSummaryInt = MehrfachbuchungCashNummer;
@@ -428,39 +428,39 @@ namespace K3Daten
 
                 // In every case except per-instalment grouping with several payments, each entry
                 // stores the full undivided tables that were copied before splitting.
-                if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == K3.classes.publicProperties.Instance().PropertiesClass.teilzahlungsRegelRechnungsnummerErzeugung.rechnungNeuenGrupierungsspeicher && Zahlung == 1)
+                if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == KursOrganizer.CProperties.teilzahlungsRegelRechnungsnummerErzeugung.rechnungNeuenGrupierungsspeicher && Zahlung == 1)
                 {
-                    dataCash.ExtraKostenTabelle = Helpers.getStringFromTabelle(temporaryextrCosts);
-                    dataCash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtHelperTable);
+                    dataCash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(temporaryextrCosts);
+                    dataCash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtHelperTable);
                 }
-                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == K3.classes.publicProperties.Instance().PropertiesClass.teilzahlungsRegelRechnungsnummerErzeugung.rechnungNeuenGrupierungsspeicher && Zahlung > 1)
+                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == KursOrganizer.CProperties.teilzahlungsRegelRechnungsnummerErzeugung.rechnungNeuenGrupierungsspeicher && Zahlung > 1)
                 {
-                    dataCash.ExtraKostenTabelle = Helpers.getStringFromTabelle(temporaryextrCosts);
-                    dataCash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtHelperTable);
+                    dataCash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(temporaryextrCosts);
+                    dataCash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtHelperTable);
                 }
-                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == K3.classes.publicProperties.Instance().PropertiesClass.teilzahlungsRegelRechnungsnummerErzeugung.teilzahlungNeuenGrupierungsspeicher && Zahlung == 1)
+                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == KursOrganizer.CProperties.teilzahlungsRegelRechnungsnummerErzeugung.teilzahlungNeuenGrupierungsspeicher && Zahlung == 1)
                 {
-                    dataCash.ExtraKostenTabelle = Helpers.getStringFromTabelle(temporaryextrCosts);
-                    dataCash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtHelperTable);
+                    dataCash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(temporaryextrCosts);
+                    dataCash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtHelperTable);
                 }
-                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == K3.classes.publicProperties.Instance().PropertiesClass.teilzahlungsRegelRechnungsnummerErzeugung.teilzahlungNeuenGrupierungsspeicher && Zahlung > 1)
+                else if (K3.classes.publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == KursOrganizer.CProperties.teilzahlungsRegelRechnungsnummerErzeugung.teilzahlungNeuenGrupierungsspeicher && Zahlung > 1)
                 {
 
                     // This is a fallback for when fewer split tables exist than instalments. It
                     // reuses the first table.
                     if (i >= dtExtraKostenCol.Count)
                     {
-                        dataCash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtraKostenCol[0]);
+                        dataCash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtraKostenCol[0]);
 
-                        dataCash.RabattkartenSpeicher = Helpers.getStringFromTabelle(baseRabattkarten[0]);
+                        dataCash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(baseRabattkarten[0]);
 
                     }
                     else
                     {
 
-                        dataCash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtraKostenCol[i]);
+                        dataCash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtraKostenCol[i]);
 
-                        dataCash.RabattkartenSpeicher = Helpers.getStringFromTabelle(baseRabattkarten[i]);
+                        dataCash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(baseRabattkarten[i]);
 
                     }
 
@@ -475,7 +475,7 @@ namespace K3Daten
 
                 // The organiser address is copied whenever main has one. The multiple-accounts
                 // setting on its own only results in null.
-                if (K3.classes.publicProperties.Instance().PropertiesClass.BWLErlaubeMehrereFirmenKonten == K3.classes.publicProperties.Instance().PropertiesClass.mehrereKonten.MandantNutztMehrereKontenDirekt | main.VeranstalterAdresse != null)
+                if (K3.classes.publicProperties.Instance().PropertiesClass.BWLErlaubeMehrereFirmenKonten == KursOrganizer.CProperties.mehrereKonten.MandantNutztMehrereKontenDirekt | main.VeranstalterAdresse != null)
                 {
                     if (main.VeranstalterAdresse != null)
                         dataCash.VeranstalterAdresse = main.VeranstalterAdresse;
@@ -489,7 +489,7 @@ namespace K3Daten
 
 
 
-                dataCash.UmsatzsteuerDetailBetraege = Helpers.getStringFromTabelle(dtUmsatzsteuer);
+                dataCash.UmsatzsteuerDetailBetraege = HelperClassStreamHelper.getStringFromTabelle(dtUmsatzsteuer);
 
                 dataCash.IsGutschrift = false;
 
@@ -527,25 +527,25 @@ namespace K3Daten
                             tempTarif.dateCreate = DateTime.Now;
                             tempTarif.Expired = false;
                             tempTarif.FromDate = DateTime.Today;
-                            tempTarif.GutscheinCode = streamHelper.getGuid();
+                            tempTarif.GutscheinCode = HelperClassStreamHelper.getGuid();
                             tempTarif.RabattCard = true;
                             tempTarif.RabattKartentext = "wertguthaben";
                             tempTarif.RabattText = "wertguthaben";
                             tempTarif.RefIDToTarif = mit;
                             tempTarif.RefToTeilnehmer = tarifReferenz.RefToTeilnehmer;
-                            tempTarif.repGuid = streamHelper.getGuid();
+                            tempTarif.repGuid = HelperClassStreamHelper.getGuid();
                             tempTarif.ToDate = DateTime.Today.AddYears(3);
                             tempTarif.Save();
 
                             if (globaleWerte.Instance().nutzeReplikation)
                             {
-                                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tarifbuchung, replikationsStatus.repStatus.saveAndMafInsert, tempTarif.repGuid, null);
+                                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tarifbuchung, replikationsStatus.repStatus.saveAndMafInsert, tempTarif.repGuid, null);
                             }
                         }
                     }
                 }
                 //Falls Pauschalversteuerung genutzt wird die Ust neu berechnen
-                if (K3.classes.publicProperties.Instance().PropertiesClass.NutzePauschaleVersteuerungsberechnung == K3.classes.publicProperties.Instance().PropertiesClass.pauschalVersteuerung.nutzepauschalisierung)
+                if (K3.classes.publicProperties.Instance().PropertiesClass.NutzePauschaleVersteuerungsberechnung == KursOrganizer.CProperties.pauschalVersteuerung.nutzepauschalisierung)
                 {
                     // For several payments, the flat-rate tax is recalculated in instalment mode
                     // using the payment count.
@@ -566,7 +566,7 @@ namespace K3Daten
                         // The organiser's own account is used for the slip reference only when all
                         // three organiser and account settings are active. In every other case the
                         // company account number is used.
-                        if (publicProperties.Instance().PropertiesClass.BWLErlaubeMehrereFirmenKonten == publicProperties.Instance().PropertiesClass.mehrereKonten.MandantNutztMehrereKontenDirekt && publicProperties.Instance().PropertiesClass.BWLMandantenVeranstalterAdressen == publicProperties.Instance().PropertiesClass.mehrerVeranstalterAdressen.mandantNutztMehrereVeranstalterAdressen && publicProperties.Instance().PropertiesClass.BWLNutzeVeranstalterKontoAusAdressbuch == K3.classes.publicProperties.Instance().PropertiesClass.nutzeVeranstalterKonto.nutzeKonto)
+                        if (publicProperties.Instance().PropertiesClass.BWLErlaubeMehrereFirmenKonten == KursOrganizer.CProperties.mehrereKonten.MandantNutztMehrereKontenDirekt && publicProperties.Instance().PropertiesClass.BWLMandantenVeranstalterAdressen == KursOrganizer.CProperties.mehrerVeranstalterAdressen.mandantNutztMehrereVeranstalterAdressen && publicProperties.Instance().PropertiesClass.BWLNutzeVeranstalterKontoAusAdressbuch == KursOrganizer.CProperties.nutzeVeranstalterKonto.nutzeKonto)
                         {
                             tblTeilnehmer veranstalter = dbLookUp.getTeilnehmerByID(main.VeranstalterAdresseID);
                             if(veranstalter != null && veranstalter.TeilnehmerBank.Count > 0)
@@ -604,9 +604,9 @@ namespace K3Daten
                 {
                     // The replication GUID is set before the replication entry that refers to it
                     // is written, and the entry is saved once more afterwards.
-                    dataCash.repGuid = streamHelper.getGuid();
+                    dataCash.repGuid = HelperClassStreamHelper.getGuid();
 
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.Zahlungstermine, replikationsStatus.repStatus.saveAndMafInsert, dataCash.repGuid, null);
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.Zahlungstermine, replikationsStatus.repStatus.saveAndMafInsert, dataCash.repGuid, null);
 
                     dataCash.Save();
                 }
@@ -630,7 +630,6 @@ namespace K3Daten
 
         public static int OrignialAnzahlKurseinheiten { get; set; }
 
-        static kursTeilBuchungsModus _Teilbuchungsmodus = kursTeilBuchungsModus.Nein;
         public static kursTeilBuchungsModus Teilbuchungsmodus
         {
             get { return _Teilbuchungsmodus; }
@@ -649,7 +648,6 @@ namespace K3Daten
 
 
 
-        static K3Daten.BookingMethods.eindeutigeTarifeJahreswechsel _ModusJahresWechselEindeutigeTarife = K3Daten.BookingMethods.eindeutigeTarifeJahreswechsel.kein;
 
         /// <summary>
         /// Neue Bestimmungen zum Terminwechsel nach dem 01.01. Für Verträge mit bestehenden Mitgliedschaften gelten die bereits vereinbarten Bedingungen, für neue Kunden gelten diese.
@@ -660,7 +658,6 @@ namespace K3Daten
             set { _ModusJahresWechselEindeutigeTarife = value; }
         }
 
-        static bool _PeridenWechselAktivieren = false;
 
         public static bool PeridenWechselAktivieren
         {
@@ -672,7 +669,6 @@ namespace K3Daten
 
         public static bool _noDates { get; set; } = false;
 
-        static bool _BarGeldErhalten = false;
 
         public static bool BarGeldErhalten
         {
@@ -680,7 +676,6 @@ namespace K3Daten
             set { _BarGeldErhalten = value; }
         }
 
-        static DateTime _PeriodenwechselTermin = DateTime.MinValue;
 
         public static DateTime PeriodenwechselTermin
         {
@@ -693,7 +688,6 @@ namespace K3Daten
 
 
 
-        static bool _MehrfachBuchungTeilnehmer;
 
         /// <summary>
         /// Mehrfachbuchung durch Expertenmenü aktiviert.
@@ -791,7 +785,7 @@ namespace K3Daten
                     {
                         // For per-unit pricing, the adjusted unit count is used unless the setting
                         // requires the full amount to be charged.
-                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg != K3.classes.publicProperties.Instance().PropertiesClass.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
+                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg != KursOrganizer.CProperties.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
                             return PreisEinzelStundenNetto * AnzahlKursEinheitenPreisAnpassung;
                         else
                             return PreisEinzelStundenNetto * AnzahlKurseinheiten;
@@ -800,7 +794,7 @@ namespace K3Daten
                     else
                     {
 
-                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg == K3.classes.publicProperties.Instance().PropertiesClass.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
+                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg == KursOrganizer.CProperties.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
                             return _PreisNetto;
                         else
                         {
@@ -837,7 +831,7 @@ namespace K3Daten
                 {
                     if (PreisBasiertAufEinzelStunden)
                     {
-                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg != K3.classes.publicProperties.Instance().PropertiesClass.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
+                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg != KursOrganizer.CProperties.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
                             return PreisEinzelStundeNettoReduziert * AnzahlKursEinheitenPreisAnpassung;
                         else
                             return PreisEinzelStundeNettoReduziert * AnzahlKurseinheiten;
@@ -845,7 +839,7 @@ namespace K3Daten
                     }
                     else
                     {
-                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg == K3.classes.publicProperties.Instance().PropertiesClass.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
+                        if (K3.classes.publicProperties.Instance().PropertiesClass.kursbuchungPreisAnpassungSpaeteinstieg == KursOrganizer.CProperties.kursPreisAnpassungBeiSpaeteinstieg.immerKomplettenBetragBerechnen)
                             return _PreisNettoReduzierterBetrag;
                         else
                             return _PreisNettoReduzierterBetrag * AnzahlKursEinheitenPreisAnpassung / AnzahlKurseinheitenOriginal;
@@ -874,7 +868,6 @@ namespace K3Daten
 
 
 
-        static decimal _ExtraKostenGesamtBrutto;
 
         public static decimal ExtraKostenGesamtBrutto
         {
@@ -882,7 +875,6 @@ namespace K3Daten
             set { _ExtraKostenGesamtBrutto = value; }
         }
 
-        static decimal _ExtraKostenGesamtNetto;
 
         public static decimal ExtraKostenGesamtNetto
         {
@@ -896,7 +888,6 @@ namespace K3Daten
 
    
 
-        static String faddRabattText;
 
         public static String addRabattText
         {
@@ -904,7 +895,6 @@ namespace K3Daten
             set { faddRabattText = value; }
         }
 
-        private static decimal p;
 
         public static decimal gewaehlterPreis
         {
@@ -933,7 +923,6 @@ namespace K3Daten
 
         public static decimal RabattFix { get; set; }
 
-        static Boolean fboolRabattFix = false;
 
         public static Boolean boolRabattFix
         {
@@ -943,7 +932,6 @@ namespace K3Daten
 
         //Preis und Preisverhältnis
 
-        static string _PreisSockelBetragBeschreibung;
 
         public static string PreisSockelBetragBeschreibung
         {
@@ -1028,7 +1016,6 @@ namespace K3Daten
         public static tblCashTermine SelectedCashTermineForRedoInvoicing { get; set; }
 
 
-        static bool fmultipleBuchungen = false;
 
         /// <summary>
         /// Mehrere Elemente auf einmal buchen.(Gruppenbuchung)

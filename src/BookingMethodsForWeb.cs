@@ -107,7 +107,7 @@ namespace K3Daten
                         // other databases pick up the cleared flag.
                         if (globaleWerte.Instance().nutzeReplikation)
                         {
-                            streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
+                            HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
                                                          replikationsStatus.repStatus.changed,
                                                          saveBooking.repGuid, session);
                         }
@@ -177,7 +177,7 @@ namespace K3Daten
         public static predecessorCheckState checkPredecessorCourses(tblKursTimelineMainEntry mainToCheck, tblTeilnehmer teilToCheck, Session session)
         {
             IQueryable<tblKursPool> coursesList;
-            List<string> predecessorList = Helpers.convertToList(mainToCheck.KursIDReftblKursPool.CoursePredecessors);
+            List<string> predecessorList = HelperClassStreamHelper.convertToList(mainToCheck.KursIDReftblKursPool.CoursePredecessors);
             // An empty predecessor definition counts as "nothing defined", whether it is an empty
             // string or a list with no entries.
             if (predecessorList.Count == 0 || string.IsNullOrEmpty(mainToCheck.KursIDReftblKursPool.CoursePredecessors))
@@ -440,7 +440,7 @@ namespace K3Daten
             {
                 // A participant whose description list contains the configured blocking keyword is
                 // refused. An empty keyword setting disables this check.
-                var tns = Helpers.convertToList(teil.MultiplikatorBeschreibung);
+                var tns = HelperClassStreamHelper.convertToList(teil.MultiplikatorBeschreibung);
                 if (tns.Count > 0 && !string.IsNullOrEmpty(PropertiesClass.SchluesselwortFuerKundensperrung))
                     if (tns.Contains(PropertiesClass.SchluesselwortFuerKundensperrung))
                         {
@@ -866,8 +866,8 @@ namespace K3Daten
                                 // and the stored row share it.
                                 if (globaleWerte.Instance().nutzeReplikation)
                                 {
-                                    ErstellteDatenbankZeile.repGuid = streamHelper.getGuid();
-                                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
+                                    ErstellteDatenbankZeile.repGuid = HelperClassStreamHelper.getGuid();
+                                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
                                                                       replikationsStatus.repStatus.add,
                                                                       ErstellteDatenbankZeile.repGuid);
                                 }
@@ -908,8 +908,8 @@ namespace K3Daten
 
                                     if (globaleWerte.Instance().nutzeReplikation)
                                     {
-                                        ErstellteDatenbankZeile.repGuid = streamHelper.getGuid();
-                                        streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
+                                        ErstellteDatenbankZeile.repGuid = HelperClassStreamHelper.getGuid();
+                                        HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
                                                                           replikationsStatus.repStatus.add,
                                                                           ErstellteDatenbankZeile.repGuid);
                                     }
@@ -962,8 +962,8 @@ namespace K3Daten
                                 ErstellteDatenbankZeile.PriceInformation = sel.PriceInformation;
                                 if (globaleWerte.Instance().nutzeReplikation)
                                 {
-                                    ErstellteDatenbankZeile.repGuid = streamHelper.getGuid();
-                                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
+                                    ErstellteDatenbankZeile.repGuid = HelperClassStreamHelper.getGuid();
+                                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
                                                                       replikationsStatus.repStatus.add,
                                                                       ErstellteDatenbankZeile.repGuid);
                                 }
@@ -1003,8 +1003,8 @@ namespace K3Daten
 
                                     if (globaleWerte.Instance().nutzeReplikation)
                                     {
-                                        ErstellteDatenbankZeile.repGuid = streamHelper.getGuid();
-                                        streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
+                                        ErstellteDatenbankZeile.repGuid = HelperClassStreamHelper.getGuid();
+                                        HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
                                                                           replikationsStatus.repStatus.add,
                                                                           ErstellteDatenbankZeile.repGuid);
                                     }
@@ -1029,7 +1029,7 @@ namespace K3Daten
                     
                         if (globaleWerte.Instance().nutzeReplikation)
                         {
-                            streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblTeilnehmer,
+                            HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblTeilnehmer,
                                                               replikationsStatus.repStatus.changed,
                                                               teil.repGuid);
                         }
@@ -1070,7 +1070,7 @@ namespace K3Daten
                                     save.WarteListe = false;
                                     if (globaleWerte.Instance().nutzeReplikation)
                                     {
-                                        streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
+                                        HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblNMKurseTeilnehmer,
                                                replikationsStatus.repStatus.changed,
                                                save.repGuid, session);
                                     }
@@ -1206,7 +1206,7 @@ namespace K3Daten
 
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblKursTimeline,
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblKursTimeline,
                                                       replikationsStatus.repStatus.changed,
                                                       tim.repGuid, session);
                 }
@@ -1230,7 +1230,7 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblKursTimelineMainEntry,
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblKursTimelineMainEntry,
                                                       replikationsStatus.repStatus.changed,
                                                       main.repGuid, session);
             }

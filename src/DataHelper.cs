@@ -335,7 +335,7 @@ namespace K3Daten
         private static DataTable CreateDataTable(string table)
         {
             DataSet CloneDataSet = new DataSet();
-            string retString = DevExpress.Utils.FilesHelper.FindingFileName(streamHelper.AssemblyDirectory, "data\\Mail.xml"); 
+            string retString = DevExpress.Utils.FilesHelper.FindingFileName(HelperClassStreamHelper.AssemblyDirectory, "data\\Mail.xml"); 
 
 
             if (retString != string.Empty)

@@ -673,7 +673,7 @@ namespace K3Daten
             WebResponse responsePic = requestPic.GetResponse();
             Stream streamPic = responsePic.GetResponseStream();
             Image imgPerson = Image.FromStream(streamPic);
-            imageBytes = streamHelper.imageToByteArray(imgPerson);
+            imageBytes = HelperClassStreamHelper.imageToByteArray(imgPerson);
             streamPic.Close();
 
             return imageBytes;

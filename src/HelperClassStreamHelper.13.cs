@@ -23,7 +23,7 @@ using Google.Apis.Translate.v2;
 
 namespace K3Daten
 {
-  public class HelperClassStreamHelper
+  public partial class HelperClassStreamHelper
   {
     /// <summary>
     /// Gives every detailed course group an English, French, Italian and German entry. Any entry

@@ -11,11 +11,11 @@ using System.Collections.Generic;
 using System.Linq;
 using static K3.classes.DefaultOptions;
 using K3.Daten.myMail;
-using static K3.Daten.languageChoise;
+using static K3Daten.languageChoise;
 
 namespace K3Daten
 {
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         /// <summary>
         /// Gives every course group an entry for each of en, fr, it and de by copying the group's

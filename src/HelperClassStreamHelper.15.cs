@@ -7,7 +7,7 @@ using DevExpress.Xpo;
 
 namespace K3Daten
 {
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         /// <summary>
         /// Gives every stored course a language entry for English, French, Italian and the default

@@ -4,12 +4,12 @@ using MITETOR.classes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static MITETOR.classes.languageChoise;
+using static K3Daten.languageChoise;
 
 
 namespace K3Daten
 {
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         public static void setInitLanguageKursPoolAutoTranslate(DevExpress.Xpo.UnitOfWork uow)
         {
@@ -25,8 +25,8 @@ namespace K3Daten
 
             // The API key is read once per run. The same key and client serve every course, which
             // avoids a new connection for each call.
-            string key = MITETOR.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey;
-            var service = new Google.Apis.Translate.v2.TranslateService(new Google.Apis.Services.BaseClientService.Initializer { ApiKey = key, BaseUri = MITETOR.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse });
+            string key = K3.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateAPIKey;
+            var service = new Google.Apis.Translate.v2.TranslateService(new Google.Apis.Services.BaseClientService.Initializer { ApiKey = key, BaseUri = K3.classes.publicProperties.Instance().PropertiesClass.GoogleTranslateBasisAdresse });
             // One client is shared by every HTML and text translation in the loop.
             var client = new Google.Cloud.Translation.V2.TranslationClientImpl(service);
 

@@ -11,7 +11,7 @@ namespace K3Daten
     /// Fills the language sets of course timeline listings, either as one pass over the database or
     /// for a single listing.
     /// </summary>
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         //Wird einmalig benötigt um die Übersetzungszspalten mit Daten zu füllen
 

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 
 namespace K3Daten
 {
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         /// <summary>
         /// Walks every stored tariff once and gives it translation entries copied from its own base

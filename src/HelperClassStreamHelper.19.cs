@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml.Serialization;
-using TranslationStrings;
+using static K3Daten.TranslationStrings;
 using static K3.classes.publicEnums;
 using static K3Daten.StringAndMiscExtensions;
 
@@ -20,7 +20,7 @@ namespace K3Daten
     /// Holds one-off routines that create per-language entries for offers and participants within
     /// the given unit of work.
     /// </summary>
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
 
 

@@ -9,11 +9,11 @@ using Google.Apis.Translate.v2;
 using Google.Cloud.Translation.V2;
 using DevExpress.Xpo;
 using K3.classes;
-using K3.Extensions;
+using static K3.Extensions;
 
 namespace K3Daten
 {
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         /// <summary>
         /// A translation client is built on each call from the API key in the global properties.

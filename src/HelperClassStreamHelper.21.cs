@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using K3Daten;
-using languageChoise;
+using static K3Daten.languageChoise;
 using System.Security.Cryptography;
 namespace K3Daten
 {
@@ -12,7 +12,7 @@ namespace K3Daten
     /// The three methods repeat the same steps for different record types, so a change to one
     /// usually belongs in all three.
     /// </summary>
-    public class HelperClassStreamHelper
+    public partial class HelperClassStreamHelper
     {
         /// <summary>
         /// Fills in the language entries of a course category. A record with no language data gets
@@ -25,7 +25,7 @@ namespace K3Daten
             // This static flag stays set for every read of p's text fields in this method and is
             // cleared only on the last line. Any read moved below the reset runs with the flag
             // off.
-            languageChoise.languageChoise.loadOriginalValues = true;
+            languageChoise.loadOriginalValues = true;
             // Despite its name, true means the top-up branch below may run. The first branch sets
             // it to false so one call never saves twice.
             bool skipSaveOperation = true;
@@ -33,13 +33,13 @@ namespace K3Daten
             if (p.languagesInformation == null)
             {
                 skipSaveOperation = false;
-                languageChoise.basisGruppenLanguages data = new basisGruppenLanguages();
+                basisGruppenLanguages data = new basisGruppenLanguages();
 
                 // The entries are added in the order DE, EN, FR, IT, and each copies the same six
                 // fields from p. All four start out identical to the original texts until they are
                 // edited per language.
-                languageChoise.basisGruppenLanguageItem newItem = new languageChoise.basisGruppenLanguageItem();
-                newItem.language = languageChoise.languageChoise.languages.DE;
+                basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
+                newItem.language = languageChoise.languages.DE;
                 newItem.additionalInformation = p.additionalInformation;
                 newItem.Beschreibung = p.Beschreibung;
                 newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -47,8 +47,8 @@ namespace K3Daten
                 newItem.MetaDescription = p.MetaDescription;
                 newItem.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem);
-                languageChoise.basisGruppenLanguageItem newItem2 = new languageChoise.basisGruppenLanguageItem();
-                newItem2.language = languageChoise.languageChoise.languages.EN;
+                basisGruppenLanguageItem newItem2 = new basisGruppenLanguageItem();
+                newItem2.language = languageChoise.languages.EN;
                 newItem2.additionalInformation = p.additionalInformation;
                 newItem2.Beschreibung = p.Beschreibung;
                 newItem2.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -56,8 +56,8 @@ namespace K3Daten
                 newItem2.MetaDescription = p.MetaDescription;
                 newItem2.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem2);
-                languageChoise.basisGruppenLanguageItem newItem3 = new languageChoise.basisGruppenLanguageItem();
-                newItem3.language = languageChoise.languageChoise.languages.FR;
+                basisGruppenLanguageItem newItem3 = new basisGruppenLanguageItem();
+                newItem3.language = languageChoise.languages.FR;
                 newItem3.additionalInformation = p.additionalInformation;
                 newItem3.Beschreibung = p.Beschreibung;
                 newItem3.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -65,8 +65,8 @@ namespace K3Daten
                 newItem3.MetaDescription = p.MetaDescription;
                 newItem3.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem3);
-                languageChoise.basisGruppenLanguageItem newItem4 = new languageChoise.basisGruppenLanguageItem();
-                newItem4.language = languageChoise.languageChoise.languages.IT;
+                basisGruppenLanguageItem newItem4 = new basisGruppenLanguageItem();
+                newItem4.language = languageChoise.languages.IT;
                 newItem4.additionalInformation = p.additionalInformation;
                 newItem4.Beschreibung = p.Beschreibung;
                 newItem4.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -87,13 +87,13 @@ namespace K3Daten
             {
                 // New entries are added to this list and written back through setINITLanguage
                 // before the save.
-                languageChoise.basisGruppenLanguages data = p.getLanguages;
+                basisGruppenLanguages data = p.getLanguages;
                 // Each language is checked on its own, so a language that is already present keeps
                 // its edited texts and only the absent ones are filled.
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.DE).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.DE).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.DE;
+                    newItem.language = languageChoise.languages.DE;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -102,10 +102,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.EN).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.EN).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.EN;
+                    newItem.language = languageChoise.languages.EN;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -114,10 +114,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.FR).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.FR).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.FR;
+                    newItem.language = languageChoise.languages.FR;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -126,10 +126,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.IT;
+                    newItem.language = languageChoise.languages.IT;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -140,10 +140,10 @@ namespace K3Daten
                 }
 
 
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).Count() < 1)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).Count() < 1)
                 {
-                    basisGruppenLanguageItem newItem = p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).FirstOrDefault();
-                    newItem.language = languageChoise.languageChoise.languages.IT;
+                    basisGruppenLanguageItem newItem = p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).FirstOrDefault();
+                    newItem.language = languageChoise.languages.IT;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -158,7 +158,7 @@ namespace K3Daten
                 p.Save();
             }
             // Resets the shared flag for code that runs after this method.
-            languageChoise.languageChoise.loadOriginalValues = false;
+            languageChoise.loadOriginalValues = false;
         }
         /// <summary>
         /// Same steps as the course category method, for a detailed course grouping. A record with
@@ -169,19 +169,19 @@ namespace K3Daten
         {
             // The flag covers all reads of p's text fields here and is cleared only at the end of
             // the method.
-            languageChoise.languageChoise.loadOriginalValues = true;
+            languageChoise.loadOriginalValues = true;
             // True lets the top-up branch run. The first branch clears it so a freshly built
             // record is not saved a second time.
             bool skipSaveOperation = true;
             if (p.languagesInformation == null)
             {
                 skipSaveOperation = false;
-                languageChoise.basisGruppenLanguages data = new basisGruppenLanguages();
+                basisGruppenLanguages data = new basisGruppenLanguages();
 
                 // The entries are added in the order DE, EN, FR, IT, each a copy of the same six
                 // original fields.
-                languageChoise.basisGruppenLanguageItem newItem = new languageChoise.basisGruppenLanguageItem();
-                newItem.language = languageChoise.languageChoise.languages.DE;
+                basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
+                newItem.language = languageChoise.languages.DE;
                 newItem.additionalInformation = p.additionalInformation;
                 newItem.Beschreibung = p.Beschreibung;
                 newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -189,8 +189,8 @@ namespace K3Daten
                 newItem.MetaDescription = p.MetaDescription;
                 newItem.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem);
-                languageChoise.basisGruppenLanguageItem newItem2 = new languageChoise.basisGruppenLanguageItem();
-                newItem2.language = languageChoise.languageChoise.languages.EN;
+                basisGruppenLanguageItem newItem2 = new basisGruppenLanguageItem();
+                newItem2.language = languageChoise.languages.EN;
                 newItem2.additionalInformation = p.additionalInformation;
                 newItem2.Beschreibung = p.Beschreibung;
                 newItem2.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -198,8 +198,8 @@ namespace K3Daten
                 newItem2.MetaDescription = p.MetaDescription;
                 newItem2.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem2);
-                languageChoise.basisGruppenLanguageItem newItem3 = new languageChoise.basisGruppenLanguageItem();
-                newItem3.language = languageChoise.languageChoise.languages.FR;
+                basisGruppenLanguageItem newItem3 = new basisGruppenLanguageItem();
+                newItem3.language = languageChoise.languages.FR;
                 newItem3.additionalInformation = p.additionalInformation;
                 newItem3.Beschreibung = p.Beschreibung;
                 newItem3.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -207,8 +207,8 @@ namespace K3Daten
                 newItem3.MetaDescription = p.MetaDescription;
                 newItem3.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem3);
-                languageChoise.basisGruppenLanguageItem newItem4 = new languageChoise.basisGruppenLanguageItem();
-                newItem4.language = languageChoise.languageChoise.languages.IT;
+                basisGruppenLanguageItem newItem4 = new basisGruppenLanguageItem();
+                newItem4.language = languageChoise.languages.IT;
                 newItem4.additionalInformation = p.additionalInformation;
                 newItem4.Beschreibung = p.Beschreibung;
                 newItem4.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -225,13 +225,13 @@ namespace K3Daten
             // DE, EN and FR are added and 4 entries are saved.
             if (p.getLanguages.data.Count < 4 && skipSaveOperation)
             {
-                languageChoise.basisGruppenLanguages data = p.getLanguages;
+                basisGruppenLanguages data = p.getLanguages;
                 // Only languages with no entry yet are created, so existing translations are left
                 // as they are.
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.DE).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.DE).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.DE;
+                    newItem.language = languageChoise.languages.DE;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -240,10 +240,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.EN).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.EN).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.EN;
+                    newItem.language = languageChoise.languages.EN;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -252,10 +252,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.FR).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.FR).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.FR;
+                    newItem.language = languageChoise.languages.FR;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -264,10 +264,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.IT;
+                    newItem.language = languageChoise.languages.IT;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -278,10 +278,10 @@ namespace K3Daten
                 }
 
 
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).Count() < 1)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).Count() < 1)
                 {
-                    basisGruppenLanguageItem newItem = p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).FirstOrDefault();
-                    newItem.language = languageChoise.languageChoise.languages.IT;
+                    basisGruppenLanguageItem newItem = p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).FirstOrDefault();
+                    newItem.language = languageChoise.languages.IT;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -294,7 +294,7 @@ namespace K3Daten
                 p.setINITLanguage(data);
                 p.Save();
             }
-            languageChoise.languageChoise.loadOriginalValues = false;
+            languageChoise.loadOriginalValues = false;
         }
         /// <summary>
         /// Same steps for a course group. The top-up branch also differs: when exactly one IT entry
@@ -304,19 +304,19 @@ namespace K3Daten
         {
             // The flag stays on for every read of p's text fields below and is cleared only on the
             // last line.
-            languageChoise.languageChoise.loadOriginalValues = true;
+            languageChoise.loadOriginalValues = true;
             // True lets the top-up branch run. Building the full set clears it, which prevents a
             // second Save in the same call.
             bool skipSaveOperation = true;
             if (p.languagesInformation == null)
             {
                 skipSaveOperation = false;
-                languageChoise.basisGruppenLanguages data = new basisGruppenLanguages();
+                basisGruppenLanguages data = new basisGruppenLanguages();
 
                 // The four entries are added in the order DE, EN, FR, IT, all copied from the same
                 // six original fields.
-                languageChoise.basisGruppenLanguageItem newItem = new languageChoise.basisGruppenLanguageItem();
-                newItem.language = languageChoise.languageChoise.languages.DE;
+                basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
+                newItem.language = languageChoise.languages.DE;
                 newItem.additionalInformation = p.additionalInformation;
                 newItem.Beschreibung = p.Beschreibung;
                 newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -324,8 +324,8 @@ namespace K3Daten
                 newItem.MetaDescription = p.MetaDescription;
                 newItem.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem);
-                languageChoise.basisGruppenLanguageItem newItem2 = new languageChoise.basisGruppenLanguageItem();
-                newItem2.language = languageChoise.languageChoise.languages.EN;
+                basisGruppenLanguageItem newItem2 = new basisGruppenLanguageItem();
+                newItem2.language = languageChoise.languages.EN;
                 newItem2.additionalInformation = p.additionalInformation;
                 newItem2.Beschreibung = p.Beschreibung;
                 newItem2.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -333,8 +333,8 @@ namespace K3Daten
                 newItem2.MetaDescription = p.MetaDescription;
                 newItem2.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem2);
-                languageChoise.basisGruppenLanguageItem newItem3 = new languageChoise.basisGruppenLanguageItem();
-                newItem3.language = languageChoise.languageChoise.languages.FR;
+                basisGruppenLanguageItem newItem3 = new basisGruppenLanguageItem();
+                newItem3.language = languageChoise.languages.FR;
                 newItem3.additionalInformation = p.additionalInformation;
                 newItem3.Beschreibung = p.Beschreibung;
                 newItem3.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -342,8 +342,8 @@ namespace K3Daten
                 newItem3.MetaDescription = p.MetaDescription;
                 newItem3.videoHeadline = p.videoHeadline;
                 data.data.Add(newItem3);
-                languageChoise.basisGruppenLanguageItem newItem4 = new languageChoise.basisGruppenLanguageItem();
-                newItem4.language = languageChoise.languageChoise.languages.IT;
+                basisGruppenLanguageItem newItem4 = new basisGruppenLanguageItem();
+                newItem4.language = languageChoise.languages.IT;
                 newItem4.additionalInformation = p.additionalInformation;
                 newItem4.Beschreibung = p.Beschreibung;
                 newItem4.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -360,13 +360,13 @@ namespace K3Daten
             // Example: stored DE, EN, FR give a count of 3, so only IT is added here.
             if (p.getLanguages.data.Count < 4 && skipSaveOperation)
             {
-                languageChoise.basisGruppenLanguages data = p.getLanguages;
+                basisGruppenLanguages data = p.getLanguages;
                 // Each missing language is added on its own. Present ones are not touched by these
                 // four checks.
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.DE).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.DE).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.DE;
+                    newItem.language = languageChoise.languages.DE;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -375,10 +375,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.EN).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.EN).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.EN;
+                    newItem.language = languageChoise.languages.EN;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -387,10 +387,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.FR).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.FR).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.FR;
+                    newItem.language = languageChoise.languages.FR;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -399,10 +399,10 @@ namespace K3Daten
                     newItem.videoHeadline = p.videoHeadline;
                     data.data.Add(newItem);
                 }
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).Count() == 0)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).Count() == 0)
                 {
                     basisGruppenLanguageItem newItem = new basisGruppenLanguageItem();
-                    newItem.language = languageChoise.languageChoise.languages.IT;
+                    newItem.language = languageChoise.languages.IT;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -417,10 +417,10 @@ namespace K3Daten
                 // exactly one IT entry, its six fields are overwritten with the original texts,
                 // including an IT entry that had been stored before this call. With two or more IT
                 // entries, nothing is overwritten.
-                if (p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).Count() == 1)
+                if (p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).Count() == 1)
                 {
-                    basisGruppenLanguageItem newItem = p.getLanguages.data.Where(x => x.language == languageChoise.languageChoise.languages.IT).FirstOrDefault();
-                    newItem.language = languageChoise.languageChoise.languages.IT;
+                    basisGruppenLanguageItem newItem = p.getLanguages.data.Where(x => x.language == languageChoise.languages.IT).FirstOrDefault();
+                    newItem.language = languageChoise.languages.IT;
                     newItem.additionalInformation = p.additionalInformation;
                     newItem.Beschreibung = p.Beschreibung;
                     newItem.BeschreibungsTextFormatiert = p.BeschreibungsTextFormatiert;
@@ -433,7 +433,7 @@ namespace K3Daten
                 p.Save();
             }
             // Clears the shared flag so later reads elsewhere run with it off.
-            languageChoise.languageChoise.loadOriginalValues = false;
+            languageChoise.loadOriginalValues = false;
         }
 
 

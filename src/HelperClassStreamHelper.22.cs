@@ -9,7 +9,7 @@ namespace K3Daten
     /// enGB, frFR, nlNL and deDE. Each entry is seeded from the item's own base fields, and the
     /// item is saved.
     /// </summary>
-    public class HelperClassStreamHelper {
+    public partial class HelperClassStreamHelper {
 
         /// <summary>
         /// Creates the four language entries when the item has no language data at all. It tops up

@@ -301,11 +301,11 @@ namespace K3Daten
             }
             catch
             {
-                dtPreisDetails = Helpers.createPreisDetails(false);
+                dtPreisDetails = HelperClassStreamHelper.createPreisDetails(false);
             }
 
             // XML that parses but yields a table with no columns is replaced by the default table.
-            if (dtPreisDetails.Columns.Count == 0) dtPreisDetails = Helpers.createPreisDetails(true);
+            if (dtPreisDetails.Columns.Count == 0) dtPreisDetails = HelperClassStreamHelper.createPreisDetails(true);
             return dtPreisDetails;
         }
 
@@ -761,7 +761,7 @@ namespace K3Daten
 
             string part1 = sBuchungsnummer + sKundennummer + azeroField;
 
-            strEsr = strEsr + part1 + pz(part1);
+            strEsr = strEsr + part1 + streamHelperESR.pz(part1);
 
             //In den IS-Teilnehmer-Abrechnungsdialogen wird zwischen die einzelnen Blöcke der ESR-Teilnehmer-ID ein Leerzeichen eingefügt.
 
@@ -810,7 +810,7 @@ namespace K3Daten
             // reference.
             ESRReferenznummer = ESRReferenznummer + referenzConverter(Referenznummer);
 
-            ESRReferenznummer = ESRReferenznummer + pz(ESRReferenznummer);
+            ESRReferenznummer = ESRReferenznummer + streamHelperESR.pz(ESRReferenznummer);
 
             return ESRReferenznummer;
         }
@@ -842,7 +842,7 @@ namespace K3Daten
 
             // The check digit is computed over the dashed text, for example over "01-012345". The
             // dashes are therefore part of pz's input.
-            ESRReferenznummer = string.Format("{0}-{1}", ESRReferenznummer, pz(ESRReferenznummer));
+            ESRReferenznummer = string.Format("{0}-{1}", ESRReferenznummer, streamHelperESR.pz(ESRReferenznummer));
 
             return ESRReferenznummer;
         }
@@ -880,7 +880,7 @@ namespace K3Daten
 
             ESRReferenznummer = string.Format("{0}-{1}", ESRReferenznummer, Referenznummer);
 
-            ESRReferenznummer = string.Format("{0}-{1}", ESRReferenznummer, pz(ESRReferenznummer));
+            ESRReferenznummer = string.Format("{0}-{1}", ESRReferenznummer, streamHelperESR.pz(ESRReferenznummer));
 
             // This drops the '-' after the two-digit prefix: "01-012345-7" becomes "01012345-7".
             // The check digit was still computed over the dashed string.
@@ -928,7 +928,7 @@ namespace K3Daten
                 // The check digit is computed over betragConverter(ESRLang), not ESRLang itself.
                 // When ESRLang is already 12 characters, the 10-digit pad loop adds nothing, so
                 // the check digit covers prefix plus amount.
-                ESRLang = ESRLang + pz(betragConverter(ESRLang)).ToString() + ">";
+                ESRLang = ESRLang + streamHelperESR.pz(betragConverter(ESRLang)).ToString() + ">";
 
                 //Referenznummer
 
@@ -946,7 +946,7 @@ namespace K3Daten
 
                 // The check digit is computed over the configured constant, the 10-digit customer
                 // number and the 10-digit booking number, and then appended to them.
-                part2 = K3.classes.publicProperties.Instance().PropertiesClass.ESRKonstante + part2_3 + part2_4 + pz(K3.classes.publicProperties.Instance().PropertiesClass.ESRKonstante + part2_3 + part2_4);
+                part2 = K3.classes.publicProperties.Instance().PropertiesClass.ESRKonstante + part2_3 + part2_4 + streamHelperESR.pz(K3.classes.publicProperties.Instance().PropertiesClass.ESRKonstante + part2_3 + part2_4);
 
                 ESRLang += part2;
 
@@ -990,7 +990,7 @@ namespace K3Daten
 
                 ESRLang = ESRLang + betragConverter(Betrag);
 
-                ESRLang = ESRLang + pz(betragConverter(ESRLang)).ToString() + ">";
+                ESRLang = ESRLang + streamHelperESR.pz(betragConverter(ESRLang)).ToString() + ">";
 
 
                 //Referenznummer
@@ -1027,7 +1027,7 @@ namespace K3Daten
                 part2 = jahrquotaString + part2_4 + part2_3 + part2_2;
 
 
-                ESRLang = ESRLang + part2 + pz(part2);
+                ESRLang = ESRLang + part2 + streamHelperESR.pz(part2);
 
                 ESRLang += "+ ";
 
@@ -1038,7 +1038,7 @@ namespace K3Daten
 
                 // The check digit covers prefix plus the 6-digit padded reference, for example
                 // "01" + "000123".
-                ESRLang += pz(Erfassungsstellennummer + referenzConverter(EigeneReferenz));
+                ESRLang += streamHelperESR.pz(Erfassungsstellennummer + referenzConverter(EigeneReferenz));
 
                 ESRLang += ">";
             }
@@ -1073,7 +1073,7 @@ namespace K3Daten
 
             ESRLang = ESRLang + betragConverter(Betrag);
 
-            ESRLang = ESRLang + pz(betragConverter(ESRLang)).ToString() + ">";
+            ESRLang = ESRLang + streamHelperESR.pz(betragConverter(ESRLang)).ToString() + ">";
 
 
             //Referenznummer
@@ -1090,7 +1090,7 @@ namespace K3Daten
             part2 = part2_4 + part2_3 + part2_2;
 
 
-            ESRLang = ESRLang + part2 + pz(part2);
+            ESRLang = ESRLang + part2 + streamHelperESR.pz(part2);
 
             ESRLang += "+ ";
 
@@ -1101,7 +1101,7 @@ namespace K3Daten
 
             // Unlike the dated overload, this check digit covers only the padded reference without
             // the 01/03 prefix.
-            ESRLang += pz(referenzConverter(EigeneReferenz));
+            ESRLang += streamHelperESR.pz(referenzConverter(EigeneReferenz));
 
             ESRLang += ">";
 

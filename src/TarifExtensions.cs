@@ -29,7 +29,7 @@ namespace K3Daten
             if (string.IsNullOrEmpty(tarife.RefIDToTarif.ChannelSet)) return myChannels;
 
             var xp = new XPQuery<tblKursTimelineMainEntry>(tarife.Session);
-            var channelstrings = Helpers.convertToList(tarife.RefIDToTarif.ChannelSet);
+            var channelstrings = HelperClassStreamHelper.convertToList(tarife.RefIDToTarif.ChannelSet);
 
             foreach (var currentChannel in channelstrings)
             {
@@ -57,7 +57,7 @@ namespace K3Daten
             if (string.IsNullOrEmpty(tarife.ChannelSet)) return myChannels;
 
             var xp = new XPQuery<tblKursTimelineMainEntry>(tarife.Session);
-            var channelstrings = Helpers.convertToList(tarife.ChannelSet);
+            var channelstrings = HelperClassStreamHelper.convertToList(tarife.ChannelSet);
 
             foreach (var currentChannel in channelstrings)
             {
@@ -235,7 +235,7 @@ namespace K3Daten
                 // by the count, e.g. 90 over 3 gives 30.
                 if (publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == CProperties.teilZahlungsRegelExtrakosten.gleichMaessigAufAlleMonatsbetraegeVerteilen)
                 {
-                    ExtarKostenAnteilWert = Helpers.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / anzahlTeilzahlungen;
+                    ExtarKostenAnteilWert = HelperClassStreamHelper.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / anzahlTeilzahlungen;
 
                     for (int i = 0; i < anzahlTeilzahlungen; i++)
                     {
@@ -248,7 +248,7 @@ namespace K3Daten
                             foreach (System.Data.DataRow kostenZeile in BookingMethods.dtExtraKosten.Rows)
                             {
                                 kostenZeile["AnzahlEinheiten"] = 0;
-                                Helpers.getCalculatedDataRowExtrakosten(kostenZeile);
+                                HelperClassStreamHelper.getCalculatedDataRowExtrakosten(kostenZeile);
                             }
                             dtListExtraKosten.Add(BookingMethods.dtExtraKosten.Copy());
                         }
@@ -257,7 +257,7 @@ namespace K3Daten
                 }
                 else if (publicProperties.Instance().PropertiesClass.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == CProperties.teilZahlungsRegelExtrakosten.aufteilenDerPosten)
                 {
-                    ExtarKostenAnteilWert = Helpers.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / anzahlTeilzahlungen;
+                    ExtarKostenAnteilWert = HelperClassStreamHelper.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / anzahlTeilzahlungen;
                     // Splitting the items divides each row's units, e.g. 3 units over 3
                     // installments gives 1. Every list entry refers to the same table object.
                     foreach (System.Data.DataRow kostenZeile in BookingMethods.dtExtraKosten.Rows)
@@ -265,7 +265,7 @@ namespace K3Daten
                         var ursprunglichEingegebenerPreis = kostenZeile["AnzahlEinheiten"].ToString();
                         var ursprünglicherPreis = System.Convert.ToDecimal(ursprunglichEingegebenerPreis, CultureInfo.InvariantCulture);
                         kostenZeile["AnzahlEinheiten"] = ursprünglicherPreis / anzahlTeilzahlungen;
-                        Helpers.getCalculatedDataRowExtrakosten(kostenZeile);
+                        HelperClassStreamHelper.getCalculatedDataRowExtrakosten(kostenZeile);
                     }
                     for (int i = 0; i < anzahlTeilzahlungen; i++)
                     {
@@ -487,20 +487,20 @@ namespace K3Daten
                 // tables. Every other case stores the unsplit snapshots.
                 if ((publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.nachRechnungsstellung) && anzahlTeilzahlungen == 1)
                 {
-                    maincash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtraKosten);
-                    maincash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtRabattkarten);
+                    maincash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtraKosten);
+                    maincash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtRabattkarten);
                 }
                 else
                     if ((publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.nachRechnungsstellung) && anzahlTeilzahlungen > 1)
                     {
-                        maincash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtraKosten);
-                        maincash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtRabattkarten);
+                        maincash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtraKosten);
+                        maincash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtRabattkarten);
                     }
                     else
                         if ((publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.sofortBeiBuchung) && anzahlTeilzahlungen == 1)
                         {
-                            maincash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtExtraKosten);
-                            maincash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtRabattkarten);
+                            maincash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtExtraKosten);
+                            maincash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtRabattkarten);
                         }
                         else if ((publicProperties.Instance().PropertiesClass.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.sofortBeiBuchung) && anzahlTeilzahlungen > 1)
                         {
@@ -508,13 +508,13 @@ namespace K3Daten
                             // installment index.
                             if (MonatsIndex < dtListExtraKosten.Count)
                             {
-                                maincash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtListExtraKosten[MonatsIndex]);
-                                maincash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtListRabattkartenTeilzahlungen[MonatsIndex]);
+                                maincash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtListExtraKosten[MonatsIndex]);
+                                maincash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtListRabattkartenTeilzahlungen[MonatsIndex]);
                             }
                             else
                             {
-                                maincash.ExtraKostenTabelle = Helpers.getStringFromTabelle(dtListExtraKosten[0]);
-                                maincash.RabattkartenSpeicher = Helpers.getStringFromTabelle(dtListRabattkartenTeilzahlungen[0]);
+                                maincash.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(dtListExtraKosten[0]);
+                                maincash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(dtListRabattkartenTeilzahlungen[0]);
                             }
 
                         }
@@ -543,7 +543,7 @@ namespace K3Daten
                     maincash.VeranstalterAdresse = null;
                 }
 
-				maincash.UmsatzsteuerDetailBetraege = Helpers.getStringFromTabelle(BookingMethods.dtUmsatzsteuer);
+				maincash.UmsatzsteuerDetailBetraege = HelperClassStreamHelper.getStringFromTabelle(BookingMethods.dtUmsatzsteuer);
 				maincash.IsGutschrift = false;
 
                 maincash.inBuchhaltungUebertragen = false;
@@ -565,8 +565,8 @@ namespace K3Daten
                 maincash.Save();
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
-					maincash.repGuid = K3.classes.streamHelper.getGuid();
-					K3.classes.streamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMCash, replikationsStatus.repStatus.awaitingUpdate, maincash.repGuid, null);
+					maincash.repGuid = HelperClassStreamHelper.getGuid();
+					HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMCash, replikationsStatus.repStatus.awaitingUpdate, maincash.repGuid, null);
 					maincash.Save();
                 }
 

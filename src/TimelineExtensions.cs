@@ -181,7 +181,7 @@ namespace K3Daten
             // matched.
             courseToSplit.SplitGuidID = courseToSplit.GuidKursID;
             courseToSplit.Save();
-            var separators = Helpers.convertToList(courseToSplit.KursIDReftblKursPool.InnerSeperator);
+            var separators = HelperClassStreamHelper.convertToList(courseToSplit.KursIDReftblKursPool.InnerSeperator);
             List<int> newCourses = new List<int>();
             List<string> groupingIdentifiersUsed = new List<string>();
             foreach (tblKursTimeline ktl in courseToSplit.KursTimeLine)
@@ -217,7 +217,7 @@ namespace K3Daten
                         // The copy keeps the original's repGuid as its back link and then gets a
                         // fresh repGuid of its own.
                         newKursTimeline.RepGuidFromSplittTimeLine = kursElementInGroup.repGuid;
-                        newKursTimeline.repGuid = streamHelper.getGuid();
+                        newKursTimeline.repGuid = HelperClassStreamHelper.getGuid();
                         newKursTimeline.Save();
                         // The original stores its own repGuid here, so it and its copy carry the
                         // same RepGuidFromSplittTimeLine value.
@@ -234,7 +234,7 @@ namespace K3Daten
                                 newCourses.Add(kursteilnehmer.RefIDtblTeilnehmer.TNID);
                             tblNMKurseTeilnehmer NMzuKurs = dbMaps.tblNMTeilnehmerTermineWriteNew(kursteilnehmer, kursteilnehmer.Session, kursteilnehmer.Session, true);
                             NMzuKurs.RefIDtblKursTimeline = newKursTimeline;
-                            NMzuKurs.repGuid = streamHelper.getGuid();
+                            NMzuKurs.repGuid = HelperClassStreamHelper.getGuid();
                             NMzuKurs.Save();
                         }
                     }
@@ -255,7 +255,7 @@ namespace K3Daten
                         tariftemp.GuidIDFromCourse = newKurs;
                         tariftemp.FromDate = newKurs.StartTime;
                         tariftemp.ToDate = newKurs.EndTime;
-                        tariftemp.repGuid = streamHelper.getGuid();
+                        tariftemp.repGuid = HelperClassStreamHelper.getGuid();
                         tariftemp.Save();
                     }
                 }
@@ -301,7 +301,7 @@ namespace K3Daten
                     var NMzuKurs = dbMaps.tblNMTeilnehmerTermineWriteNew(element, element.Session, element.Session, true);
                     NMzuKurs.RefIDtblTeilnehmer = value.RefToTeilnehmer;
                     NMzuKurs.Anwesend = false;
-                    NMzuKurs.repGuid = streamHelper.getGuid();
+                    NMzuKurs.repGuid = HelperClassStreamHelper.getGuid();
                     NMzuKurs.Save();
                 }
 
@@ -316,7 +316,7 @@ namespace K3Daten
                     tariftemp.GuidIDFromCourse = matchingElement;
                     tariftemp.FromDate = matchingElement.StartTime;
                     tariftemp.ToDate = matchingElement.EndTime;
-                    tariftemp.repGuid = streamHelper.getGuid();
+                    tariftemp.repGuid = HelperClassStreamHelper.getGuid();
                     tariftemp.RefToTeilnehmer = value.RefToTeilnehmer;
                     tariftemp.Save();
                 }

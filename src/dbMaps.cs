@@ -1257,7 +1257,7 @@ namespace K3Daten
             tb.RefToTeilnehmer = originalValues.RefToTeilnehmer;
             // A new repGuid keeps the copy apart from the original for any later lookup by
             // repGuid.
-            tb.repGuid = streamHelper.getGuid();
+            tb.repGuid = HelperClassStreamHelper.getGuid();
             tb.SEPAAlteMandatsReferences = originalValues.SEPAAlteMandatsReferences;
             tb.SEPAMandatsReference = originalValues.SEPAMandatsReference;
             tb.ToDate = originalValues.ToDate;
@@ -1831,7 +1831,7 @@ namespace K3Daten
                 // inside the catch.
                 if (ex.InnerException.ToString().Contains("Duplicate"))
                 {
-                    teilNew.GuidKursID = Guid.Parse(streamHelper.getGuid());
+                    teilNew.GuidKursID = Guid.Parse(HelperClassStreamHelper.getGuid());
                     teilNew.Save();
                 }
             }
@@ -2007,7 +2007,7 @@ namespace K3Daten
                 if (teilNew == null || newEntry)
                 {
                     teilNew = new tblCashTermine(sesToSaveTo);
-                    teilNew.repGuid = streamHelper.getGuid();
+                    teilNew.repGuid = HelperClassStreamHelper.getGuid();
                 }
 
                 foreach (fieldListXPOClasses fx in centralTempDataStore.fieldsList.Where(x => x.ClassName == replikationsStatus.propClass.tblCashTermin && (x.isKey == false || (x.isKey && x.isGuidKey))))
@@ -2635,7 +2635,7 @@ namespace K3Daten
             // When the copied field list carried the source Id over, it is replaced with a fresh
             // Guid so that the copy does not collide with the original order.
             if (teilNew.Id == teilO.Id)
-                teilNew.Id = Guid.Parse(streamHelper.getGuid());
+                teilNew.Id = Guid.Parse(HelperClassStreamHelper.getGuid());
 
             teilNew.Save();
 

@@ -370,7 +370,7 @@ namespace K3Daten
                     var folderSetting = DevExpress.Xpo.XpoDefault.Session.FindObject<centralStorageEngine>(new DevExpress.Data.Filtering.BinaryOperator("DocName", "EMailFolders"));
                     if (folderSetting != null)
                     {
-                        folders = Helpers.convertToList(folderSetting.RtfText);
+                        folders = HelperClassStreamHelper.convertToList(folderSetting.RtfText);
                     }
                     FolderCollection allfolders = imp.DownloadFolders();
 
@@ -452,7 +452,7 @@ namespace K3Daten
                     var folderSetting = SessionToUse.FindObject<centralStorageEngine>(new DevExpress.Data.Filtering.BinaryOperator("DocName", "EMailFolders"));
                     if (folderSetting != null)
                     {
-                        folders = Helpers.convertToListWithoutTranslate(folderSetting.RtfText);
+                        folders = HelperClassStreamHelper.convertToListWithoutTranslate(folderSetting.RtfText);
                     }
                     FolderCollection allfolders = imp.DownloadFolders();
 

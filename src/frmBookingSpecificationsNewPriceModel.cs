@@ -169,7 +169,7 @@ namespace K3Daten
             BookingMethods._noDates = false;
             BookingMethods.dtExtraKosten.Locale = CultureInfo.InvariantCulture;
             BookingMethods.dtUmsatzsteuer.Rows.Clear();
-            BookingMethods.dtUmsatzsteuer = Helpers.createdtUmsatzsteuer().Clone();
+            BookingMethods.dtUmsatzsteuer = HelperClassStreamHelper.createdtUmsatzsteuer().Clone();
 
             _RabattMultiplikator = 1;
 
@@ -313,7 +313,7 @@ namespace K3Daten
             {
                 try
                 {
-                    Helpers.reloadTarif(tt);
+                    HelperClassStreamHelper.reloadTarif(tt);
                 }
                 catch 
                 {
@@ -402,7 +402,7 @@ namespace K3Daten
 
             foreach (tblTarifeTeilnehmer tt in BookingMethods.xpRabattKarte)
             {
-                Helpers.reloadTarif(tt);
+                HelperClassStreamHelper.reloadTarif(tt);
             }
 
 
@@ -433,17 +433,17 @@ namespace K3Daten
             // on a partial date selection, or in partial-booking mode.
             if (PropertiesKO.kursbuchungPreisAnpassungSpaeteinstieg == CProperties.kursPreisAnpassungBeiSpaeteinstieg.PreisAnpassen & BookingMethods.main.KursIDReftblKursPool.PreisBasiertAufEinzelstunden & BookingMethods.ersterKursTag != DateTime.Today)
             {
-                BookingMethods.dtExtraKosten = Helpers.getExtraKostenMitAktuellerAnzahlKurseinheiten(BookingMethods.main.getExtraKostenTabelleFromString(), Convert.ToDecimal(BookingMethods.AnzahlKursEinheitenPreisAnpassung));
+                BookingMethods.dtExtraKosten = HelperClassStreamHelper.getExtraKostenMitAktuellerAnzahlKurseinheiten(BookingMethods.main.getExtraKostenTabelleFromString(), Convert.ToDecimal(BookingMethods.AnzahlKursEinheitenPreisAnpassung));
             }
             else
                 BookingMethods.dtExtraKosten = BookingMethods.main.getExtraKostenTabelleFromString();
 
             if (!(xpTimeline.Count == BookingMethods.xpSelectedTimeLine.Count))
-                BookingMethods.dtExtraKosten = Helpers.getExtraKostenMitAktuellerAnzahlKurseinheiten(BookingMethods.main.getExtraKostenTabelleFromString(), Convert.ToDecimal(BookingMethods.AnzahlKursEinheitenPreisAnpassung));
+                BookingMethods.dtExtraKosten = HelperClassStreamHelper.getExtraKostenMitAktuellerAnzahlKurseinheiten(BookingMethods.main.getExtraKostenTabelleFromString(), Convert.ToDecimal(BookingMethods.AnzahlKursEinheitenPreisAnpassung));
 
             if (BookingMethods.Teilbuchungsmodus == BookingMethods.kursTeilBuchungsModus.Teilbuchung)
             {
-                BookingMethods.dtExtraKosten = Helpers.getExtraKostenMitAktuellerAnzahlKurseinheiten(BookingMethods.main.getExtraKostenTabelleFromString(), Convert.ToDecimal(BookingMethods.AnzahlKursEinheitenPreisAnpassung));
+                BookingMethods.dtExtraKosten = HelperClassStreamHelper.getExtraKostenMitAktuellerAnzahlKurseinheiten(BookingMethods.main.getExtraKostenTabelleFromString(), Convert.ToDecimal(BookingMethods.AnzahlKursEinheitenPreisAnpassung));
             }
 
             // Rows of a newly added column start selected.
@@ -984,7 +984,7 @@ namespace K3Daten
                 // later instalments list the items with no amount.
                 if (PropertiesKO.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == KursOrganizer.CProperties.teilZahlungsRegelExtrakosten.Gesamtbetrag)
                 {
-                    cashTerminExtrakostenbetrag = Helpers.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / AnzahlZahlungen;
+                    cashTerminExtrakostenbetrag = HelperClassStreamHelper.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / AnzahlZahlungen;
 
                     for (int i = 0; i < AnzahlZahlungen; i++)
                     {
@@ -997,7 +997,7 @@ namespace K3Daten
                                 // This writes into BookingMethods.dtExtraKosten itself, so the
                                 // zero units remain after this method returns.
                                 r["AnzahlEinheiten"] = 0;
-                                Helpers.getCalculatedDataRowExtrakosten(r);
+                                HelperClassStreamHelper.getCalculatedDataRowExtrakosten(r);
                             }
 
 
@@ -1012,7 +1012,7 @@ namespace K3Daten
                 {
                     // Einzelposition rule: every row gets the unit count of row 0 divided by the
                     // number of payments. Example: 6 units over 3 payments gives 2 units per row.
-                    cashTerminExtrakostenbetrag = Helpers.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / AnzahlZahlungen;
+                    cashTerminExtrakostenbetrag = HelperClassStreamHelper.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / AnzahlZahlungen;
 
                     string str = BookingMethods.dtExtraKosten.Rows[0]["AnzahlEinheiten"].ToString();
                     decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
@@ -1021,7 +1021,7 @@ namespace K3Daten
                     {
 
                         r["AnzahlEinheiten"] = cashteminsPreisVoll / AnzahlZahlungen;
-                        Helpers.getCalculatedDataRowExtrakosten(r);
+                        HelperClassStreamHelper.getCalculatedDataRowExtrakosten(r);
 
                     }
 
@@ -1307,22 +1307,22 @@ namespace K3Daten
                 // the full, undivided tables from the copies taken earlier.
                 if ((AnzahlZahlungen == 1) & (PropertiesKO.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.SingleBuchung))
                 {
-                    cashTermine.ExtraKostenTabelle = Helpers.getStringFromTabelle(sheetExtraKosten);
-                    cashTermine.RabattkartenSpeicher = Helpers.getStringFromTabelle(sheetRabatte);
+                    cashTermine.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(sheetExtraKosten);
+                    cashTermine.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(sheetRabatte);
 
                 }
                 else
                     if ((AnzahlZahlungen > 1) & (PropertiesKO.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.SingleBuchung))
                 {
-                    cashTermine.ExtraKostenTabelle = Helpers.getStringFromTabelle(sheetExtraKosten);
-                    cashTermine.RabattkartenSpeicher = Helpers.getStringFromTabelle(sheetRabatte);
+                    cashTermine.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(sheetExtraKosten);
+                    cashTermine.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(sheetRabatte);
 
                 }
                 else
                     if ((AnzahlZahlungen == 1) & (PropertiesKO.RegelZurTeilzahlungsErzeugung == CProperties.teilzahlungsRegelRechnungsnummerErzeugung.VerteilungNachZahlungseingang))
                 {
-                    cashTermine.ExtraKostenTabelle = Helpers.getStringFromTabelle(sheetExtraKosten);
-                    cashTermine.RabattkartenSpeicher = Helpers.getStringFromTabelle(sheetRabatte);
+                    cashTermine.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(sheetExtraKosten);
+                    cashTermine.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(sheetRabatte);
 
                 }
                 else
@@ -1332,12 +1332,12 @@ namespace K3Daten
                     // are instalments.
                     if (i >= extraCashTerminExtrakostenTabelle.Count)
                     {
-                        cashTermine.ExtraKostenTabelle = Helpers.getStringFromTabelle(extraCashTerminExtrakostenTabelle[0]);
-                        cashTermine.RabattkartenSpeicher = Helpers.getStringFromTabelle(extraCashTerminZahlungsverteilung[0]); 
+                        cashTermine.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(extraCashTerminExtrakostenTabelle[0]);
+                        cashTermine.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(extraCashTerminZahlungsverteilung[0]); 
                     }else
                     {
-                    cashTermine.ExtraKostenTabelle = Helpers.getStringFromTabelle(extraCashTerminExtrakostenTabelle[i]);
-                    cashTermine.RabattkartenSpeicher = Helpers.getStringFromTabelle(extraCashTerminZahlungsverteilung[i]);
+                    cashTermine.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(extraCashTerminExtrakostenTabelle[i]);
+                    cashTermine.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromTabelle(extraCashTerminZahlungsverteilung[i]);
                     }
                 }
 
@@ -1371,7 +1371,7 @@ namespace K3Daten
                     cashTermine.VeranstalterAdresse = null;
                 }
 
-                cashTermine.UmsatzsteuerDetailBetraege = Helpers.getStringFromTabelle(BookingMethods.dtUmsatzsteuer);
+                cashTermine.UmsatzsteuerDetailBetraege = HelperClassStreamHelper.getStringFromTabelle(BookingMethods.dtUmsatzsteuer);
                 cashTermine.IsGutschrift = false;
                 cashTermine.inBuchhaltungUebertragen = false;
                 cashTermine.entwertet = false;
@@ -1463,7 +1463,7 @@ namespace K3Daten
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
                     cashTermine.repGuid = HelperClassStreamHelper.getGuid();
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblCashTermine, replikationsStatus.repStatus.created, cashTermine.repGuid);
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblCashTermine, replikationsStatus.repStatus.created, cashTermine.repGuid);
                     cashTermine.Save();
                 }
 
@@ -1548,7 +1548,7 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                rechnungsbetrag.repGuid = streamHelper.getGuid();
+                rechnungsbetrag.repGuid = HelperClassStreamHelper.getGuid();
             }
 
             
@@ -1566,12 +1566,12 @@ namespace K3Daten
 
         private int RENummernCheck(Session session)
         {
-            return Helpers.CashNummernCheck(session, 0, 0);
+            return HelperClassStreamHelper.CashNummernCheck(session, 0, 0);
         }
 
         private int CashNummernCheck(Session session)
         {
-            return Helpers.CashNummernCheck(session, 0, 0);
+            return HelperClassStreamHelper.CashNummernCheck(session, 0, 0);
         }
 
         /// <summary>
@@ -1717,8 +1717,8 @@ namespace K3Daten
                 if (BookingMethods.MehrfachBuchungLaufendeNummer == 0)
                 {
                     BookingMethods.MehrfachBuchungLaufendeNummer++;
-                    BookingMethods.MehrfachbuchungCashNummer = Helpers.CashNummernCheck(session, 0, 0);
-                    BookingMethods.MehrfachbuchungRechungsGruppenNummer = Helpers.CashNummernCheck(session,0, 0); ;
+                    BookingMethods.MehrfachbuchungCashNummer = HelperClassStreamHelper.CashNummernCheck(session, 0, 0);
+                    BookingMethods.MehrfachbuchungRechungsGruppenNummer = HelperClassStreamHelper.CashNummernCheck(session,0, 0); ;
                 }
                 else
                 {
@@ -1727,8 +1727,8 @@ namespace K3Daten
             }
             else
             {
-                BookingMethods.MehrfachbuchungCashNummer = Helpers.CashNummernCheck(session,0, 0);
-                BookingMethods.MehrfachbuchungRechungsGruppenNummer = Helpers.CashNummernCheck(session, 0, 0);
+                BookingMethods.MehrfachbuchungCashNummer = HelperClassStreamHelper.CashNummernCheck(session,0, 0);
+                BookingMethods.MehrfachbuchungRechungsGruppenNummer = HelperClassStreamHelper.CashNummernCheck(session, 0, 0);
             }
 
             BookingMethods.Buchungstext = string.Empty;
@@ -1772,18 +1772,18 @@ namespace K3Daten
                         tt.dateCreate = DateTime.Now;
                         tt.Expired = false;
                         tt.FromDate = DateTime.Today;
-                        tt.GutscheinCode = streamHelper.getGuid();
+                        tt.GutscheinCode = HelperClassStreamHelper.getGuid();
                         tt.RabattCard = true;
                         tt.RabattKartentext = "wertguthaben";
                         tt.RabattText = "wertguthaben";
                         tt.RefIDToTarif = tar;
                         tt.RefToTeilnehmer = BookingMethods.ausgewaelterTarifDesTeilnehmers.RefToTeilnehmer;
-                        tt.repGuid = streamHelper.getGuid();
+                        tt.repGuid = HelperClassStreamHelper.getGuid();
                         tt.ToDate = DateTime.Today.AddYears(3);
                         tt.Save();
                         if (globaleWerte.Instance().nutzeReplikation)
                         {
-                            streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.created, tt.repGuid);
+                            HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.created, tt.repGuid);
                         }
                     }
                 }
@@ -1855,14 +1855,14 @@ namespace K3Daten
 
             temp.Anmeldeart = BookingMethods.Buchungsart;
             if (BookingMethods.dtRabattkartenTabelle != null)
-                temp.RabattKartentext = Helpers.getStringFromTabelle(BookingMethods.dtRabattkartenTabelle);
+                temp.RabattKartentext = HelperClassStreamHelper.getStringFromTabelle(BookingMethods.dtRabattkartenTabelle);
 
             //Rabattbetrag
             temp.RabattText = "abzgl. " + BookingMethods.addRabattText + " (Rabatt) " + BookingMethods.getCurVal(BookingMethods.Rabatt);
             temp.verguenstigterPreis = false;
 
             if (BookingMethods.dtExtraKosten != null)
-                temp.ExtraKostenTabelle = Helpers.getStringFromTabelle(BookingMethods.dtExtraKosten);
+                temp.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(BookingMethods.dtExtraKosten);
             if (!string.IsNullOrEmpty(temp.ExtraKostenTabelle))
                 temp.ExtraKostenTabelle = temp.ExtraKostenTabelle.Replace(".", ",");
 
@@ -1888,8 +1888,8 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                temp.repGuid = streamHelper.getGuid();
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.created, temp.repGuid);
+                temp.repGuid = HelperClassStreamHelper.getGuid();
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.created, temp.repGuid);
             }
 
             if (K3.classes.publicProperties.Instance().PropertiesClass.SEPAMandatsdatumErzeugung == CProperties.sepaMandatsdatumErzeugung.bestaetigteKontoBuchung)
@@ -1990,8 +1990,8 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                temp.repGuid = streamHelper.getGuid();
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.created, temp.repGuid);
+                temp.repGuid = HelperClassStreamHelper.getGuid();
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.created, temp.repGuid);
             }
 
             // history
@@ -2017,8 +2017,8 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                temp.repGuid = streamHelper.getGuid();
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.changed, temp.repGuid);
+                temp.repGuid = HelperClassStreamHelper.getGuid();
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.changed, temp.repGuid);
                 
             }
             temp.Save();
@@ -2034,7 +2034,7 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.changed, temp.repGuid,session);
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifTeilnehmer, replikationsStatus.repStatus.changed, temp.repGuid,session);
             }
 
 
@@ -2058,7 +2058,7 @@ namespace K3Daten
 
                     if (!string.IsNullOrEmpty(item.optionalPriceSelector) && item.optionalPriceSelector.Contains(";"))
                     {
-                        List<string> multipleSelection = Helpers.convertToList(item.optionalPriceSelector);
+                        List<string> multipleSelection = HelperClassStreamHelper.convertToList(item.optionalPriceSelector);
 
                         foreach (var name in multipleSelection)
                             if (!string.IsNullOrEmpty(item.optionalPriceSelector) && BookingMethods.teil.MultiplikatorBeschreibung.Contains(item.optionalPriceSelector))
@@ -2258,7 +2258,7 @@ namespace K3Daten
             rechnungsbetrag.RabattkartenSpeicher = getStringFromDataTable(BookingMethods.dtRabattkartenTabelle);
             rechnungsbetrag.AnzeigeString = "";
 
-            rechnungsbetrag.ExtraKostenTabelle = Helpers.getStringFromTabelle(BookingMethods.dtExtraKosten);
+            rechnungsbetrag.ExtraKostenTabelle = HelperClassStreamHelper.getStringFromTabelle(BookingMethods.dtExtraKosten);
             // Decimal points in the serialized extra costs become commas.
             rechnungsbetrag.ExtraKostenTabelle = rechnungsbetrag.ExtraKostenTabelle.Replace(".", ",");
 
@@ -2267,8 +2267,8 @@ namespace K3Daten
 
             if (globaleWerte.Instance().nutzeReplikation)
             {
-                rechnungsbetrag.repGuid = streamHelper.getGuid();
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblRechnungsbetrag, replikationsStatus.repStatus.created, rechnungsbetrag.repGuid, session);
+                rechnungsbetrag.repGuid = HelperClassStreamHelper.getGuid();
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblRechnungsbetrag, replikationsStatus.repStatus.created, rechnungsbetrag.repGuid, session);
             }
 
             

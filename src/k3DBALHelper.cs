@@ -226,7 +226,7 @@ namespace K3Daten
             }
             dt.TableName = "RabattkartenTabelle";
 
-            teilNehmerTarif.RabattKartentext = Helpers.getStringFromDataTable(dt, "RabattkartenTabelle");
+            teilNehmerTarif.RabattKartentext = HelperClassStreamHelper.getStringFromDataTable(dt, "RabattkartenTabelle");
             teilNehmerTarif.RabattText = "abzgl. " + addRabattText + " (Rabatt) " + getCurVal(Rabatt);
             teilNehmerTarif.verguenstigterPreis = false;
             teilNehmerTarif.AdditionalPricesPerProduct = mit.AdditionalPricesPerProduct;
@@ -270,7 +270,7 @@ namespace K3Daten
             if (globaleWerte.Instance().nutzeReplikation)
             {
                 teilNehmerTarif.repGuid = HelperClassStreamHelper.getGuid();
-                streamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblTeilnehmerTarif, replikationsStatus.repStatus.Created, teilNehmerTarif.repGuid, null);
+                HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.tblTeilnehmerTarif, replikationsStatus.repStatus.Created, teilNehmerTarif.repGuid, null);
             }
 
             // Credits are added to the participant's course-unit counter and saved on the
@@ -367,19 +367,19 @@ namespace K3Daten
             int cashIDNummer = 0;
             if (!K3.classes.publicProperties.Instance().PropertiesClass.NutzeErweiterteRechnungsnummerGenerierung)
             {
-                cashIDNummer = Helpers.CashNummernCheck(0, 0, null);
+                cashIDNummer = HelperClassStreamHelper.CashNummernCheck(0, 0, null);
             }
             else
             {
-                cashIDNummer = Helpers.CashNummernCheck(Convert.ToInt32(tarifReferenz.FromDate.ToString("yy")), tarifReferenz.RefIDToTarif.VeranstalterAdresseID, null);
+                cashIDNummer = HelperClassStreamHelper.CashNummernCheck(Convert.ToInt32(tarifReferenz.FromDate.ToString("yy")), tarifReferenz.RefIDToTarif.VeranstalterAdresseID, null);
             }
 
-            int cashIDNummerGut = Helpers.CashGutschriftsnummernCheck(DevExpress.Xpo.XpoDefault.Session, KursOrganizer.classes.gutschriftsChooser.Gutschrift);
+            int cashIDNummerGut = HelperClassStreamHelper.CashGutschriftsnummernCheck(DevExpress.Xpo.XpoDefault.Session, gutschriftsChooser.Gutschrift);
 
             for (int j = 0; j < anzahlZahlungen; j++)
             {
 
-                KursOrganizer.classes.tblCashTermine Cash = new KursOrganizer.classes.tblCashTermine();
+                tblCashTermine Cash = new tblCashTermine();
                 Cash.AnzahlZahlungen = anzahlZahlungen;
                 Cash.zahlungsNummerTeilzahlung = j;
                 Cash.CreatorCashTermin = login_helper.GetUser;
@@ -525,7 +525,7 @@ namespace K3Daten
                 if (Cash.Rabatt != 0) Cash.RabattText = addRabattText;
                 Cash.AnzeigeString = txtPreisAnzeige;
                 Cash.Mahnstufe = 0;
-                Cash.RabattkartenSpeicher = Helpers.getStringFromDataTable(dtRabattkartenTabelle, "RabattkartenTabelle");
+                Cash.RabattkartenSpeicher = HelperClassStreamHelper.getStringFromDataTable(dtRabattkartenTabelle, "RabattkartenTabelle");
                 Cash.RabattText = addRabattText;
                 Cash.SockelBetragNetto = BruttoNetto.getCalculatedNettoValue(PreisSockelBetragBruttoNachAuswahl, UmsatzSteuerSatzSonderBeitrag, K3.classes.publicProperties.Instance().PropertiesClass);
                 Cash.SockelBetragText = PreisSockelBetragBeschreibung;
@@ -533,7 +533,7 @@ namespace K3Daten
                 Cash.UmsatzSteuerSockelBetrag = UmsatzSteuerSatzSonderBeitrag;
                 Cash.UmsatzsteuerWertWaehrung = EndBetragEnthalteneUST;
                 Cash.AdditionalPricesPerProduct = tarifReferenz.RefIDToTarif.AdditionalPricesPerProduct;
-                Cash.UmsatzsteuerDetailBetraege = Helpers.getStringFromTabelle(dtUmsatzsteuer);
+                Cash.UmsatzsteuerDetailBetraege = HelperClassStreamHelper.getStringFromTabelle(dtUmsatzsteuer);
                 // Set after the first instalment, so only that one carries the base amount.
                 betragNachAuswahlErzeugt = true;
 
@@ -619,7 +619,7 @@ namespace K3Daten
                     // wins.
                     if (paymentMethodeList.ClientConfiguration.Count == 0)
                     {
-                        foreach (var item in Helpers.GetPaymentItems(null, null, mit))
+                        foreach (var item in HelperClassStreamHelper.GetPaymentItems(null, null, mit))
                         {
                             paymentMethodeList.ClientConfiguration.Add(item);
                         }
@@ -688,7 +688,6 @@ namespace K3Daten
         }
 
         public static bool boolRabattKarte = false;
-        public static tblMitgliedschaft fMit = null;
         public static decimal RabattKarteFix = 0;
         public static decimal RabattKarteProzent = 0;
         private static decimal fAnzahlKurseinheiten = 0;
@@ -696,7 +695,7 @@ namespace K3Daten
         public static List<AbrechnungAnDritteParteiRabattkarte> RabattKartenMitWeiterberechnung = new List<AbrechnungAnDritteParteiRabattkarte>();
 
 
-        public static BindingList<KursOrganizer.priceDetails> priceData = new BindingList<priceDetails>();
+        public static BindingList<priceDetails> priceData = new BindingList<priceDetails>();
         public static BindingList<rabattItems> discountData = new BindingList<rabattItems>();
         private static decimal sonderRabattBerechnung = 0;
 

@@ -10,11 +10,11 @@ using System.Linq;
 
 namespace K3Daten
 {
-    public static class procHelper
+    public static partial class procHelper
     {
       
 
-        public static bool setCoAssistentenDates(Data.tblKursTimelineMainEntry m, Data.tblTeilnehmer courseLeader, bool setDates, BindingList<courseLeader> dtKursleiter, bool nutzeKollisionspruefung, System.Windows.Forms.IWin32Window window, SplashScreenManager splashScreenManager = null)
+        public static bool setCoAssistentenDates(tblKursTimelineMainEntry m, tblTeilnehmer courseLeader, bool setDates, BindingList<courseLeader> dtKursleiter, bool nutzeKollisionspruefung, System.Windows.Forms.IWin32Window window, SplashScreenManager splashScreenManager = null)
         {
             //kann bei deaktiviertem courseleader auch null sein...
             if (courseLeader == null || m == null || m.Status == buchungsStatus.Storniert)
@@ -32,7 +32,7 @@ namespace K3Daten
                 }
             }
 
-            var tNMKurseTeilnehmer = new DevExpress.Xpo.XPQuery<Data.tblNMKurseTeilnehmer>(DevExpress.Xpo.XpoDefault.Session);
+            var tNMKurseTeilnehmer = new DevExpress.Xpo.XPQuery<tblNMKurseTeilnehmer>(DevExpress.Xpo.XpoDefault.Session);
 
 
             if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible != true)
@@ -44,7 +44,7 @@ namespace K3Daten
                 // withOutDate limits booking to dates from today onward. It is only set when the
                 // course is in Darstellung status and the user answers No.
                 bool withOutDate = false;
-                if (m.Status == Data.buchungsStatus.Darstellung)
+                if (m.Status == buchungsStatus.Darstellung)
                 {
                     if (XtraMessageBox.Show(window, TranslationStrings.TLS_Kursleitereinbuchen, TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.No)
                         withOutDate = true;
@@ -53,7 +53,7 @@ namespace K3Daten
                 List<DateTime> sdt = new List<DateTime>();
                 List<DateTime> edt = new List<DateTime>();
 
-                foreach (Data.tblKursTimeline tl in m.KursTimeLine)
+                foreach (tblKursTimeline tl in m.KursTimeLine)
                 {
                     sdt.Add(tl.StartTime);
                     edt.Add(tl.EndTime);
@@ -71,7 +71,7 @@ namespace K3Daten
                     string dates = string.Empty;
                     for (int q = 0; q < found.Count; q++)
                     {
-                        Data.tblKursTimeline t = DevExpress.Xpo.XpoDefault.Session.GetObjectByKey<Data.tblKursTimeline>(found[q]);
+                        tblKursTimeline t = DevExpress.Xpo.XpoDefault.Session.GetObjectByKey<tblKursTimeline>(found[q]);
                         dates = dates + t.StartTime.ToShortDateString() + ",";
                     }
 
@@ -114,7 +114,7 @@ namespace K3Daten
                                 // The lookup is by the key from found[j], which was returned by
                                 // checkTeilnehmerDate; a null result here would throw and abort
                                 // the whole loop.
-                                var check = DevExpress.Xpo.XpoDefault.Session.FindObject<Data.tblKursTimeline>((new DevExpress.Data.Filtering.BinaryOperator("AutoIDKursDates", found[j]))); 
+                                var check = DevExpress.Xpo.XpoDefault.Session.FindObject<tblKursTimeline>((new DevExpress.Data.Filtering.BinaryOperator("AutoIDKursDates", found[j]))); 
 
                                 // A date is skipped only when a clashing booking fully covers it:
                                 // starting no later and ending no earlier. A partial overlap still
@@ -134,7 +134,7 @@ namespace K3Daten
                                 {
                                     // TeilnehmernummerIndex is set to 0 only on this path. The
                                     // plain booking loop below leaves it at its default.
-                                    var ntm = new Data.tblNMKurseTeilnehmer()
+                                    var ntm = new tblNMKurseTeilnehmer()
                                     {
                                         GuidIDKurs = k.GuidKursID.GuidKursID,
                                         RefIDtblKursTimeline = k,
@@ -198,7 +198,7 @@ namespace K3Daten
                         splashScreenManager?.SetWaitFormDescription(string.Format(TranslationStrings.TLS_Terminwirderstellt, k.StartTime));
 
 
-                        var ntm = new Data.tblNMKurseTeilnehmer()
+                        var ntm = new tblNMKurseTeilnehmer()
                         {
                             GuidIDKurs = k.GuidKursID.GuidKursID,
                             RefIDtblKursTimeline = k,
@@ -238,7 +238,7 @@ namespace K3Daten
                 splashScreenManager?.SetWaitFormDescription(TranslationStrings.TLS_Terminewerdengeloescht);
                 var dt = DateTime.Today.Date;
 
-                List<Data.tblNMKurseTeilnehmer> MenToDelete = new List<Data.tblNMKurseTeilnehmer>();
+                List<tblNMKurseTeilnehmer> MenToDelete = new List<tblNMKurseTeilnehmer>();
 
                 foreach (var ktl in m.KursTimeLine)
                 {
@@ -311,15 +311,15 @@ namespace K3Daten
         public static List<DataRepresentationParticipantslist> dtMapDistinctTeilnehmerForSingleAppointment(Guid guid, tblKursTimeline timeline)
         {
 
-            DevExpress.Xpo.XPQuery<K3Daten.Data.tblNMKurseTeilnehmer>
-            xpNMKurseTeilnehmer = new DevExpress.Xpo.XPQuery<K3Daten.Data.tblNMKurseTeilnehmer>(timeline.Session);
+            DevExpress.Xpo.XPQuery<K3Daten.tblNMKurseTeilnehmer>
+            xpNMKurseTeilnehmer = new DevExpress.Xpo.XPQuery<K3Daten.tblNMKurseTeilnehmer>(timeline.Session);
 
-            DevExpress.Xpo.XPQuery<K3Daten.Data.tblTarifeTeilnehmer>
-        xpTarifeTeilnehmer = new DevExpress.Xpo.XPQuery<K3Daten.Data.tblTarifeTeilnehmer>(timeline.Session);
+            DevExpress.Xpo.XPQuery<K3Daten.tblTarifeTeilnehmer>
+        xpTarifeTeilnehmer = new DevExpress.Xpo.XPQuery<K3Daten.tblTarifeTeilnehmer>(timeline.Session);
 
 
 
-            List<K3Daten.Data.tblTarifeTeilnehmer> queryTarif;
+            List<K3Daten.tblTarifeTeilnehmer> queryTarif;
 
             // DateTime.MinValue and 1753-01-01, the SQL Server datetime minimum, both mean the
             // start time is unset. In that case expired tariffs are included too. Parse is
@@ -343,7 +343,7 @@ namespace K3Daten
                 Select(c => new { itm = c.Max(x => x.AutoIDNMKursTeilnehmer), gu = c.Max(x => x.RefIDtblTeilnehmer.TNID) }).ToList();
 
             List<DataRepresentationParticipantslist> list = new List<DataRepresentationParticipantslist>();
-            foreach (K3Daten.Data.tblNMKurseTeilnehmer tn in
+            foreach (K3Daten.tblNMKurseTeilnehmer tn in
         timeline.TeilnehmerDesKurses)
             {
 

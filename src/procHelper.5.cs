@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 using DevExpress.Docs;
 using System.IO;
-using TranslationStrings;
+using static K3Daten.TranslationStrings;
 using DevExpress.Utils;
 
 
@@ -90,7 +90,7 @@ namespace K3Daten
                 // Besteller, so a null orderer throws here and aborts the whole call.
                 if (tar.RefToTeilnehmer == null)
                 {
-                    WriteFile(Path.Combine(streamHelper.AssemblyDirectory, "MissingBookingData.txt"),
+                    WriteFile(Path.Combine(HelperClassStreamHelper.AssemblyDirectory, "MissingBookingData.txt"),
                    tar.AutoIDNMTeilnehmerTarife.ToString() + " - " + tar.Besteller.TNID.ToString());
                     Console.WriteLine(tar.AutoIDNMTeilnehmerTarife.ToString() + " - " + tar.Besteller.TNID.ToString());
                 }
@@ -202,7 +202,7 @@ namespace K3Daten
                         // Only actual participants with no active tariff are logged. Waiting list
                         // or assistant rows without a tariff are expected.
                         if (tn.Teilnehmer)
-                            WriteFile(Path.Combine(streamHelper.AssemblyDirectory, "MissingBookingData.txt"), tn.RefIDtblTeilnehmer.TNID.ToString() + " " + tn.Kursnummer);
+                            WriteFile(Path.Combine(HelperClassStreamHelper.AssemblyDirectory, "MissingBookingData.txt"), tn.RefIDtblTeilnehmer.TNID.ToString() + " " + tn.Kursnummer);
                     }
                     try
                     {
@@ -237,7 +237,7 @@ namespace K3Daten
                 }
                 catch (Exception)
                 {
-                    WriteFile(Path.Combine(streamHelper.AssemblyDirectory, "MissingBookingData.txt"), tn.RefIDtblTeilnehmer.TNID.ToString() + " " + tn.Kursnummer);
+                    WriteFile(Path.Combine(HelperClassStreamHelper.AssemblyDirectory, "MissingBookingData.txt"), tn.RefIDtblTeilnehmer.TNID.ToString() + " " + tn.Kursnummer);
                     Console.WriteLine(tn.RefIDtblTeilnehmer.TNID.ToString() + " " + tn.Kursnummer);
                 }
             }

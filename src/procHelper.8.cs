@@ -10,9 +10,8 @@ using System.Threading.Tasks;
 
 namespace K3Daten
 {
-    public static class procHelper
+    public static partial class procHelper
     {
-        public static List<tblProducts> internalProductList;
 		
 		public static List<tblTarifeTeilnehmer> LoadValuesForWebHistory(Session ses, List<int> id, List<string> strRepID = null)
 		{
@@ -155,7 +154,7 @@ namespace K3Daten
                 {
                     // The short product code is the part of the course short name before the first
                     // underscore, e.g. "ABC_12" gives "ABC".
-                    var guj = HelperClass.HelperClassStreamHelper.convertToList(i.GuidIDFromCourse.KursIDReftblKursPool.KursShort, "_");
+                    var guj = HelperClassStreamHelper.convertToList(i.GuidIDFromCourse.KursIDReftblKursPool.KursShort, "_");
                     string kurzSort = guj[0];
                     newBooking.ProductIDInitialShortCode = kurzSort;
 

@@ -444,7 +444,7 @@ namespace K3Daten
         /// carried through the table once per digit, and the result is (10 - P) mod 10. Any other
         /// non-digit character makes Convert.ToInt32 throw. An empty input gives "0".
         /// </summary>
-        private static string pz(string ESR)
+        internal static string pz(string ESR)
         {
             ESR = ESR.Replace("-", "");
             int[,] Tabelle = new int[10, 10];

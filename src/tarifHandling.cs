@@ -80,7 +80,7 @@ namespace K3Daten
 
             // The fallback tariff is reloaded before it is used. When no tariff matched it is
             // still null at this point.
-            Helpers.reloadTarif(verrechnungsTarif);
+            HelperClassStreamHelper.reloadTarif(verrechnungsTarif);
 
 
             // TARIF VERRECHNUNG
@@ -154,7 +154,7 @@ namespace K3Daten
                 // same order is kept in every branch below.
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifeTeilnehmer, replikationsStatus.repStatus.PropChange, verrechnungsTarif.repGuid);
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifeTeilnehmer, replikationsStatus.repStatus.PropChange, verrechnungsTarif.repGuid);
                 }
                 verrechnungsTarif.Save();
                 nmTeil.Anwesend = true;
@@ -167,7 +167,7 @@ namespace K3Daten
                 nmTeil.mitTarifVerrechnet = true;
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.PropChange, nmTeil.repGuid);
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.PropChange, nmTeil.repGuid);
                 }
                 nmTeil.Save();
                 return tarifHandling.buchungsart.BesuchAbgezogen;
@@ -203,7 +203,7 @@ namespace K3Daten
 
                     if (globaleWerte.Instance().nutzeReplikation)
                     {
-                        streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifeTeilnehmer, replikationsStatus.repStatus.PropChange, verrechnungsTarif.repGuid);
+                        HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifeTeilnehmer, replikationsStatus.repStatus.PropChange, verrechnungsTarif.repGuid);
                     }
                     verrechnungsTarif.Save();
                     nmTeil.Anwesend = true;
@@ -211,7 +211,7 @@ namespace K3Daten
                     nmTeil.mitTarifVerrechnet = true;
                     if (globaleWerte.Instance().nutzeReplikation)
                     {
-                        streamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.PropChange, nmTeil.repGuid);
+                        HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.PropChange, nmTeil.repGuid);
                     }
                     nmTeil.Save();
 
@@ -231,7 +231,7 @@ namespace K3Daten
                                 {
                                     if (globaleWerte.Instance().nutzeReplikation)
                                     {
-                                        streamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.Delete, n_tnd.repGuid);
+                                        HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.Delete, n_tnd.repGuid);
                                     }
                                     n_tnd.Delete();
                                 }
@@ -240,7 +240,7 @@ namespace K3Daten
                             {
                                 if (globaleWerte.Instance().nutzeReplikation)
                                 {
-                                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.Delete, n_tnd.repGuid);
+                                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.Delete, n_tnd.repGuid);
                                 }
                                 n_tnd.Delete();
                             }
@@ -312,7 +312,7 @@ namespace K3Daten
 
             // Adding a visit back needs the visit's own billing tariff. Without one, nothing is
             // returned even when course tariffs exist.
-            Helpers.reloadTarif(o_tar);
+            HelperClassStreamHelper.reloadTarif(o_tar);
 
             if (o_tar == null || o_tar.RefIDToTarif.PaymentForSingleEvents == false)
             {
@@ -348,7 +348,7 @@ namespace K3Daten
                 o_tar.CountDatesLeft = o_tar.CountDatesLeft + 1;
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifeTeilnehmer, replikationsStatus.repStatus.PropChange, o_tar.repGuid);
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.TarifeTeilnehmer, replikationsStatus.repStatus.PropChange, o_tar.repGuid);
                 }
                 o_tar.Save();
                 // The visit stays marked as settled by tariff even though attendance is reset.
@@ -356,7 +356,7 @@ namespace K3Daten
                 nmTeil.mitTarifVerrechnet = true;
                 if (globaleWerte.Instance().nutzeReplikation)
                 {
-                    streamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.PropChange, nmTeil.repGuid);
+                    HelperClassStreamHelper.setReplikationsEintraege(replikationsStatus.propClass.NMKurseTeilnehmer, replikationsStatus.repStatus.PropChange, nmTeil.repGuid);
                 }
                 nmTeil.Save();
                 return tarifHandling.buchungsartAdd.BesuchAddiert;

@@ -38,3 +38,7 @@ namespace MailBee.DataServiceV2 { }
 namespace UnidecodeSharpFork { }
 namespace UnidecodeSharp { }
 namespace Unidecode.NET { }
+namespace DevExpress.Data.Filtering.Helpers { }
+namespace DevExpress.Xpo.Helpers { }
+namespace DevExpress.Xpo.Logger { }
+namespace DevExpress.Xpo.Logger.Transport { }

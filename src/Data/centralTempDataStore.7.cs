@@ -13,8 +13,6 @@ using DevExpress.Data.Linq;
 
 namespace K3Daten.Data {
     public partial class centralTempDataStore : IDisposable {
-        public BindingList<auslastungsWrapper> AuslastungsList;
-        public DevExpress.Xpo.XPCollection<tblKursTimeline> xpKursTermineIntern { get; set; }
 
         public void loadAuslastungslist(bool mitBeendet, Session ses, int days, List<Guid> guidIDItems) {
             List<buchungsStatus> status = new List<buchungsStatus>();

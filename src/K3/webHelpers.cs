@@ -2077,14 +2077,14 @@ namespace K3
             tblkursdet.extendedPriceInformation = partOfWeb;
 
             //Kursleiter suchen?
-            var names = K3Daten.CourseleaderHelpers.getCourseleaderNamesOfOneWebResource(K3Daten.Helpers.convertToList(dr.CourseleadersRepGuids), dr.Session);
+            var names = K3Daten.CourseleaderHelpers.getCourseleaderNamesOfOneWebResource(K3Daten.HelperClassStreamHelper.convertToList(dr.CourseleadersRepGuids), dr.Session);
 
             string names1 = string.Empty;
 
             foreach (var item in names)
                 names1 = names1 + item + ", ";
 
-            var ids = K3Daten.CourseleaderHelpers.getCourseleaderIDsOfOneWebResource(K3Daten.Helpers.convertToList(dr.CourseleadersRepGuids), dr.Session);
+            var ids = K3Daten.CourseleaderHelpers.getCourseleaderIDsOfOneWebResource(K3Daten.HelperClassStreamHelper.convertToList(dr.CourseleadersRepGuids), dr.Session);
 
             string teilnehmerId = string.Empty;
             string teilnehmerGuid = string.Empty;

@@ -1,0 +1,9 @@
+namespace K3
+{
+    /// <summary>
+    /// Named by BookingMethods.3.cs only in `using static`; no member is used.
+    /// </summary>
+    public static class constants
+    {
+    }
+}

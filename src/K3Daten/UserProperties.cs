@@ -1,0 +1,15 @@
+namespace K3Daten
+{
+    /// <summary>
+    /// The rights of the logged-in user.
+    /// </summary>
+    public class UserProperties
+    {
+        public enum RechteInvers
+        {
+            deaktiviert
+        }
+
+        public RechteInvers NachtraeglichesBuchenVonKursen { get; set; }
+    }
+}
