@@ -21,10 +21,8 @@ DROP DATABASE IF EXISTS k3main_test;
 DROP DATABASE IF EXISTS k3web_test;
 CREATE DATABASE k3main_test CHARACTER SET utf8mb4;
 CREATE DATABASE k3web_test CHARACTER SET utf8mb4;
-GRANT ALL PRIVILEGES ON k3main_test.* TO '$DB_USER'@'127.0.0.1';
-GRANT ALL PRIVILEGES ON k3web_test.* TO '$DB_USER'@'127.0.0.1';
-GRANT ALL PRIVILEGES ON k3main_test.* TO '$DB_USER'@'localhost';
-GRANT ALL PRIVILEGES ON k3web_test.* TO '$DB_USER'@'localhost';
+GRANT ALL PRIVILEGES ON \`k3%\`.* TO '$DB_USER'@'127.0.0.1';
+GRANT ALL PRIVILEGES ON \`k3%\`.* TO '$DB_USER'@'localhost';
 FLUSH PRIVILEGES;
 SQL
 
@@ -80,7 +78,7 @@ service imap-login {
 CONF
 fi
 if ! (exec 3<>/dev/tcp/127.0.0.1/993) 2>/dev/null; then
-    dovecot -c "$IMAP_CONF/dovecot.conf" || { echo "dovecot does not start"; echo "0 passed, 1 failed"; exit 1; }
+    dovecot -c "$IMAP_CONF/dovecot.conf" </dev/null >/dev/null 2>&1 || { echo "dovecot does not start"; echo "0 passed, 1 failed"; exit 1; }
 fi
 
 if ! dotnet build K3DBALHelper.sln -c Debug -nologo -v q; then

@@ -403,7 +403,7 @@ namespace K3Daten
                     dataCash.RabattText = addRabattText;
 
 
-                dataCash.AnzeigeString = txtPreisAnzeige;
+                dataCash.AnzeigeString = HelperClassStreamHelper.txtPreisAnzeige;
 
                 dataCash.Mahnstufe = 0;
 

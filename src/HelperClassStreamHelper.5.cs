@@ -485,7 +485,7 @@ namespace K3Daten
                 {
                     // check alle tage ob eine überschneidung vorhanden ist.
 
-                    if (classes.streamHelperTimeCalculations.checkInterceptionOfTwoPeriodsOfTime(TL.RefIDtblKursTimeline.StartTime, TL.RefIDtblKursTimeline.EndTime, tSart, tEnd) && TL.RefIDtblKursTimeline != kursTimeline)
+                    if (streamHelperTimeCalculations.checkInterceptionOfTwoPeriodsOfTime(TL.RefIDtblKursTimeline.StartTime, TL.RefIDtblKursTimeline.EndTime, tSart, tEnd) && TL.RefIDtblKursTimeline != kursTimeline)
                     {
                         OccupiedCourseleaders occupied = new OccupiedCourseleaders();
 

@@ -35,7 +35,7 @@ namespace K3Daten
             {
                 // Contains is a substring test on the course's ChannelSet string, not an exact
                 // match on a list element.
-                var dataSet = xp.Where(c => c.KursIDReftblKursPool.IsWebinar && c.KursIDReftblKursPool.ChannelSet.Contains(currentChannel) && c.Status != (int)globals.statusForKurs.nichtErfolgreich && c.Status != (int)globals.statusForKurs.Abgeschlossen && c.Status != (int) globals.statusForKurs.abgebrochen);
+                var dataSet = xp.Where(c => c.KursIDReftblKursPool.IsWebinar && c.KursIDReftblKursPool.ChannelSet.Contains(currentChannel) && (int)c.Status != (int)globals.statusForKurs.nichtErfolgreich && (int)c.Status != (int)globals.statusForKurs.Abgeschlossen && (int)c.Status != (int) globals.statusForKurs.abgebrochen);
                 foreach (var n in dataSet)
                 {
                     var item = new ChannelListSerie() {CourseName = n.DisplayedKursName, Coursenumber = n.Kursnummer, EndTime = n.EndTime, StartTime = n.StartTime};
@@ -61,7 +61,7 @@ namespace K3Daten
 
             foreach (var currentChannel in channelstrings)
             {
-                var dataSet = xp.Where(c => c.KursIDReftblKursPool.IsWebinar && c.KursIDReftblKursPool.ChannelSet.Contains(currentChannel) && c.Status != (int)globals.statusForKurs.nichtErfolgreich && c.Status != (int)globals.statusForKurs.Abgeschlossen && c.Status != (int) globals.statusForKurs.abgebrochen);
+                var dataSet = xp.Where(c => c.KursIDReftblKursPool.IsWebinar && c.KursIDReftblKursPool.ChannelSet.Contains(currentChannel) && (int)c.Status != (int)globals.statusForKurs.nichtErfolgreich && (int)c.Status != (int)globals.statusForKurs.Abgeschlossen && (int)c.Status != (int) globals.statusForKurs.abgebrochen);
                 foreach (var n in dataSet)
                 {
                     var item = new ChannelListSerie() {CourseName = n.DisplayedKursName, Coursenumber = n.Kursnummer, EndTime = n.EndTime, StartTime = n.StartTime};
@@ -115,7 +115,7 @@ namespace K3Daten
             var xp = new XPQuery<tblNMKurseTeilnehmer>(tarife.Session);
             // Only attendance rows of this participant for this course count, and cancelled dates
             // are excluded.
-            var dataSet = xp.Where(c => c.RefIDtblKursTimeline.GuidKursID.GuidKursID == tarife.GuidIDFromCourse.GuidKursID && c.RefIDtblKursTimeline.Status != (int)globals.statusForKurs.abgebrochen && c.RefIDtblTeilnehmer.TNID == tarife.RefToTeilnehmer.TNID);
+            var dataSet = xp.Where(c => c.RefIDtblKursTimeline.GuidKursID.GuidKursID == tarife.GuidIDFromCourse.GuidKursID && (int)c.RefIDtblKursTimeline.Status != (int)globals.statusForKurs.abgebrochen && c.RefIDtblTeilnehmer.TNID == tarife.RefToTeilnehmer.TNID);
             decimal hours = 0;
             foreach (var n in dataSet)
             {

@@ -539,7 +539,7 @@ namespace K3Daten
             BookingMethods.Rabatt = BookingMethods.Rabatt * RabattMultiplikator;
 
             // berechnesm die Zahlungsmethode nicht mit, kommt das Programm später durcheinander
-            BookingMethods.calculatePreis(BookingMethods.main.useEinmalkostenBeiBuchung, BookingMethods.main.useExtrakostenTabelleBeiBuchung,new System.Collections.Generic.List<rabattItems>());
+            HelperClassStreamHelper.calculatePreis(BookingMethods.getSelectedPriceItem, BookingMethods.main.useEinmalkostenBeiBuchung, BookingMethods.main.useExtrakostenTabelleBeiBuchung,new System.Collections.Generic.List<rabattItems>());
 
             noCheck = false;
             noRabattkartenChange = true;
@@ -1283,7 +1283,7 @@ namespace K3Daten
                 if (cashTermine.Rabatt != 0)
                     cashTermine.RabattText = BookingMethods.addRabattText;
 
-                cashTermine.AnzeigeString = BookingMethods.txtPreisAnzeige;
+                cashTermine.AnzeigeString = HelperClassStreamHelper.txtPreisAnzeige;
                 cashTermine.Mahnstufe = 0;
                 
                 cashTermine.RabattText = BookingMethods.addRabattText;
@@ -1389,9 +1389,9 @@ namespace K3Daten
                 if (PropertiesKO.NutzePauschaleVersteuerungsberechnung == KursOrganizer.CProperties.pauschalVersteuerung.ja)
                 {
                     if (AnzahlZahlungen >= 2)
-                        KursOrganizer.streamHelperCalculations.calculatePreis(cashTermine, KursOrganizer.streamHelperCalculations.teilbuchungsoption.TeilbuchungNormal, AnzahlZahlungen);
+                        streamHelperCalculations.calculatePreis(cashTermine, streamHelperCalculations.teilbuchungsoption.TeilbuchungNormal, AnzahlZahlungen);
                     else
-                        KursOrganizer.streamHelperCalculations.calculatePreis(cashTermine, KursOrganizer.streamHelperCalculations.teilbuchungsoption.keineTeilbuchung, 1);
+                        streamHelperCalculations.calculatePreis(cashTermine, streamHelperCalculations.teilbuchungsoption.keineTeilbuchung, 1);
                     
                     cashTermine.Save();
 

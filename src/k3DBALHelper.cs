@@ -146,8 +146,8 @@ namespace K3Daten
                 {
                     // Both branches compute the same end date, so whether the start lies in the
                     // past has no effect here.
-                    if (StartDate <= DateTime.Today) teilNehmerTarif.ToDate = FirstDateOfTheMonth(StartDate).AddMonths(Convert.ToInt32(mit.PaymentDuration) / 30).AddDays(-1);
-                    else teilNehmerTarif.ToDate = FirstDateOfTheMonth(StartDate).AddMonths(Convert.ToInt32(mit.PaymentDuration) / 30).AddDays(-1);
+                    if (StartDate <= DateTime.Today) teilNehmerTarif.ToDate = HelperClassStreamHelper.GetFirstDayOfMonth(StartDate).AddMonths(Convert.ToInt32(mit.PaymentDuration) / 30).AddDays(-1);
+                    else teilNehmerTarif.ToDate = HelperClassStreamHelper.GetFirstDayOfMonth(StartDate).AddMonths(Convert.ToInt32(mit.PaymentDuration) / 30).AddDays(-1);
                     // For m15 renewal the end is moved to the 15th of the month after the computed
                     // end. Example: an end of 31.05 becomes 15.06.
                     if (mit.DateInMonthToSetForProlongue == tblMitgliedschaft.prolongueOnDateInMonth.m15)

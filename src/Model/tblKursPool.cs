@@ -89,7 +89,7 @@ namespace K3Daten
         public string paymentMethods { get; set; }
         public bool PraeventionNachGKV { get; set; }
         public bool PreisBasiertAufEinzelstunden { get; set; }
-        public decimal Rabatt { get; set; }
+        public bool Rabatt { get; set; }
         public decimal ReduzierterBetragEinzelstunden { get; set; }
         public decimal ReduzierterBetragNetto { get; set; }
         public decimal ReduzierterSonderBetrag { get; set; }

@@ -12,16 +12,23 @@ namespace K3Daten
     /// </summary>
     public class tblKursTimelineMainEntry : XPCustomObject
     {
-        public enum nutzungsStatusType
+        /// <summary>
+        /// Usage states of a course as the states of Status they are: Undefiniert is the unset
+        /// default.
+        /// </summary>
+        public static class nutzungsStatusType
         {
-            Undefiniert,
-            Abgesagt,
-            Storniert
+            public const buchungsStatus Undefiniert = default(buchungsStatus);
+            public const buchungsStatus Abgesagt = buchungsStatus.abgesagt;
+            public const buchungsStatus Storniert = buchungsStatus.storniert;
         }
 
-        public enum row_Status
+        /// <summary>
+        /// The state of Status that marks a listing as deleted.
+        /// </summary>
+        public static class row_Status
         {
-            STATUS_ANZEIGE_LOESCHEN
+            public const buchungsStatus STATUS_ANZEIGE_LOESCHEN = buchungsStatus.istGeloescht;
         }
 
         private readonly XmlText<tblKurstimeLineMainEntryLanguages> languages = new XmlText<tblKurstimeLineMainEntryLanguages>();

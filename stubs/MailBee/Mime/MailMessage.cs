@@ -1,4 +1,4 @@
-// Stand-in for MailBee.NET, which no registry serves here: the header fields of a downloaded message, read with MimeKit.
+// Stand-in for MailBee.NET, which no registry serves here: the header fields and the raw source of a downloaded message, read with MimeKit.
 using System;
 using System.Linq;
 using MimeKit;
@@ -8,8 +8,11 @@ namespace MailBee.Mime
 {
     public class MailMessage
     {
+        private readonly MimeMessage message;
+
         internal MailMessage(MimeMessage message, long uid)
         {
+            this.message = message;
             To = new EmailAddressCollection(message.To);
             Cc = new EmailAddressCollection(message.Cc);
             Bcc = new EmailAddressCollection(message.Bcc);
@@ -45,5 +48,14 @@ namespace MailBee.Mime
         public string Subject { get; }
 
         public object UidOnServer { get; }
+
+        public byte[] GetMessageRawData()
+        {
+            using (var stream = new System.IO.MemoryStream())
+            {
+                message.WriteTo(stream);
+                return stream.ToArray();
+            }
+        }
     }
 }
