@@ -89,7 +89,7 @@ fi
 
 RUNNER=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 OUT=$(mktemp)
-xvfb-run -a mono "$RUNNER" tests/K3DBALHelper.Tests/bin/Debug/net48/K3DBALHelper.Tests.dll -noappdomain -parallel none 2>&1 | tee "$OUT"
+timeout 2700 xvfb-run -a mono "$RUNNER" tests/K3DBALHelper.Tests/bin/Debug/net48/K3DBALHelper.Tests.dll -noappdomain -parallel none 2>&1 | tee "$OUT"
 rc=${PIPESTATUS[0]}
 summary=$(grep -E 'Total: [0-9]+' "$OUT" | tail -1)
 num() { echo "$summary" | grep -oE "$1: [0-9]+" | grep -oE '[0-9]+' || echo 0; }

@@ -553,9 +553,7 @@ namespace K3Daten
                     counterItem.IsForSummarizing = true;
                     counterItem.AdditionalNote = item.Note;
                     counterItem.originalVAlue = item.RefIDtblKursTimeline.CreditPointsAssignedToThatLesson;
-                    // Attendance is divided by 100, for example 80 becomes 0.8. If
-                    // AttendanceInPercent is an integer type, integer division gives 0 for
-                    // anything under 100.
+                    // Attendance is divided by 100, for example 80 becomes 0.8.
                     counterItem.percentageOfAttendance = item.AttendanceInPercent / 100;
                     counterItem.courseUnits = item.RefIDtblKursTimeline.CreditPointsAssignedToThatLesson;
                     if (deleteCounterItem == null)

@@ -208,9 +208,9 @@ namespace K3Daten
                 var q = new DevExpress.Xpo.XPQuery<tblCashTermine>(uow);
                 if (chooser == gutschriftsChooser.NurKundengutschriften)
                 {
-                    // Customer credit notes are records whose tariff is not staff billing, or
-                    // whose tariff definition is not personalaufwand.
-                    currentNumber = (from c in q where c.ReferenzTeilnehmerTarif.RefIDToTarif.isPersonalabrechnung == false || (int)c.ReferenzTeilnehmerTarif.RefIDToTarif.tarifDefinition != (int)KursOrganizer.CTarif.kursTarifDefinition.personalaufwand
+                    // Customer credit notes are records whose tariff is neither staff billing
+                    // nor of the definition personalaufwand.
+                    currentNumber = (from c in q where c.ReferenzTeilnehmerTarif.RefIDToTarif.isPersonalabrechnung == false && (int)c.ReferenzTeilnehmerTarif.RefIDToTarif.tarifDefinition != (int)KursOrganizer.CTarif.kursTarifDefinition.personalaufwand
                                         select c.GroupForGutschrift).Max() + 1;
 
                     while (true)

@@ -1099,9 +1099,7 @@ namespace K3Daten
 
             ESRLang += referenzConverter(EigeneReferenz);
 
-            // Unlike the dated overload, this check digit covers only the padded reference without
-            // the 01/03 prefix.
-            ESRLang += streamHelperESR.pz(referenzConverter(EigeneReferenz));
+            ESRLang += streamHelperESR.pz(Erfassungsstellennummer + referenzConverter(EigeneReferenz));
 
             ESRLang += ">";
 

@@ -569,8 +569,8 @@ namespace K3Daten
         }
 
         /// <summary>
-        /// Counts the units to charge. KeinePreisAnpassung on a late start charges every selected
-        /// date. PreisAnpassen charges only active dates from the first course day on.
+        /// Counts the units to charge. KeinePreisAnpassung charges every selected date.
+        /// PreisAnpassen charges only active dates from the first course day on.
         /// </summary>
         private void calculateCourseUnits(Session session)
         {
@@ -599,7 +599,7 @@ namespace K3Daten
 
             BookingMethods.AnzahlKurseinheitenOriginal = activeItems;
 
-            if (PropertiesKO.kursbuchungPreisAnpassungSpaeteinstieg == CProperties.kursPreisAnpassungBeiSpaeteinstieg.KeinePreisAnpassung && BookingMethods.ersterKursTag != DateTime.Today)
+            if (PropertiesKO.kursbuchungPreisAnpassungSpaeteinstieg == CProperties.kursPreisAnpassungBeiSpaeteinstieg.KeinePreisAnpassung)
             {
                 BookingMethods.AnzahlKursEinheitenPreisAnpassung = BookingMethods.xpSelectedTimeLine.Count;
                 BookingMethods.courseUnitsForCalculation = BookingMethods.xpSelectedTimeLine.Count;
@@ -2227,9 +2227,9 @@ namespace K3Daten
                     rechnungsbetrag.GuidDesKurses = tarifReferenz.GuidIDFromCourse.GuidKursID.ToString();
             }
 
-            // A fresh number is used here, unlike the tariff variant, which uses the multi-booking
-            // group number.
-            int renummer = RENummernCheck(session);
+            // The invoice takes the multi-booking group number of its instalments, as the tariff
+            // variant does.
+            int renummer = BookingMethods.MehrfachbuchungRechungsGruppenNummer;
 
             
 

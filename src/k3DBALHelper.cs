@@ -313,7 +313,7 @@ namespace K3Daten
                 createZahlungstermine(paymentWith.NameDesZahlverfahrens, teilNehmerTarif.RefIDToTarif);
 
                 ZahlungsstromBuchen(teilNehmerTarif, Teminliste, mit, selectedZahlart,
-                    specs, dtRabattkartenTabelle, null, K3.classes.publicProperties.Instance().PropertiesClass, "automatic - Bookingserver", string.Empty, string.Empty, string.Empty, 0, teilNehmerTarif.Besteller, teilNehmerTarif.RefToTeilnehmer, null,
+                    specs, dt, null, K3.classes.publicProperties.Instance().PropertiesClass, "automatic - Bookingserver", string.Empty, string.Empty, string.Empty, 0, teilNehmerTarif.Besteller, teilNehmerTarif.RefToTeilnehmer, null,
                     mit.getBruttoPreis, 0, 0, mit.BasePrice, mit.UmsatzsteuerWert, mit.UmsatzsteuerWert, 0, !paymentWith.isSEPABased, false, false, false, false, specs, false);
             }
         }
@@ -408,10 +408,10 @@ namespace K3Daten
                     {
                         DateTime dt = DateTime.MinValue;
                         int AnzTage;
-                        // Unlike the single-payment case, here the advance days apply only when
-                        // immediate due date is switched on. Each following instalment is 30 days
+                        // As in the single-payment case, the advance days apply only when
+                        // immediate due date is switched off. Each following instalment is 30 days
                         // later. Example: 10 days with j=2 gives FromDate − 10 + 60.
-                        if (K3.classes.publicProperties.Instance().PropertiesClass.FaelligkeitSofort && K3.classes.publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus != 0) AnzTage = Convert.ToInt32(K3.classes.publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus);
+                        if (!K3.classes.publicProperties.Instance().PropertiesClass.FaelligkeitSofort && K3.classes.publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus != 0) AnzTage = Convert.ToInt32(K3.classes.publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus);
                         else AnzTage = 0;
                         if (AnzTage != 0)
                         {
@@ -519,7 +519,7 @@ namespace K3Daten
                     Cash.Barzahlung = true;
                 }
 
-                Cash.OriginalNetto = PreisNetto;
+                Cash.OriginalNetto = EndBetragNetto;
                 Cash.Rabatt = GesamtRabatt / anzahlZahlungen;
                 Cash.ReferenzTeilnehmerTarif = tarifReferenz;
                 if (Cash.Rabatt != 0) Cash.RabattText = addRabattText;

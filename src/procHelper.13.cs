@@ -183,7 +183,7 @@ namespace K3Daten
                 dataTable.Columns.Add("AutoIDNMTeilnehmerTarife", typeof(int));
             }
 
-            SelectedData sel = getqryCountAnwesenheitAbwesenheit(ses);
+            SelectedData sel = getqryCountRENumb(ses);
 
             foreach (SelectStatementResultRow row in sel.ResultSet[0].Rows)
             {

@@ -59,14 +59,14 @@ namespace K3Daten
                 }
                 var selectStartTimes = new List<DateTime>();
                 var selectEndTimes = new List<DateTime>();
-                foreach (var timeline in m.KursTimeLine)
+                foreach (var timeline in DatesList)
                 {
                     selectStartTimes.Add(timeline.StartTime);
                     selectEndTimes.Add(timeline.EndTime);
                 }
 
                 // Returns the AutoIDKursDates keys of timeline entries where this person already
-                // has an appointment clashing with the course's dates. These keys are loaded as
+                // has an appointment clashing with the chosen dates. These keys are loaded as
                 // tblKursTimeline below.
                 var teilnehmerExistList = new List<int>(HelperClassStreamHelper.checkTeilnehmerDate(courseLeader, selectStartTimes, selectEndTimes));
 

@@ -118,7 +118,7 @@ namespace K3Daten
                     Console.WriteLine(z);
                     // Takes the first matching tariff only. With several active bookings for one
                     // person, which one is used depends on list order.
-                    tblTarifeTeilnehmer t = gebuchteTarife.Where(b => b.RefToTeilnehmer == tn.RefIDtblTeilnehmer                    ).FirstOrDefault();
+                    tblTarifeTeilnehmer t = gebuchteTarife.Where(b => b.RefToTeilnehmer?.TNID == tn.RefIDtblTeilnehmer?.TNID).FirstOrDefault();
                     DataRepresentationParticipantslist item = new DataRepresentationParticipantslist();
 
                     item.GuidKursID = guid.ToString();

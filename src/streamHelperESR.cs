@@ -320,9 +320,7 @@ namespace K3Daten
             returnString = returnString + "+ ";
             returnString = returnString + vorderZeichenReferenzZeile0;
             returnString = returnString + referenzConverter(EigeneReferenz);
-            // Unlike the dated overload, this check digit leaves out the currency prefix and
-            // covers only the padded reference.
-            returnString = returnString + pz(referenzConverter(EigeneReferenz));
+            returnString = returnString + pz(vorderZeichenReferenzZeile0 + referenzConverter(EigeneReferenz));
             returnString = returnString + ">";
 
             return returnString;

@@ -150,10 +150,10 @@ namespace K3Daten.Data
 
 
                     if (ausl != null) {
-                        // A listed date with no make-up attendees keeps a participant count of
+                        // A listed date with no make-up attendees keeps a make-up count of
                         // zero.
                         if (!cdb2.ContainsKey(ausl.AutoIDKursdates)) {
-                            ausl.Teilnehmer = 0;
+                            ausl.Nachholer = 0;
                         }
                     }
                 }

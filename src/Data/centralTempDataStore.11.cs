@@ -155,10 +155,10 @@ namespace K3Daten.Data
                     if (ein1 != null)
                     {
                         // Entries for dates that have no waitlisted participants in this run get
-                        // their participant count reset to zero.
+                        // their waitlist count reset to zero.
                         if (!data2.ContainsKey(ein1.AutoIDKursdates))
                         {
-                            ein1.Teilnehmer = 0;
+                            ein1.Warteliste = 0;
                         }
                     }
                 }

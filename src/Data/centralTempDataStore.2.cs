@@ -42,7 +42,7 @@ namespace K3Daten.Data
 
 
             // Both branches run the same query and loads. They differ in the first argument of the
-            // make-up load and in which field fills the last figure.
+            // make-up load.
             if (withPlanned)
             {
                 bList.Add(buchungsStatus.geplant);
@@ -84,12 +84,8 @@ namespace K3Daten.Data
 
                     int inN = 0;
 
-                    // In this branch inN is the highest Nachholer value from the
-                    // participants-plus-make-up list, while the branch without planned courses
-                    // takes Teilnehmer from the same list. The two branches pass different figures
-                    // in that slot.
                     if (AuslastungsListTeilnehmerPlusNachholer.Where(x => x.guid == key).Count() > 0)
-                        inN = AuslastungsListTeilnehmerPlusNachholer.Where(c => c.guid == key).Select(c => c.Nachholer).Max();
+                        inN = AuslastungsListTeilnehmerPlusNachholer.Where(c => c.guid == key).Select(c => c.Teilnehmer).Max();
 
                     // The argument order is course, participants, participants from today, waiting
                     // list, make-up attendees, participants plus make-up. It must match the

@@ -736,9 +736,10 @@ namespace K3
             //intercheck for null to Thread safe new implementations
             if (tblkursdet == null)
             {
-                // When no row is passed in, the row is looked up by GUID in a fresh web unit of
-                // work. No row is created here, so courses not yet published are left alone.
-                var uow = globaleWerte.Instance().WebConnect.GetNewUnitOfWork();
+                // When no row is passed in, the row is looked up by GUID in a fresh web session,
+                // where the Save below writes at once. No row is created here, so courses not yet
+                // published are left alone.
+                var uow = globaleWerte.Instance().WebConnect.GetNewSession();
                 tblkursdet = dbLookUp.getWebKursByGuid(drOriginal.GuidKursID.ToString(), uow);
             }
 

@@ -42,7 +42,7 @@ namespace K3Daten
         public decimal courseUnits { get; set; }
         public decimal originalVAlue { get; set; }
         public decimal UsedCourseUnitsForDiscount { get; set; }
-        public int percentageOfAttendance { get; set; }
+        public decimal percentageOfAttendance { get; set; }
         public bool IsForSummarizing { get; set; }
         public DateTime firstCourseDate { get; set; }
         public string GuidIDFromCourse { get; set; }

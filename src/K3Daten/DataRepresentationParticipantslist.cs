@@ -6,7 +6,7 @@ namespace K3Daten
     /// One row of a course's participant list: the person, the role on the course, the contract
     /// and the display columns derived from them.
     /// </summary>
-    public class DataRepresentationParticipantslist
+    public class DataRepresentationParticipantslist : IParticipantBookingRelation
     {
         public int Nr { get; set; }
         public int SortNR { get; set; }
@@ -57,5 +57,29 @@ namespace K3Daten
         public bool NachtraeglicheRechnungslegung { get; set; }
         public int LastPaidInvoice { get; set; }
         public int LastUnpaidInvoice { get; set; }
+
+        public bool HasParticipantOfKind(TeilnehmerArt art)
+        {
+            return GetParticipantIdOfKind(art) != 0;
+        }
+
+        /// <summary>
+        /// The participant of the row, the invoice receiver (the contract's Besteller, else the
+        /// participant) or the contact person (the contract's Applicant); 0 when there is none.
+        /// </summary>
+        public int GetParticipantIdOfKind(TeilnehmerArt art)
+        {
+            switch (art)
+            {
+                case TeilnehmerArt.Teilnehmer:
+                    return TNID;
+                case TeilnehmerArt.Rechnungsempfaenger:
+                    return Contract?.Besteller?.TNID ?? TNID;
+                case TeilnehmerArt.Kontaktperson:
+                    return Contract?.Applicant?.TNID ?? 0;
+                default:
+                    return 0;
+            }
+        }
     }
 }

@@ -3,15 +3,18 @@ namespace K3Daten
     /// <summary>
     /// State of a course, a course date or a booking, stored as int. The numbers the criteria
     /// name are fixed: 0 planned, 1, 2, 5 and 7 active (5 postponed), 3 finished, 4 and 6 left out
-    /// of the calendar (called off, cancelled). Names that differ only in case or by a typo are
-    /// one state.
+    /// of the calendar (called off, cancelled). A course takes the highest state of its dates,
+    /// starting from called off, and a date below ausgefallen may become wirdDurchgeführt; the
+    /// utilisation counts dates that are gebucht or angemeldet, so the states that the status
+    /// recalculation gives a date (takes place, waiting list) are those two. Names that differ
+    /// only in case or by a typo are one state.
     /// </summary>
     public enum buchungsStatus
     {
         geplant = 0,
         Geplant = geplant,
         feststehend = 1,
-        wirdDurchgeführt = 2,
+        Ausgebucht = 2,
         beendet = 3,
         Beendet = beendet,
         abgesagt = 4,
@@ -20,15 +23,17 @@ namespace K3Daten
         storniert = 6,
         Storniert = storniert,
         Stoniert = storniert,
-        Ausgebucht = 7,
-        Abgebrochen = 8,
+        wirdDurchgeführt = 7,
+        gebucht = wirdDurchgeführt,
+        Gebucht = wirdDurchgeführt,
+        Warteliste = 8,
+        angemeldet = Warteliste,
         abgeschlossen = 9,
         Abgeschlossen = abgeschlossen,
         Absolviert = 10,
         Aktiv = 11,
         Aktiver_Kurs = 12,
         Angelegt = 13,
-        angemeldet = 14,
         angezeigt = 15,
         ausgefallen = 16,
         Ausgefallen = ausgefallen,
@@ -46,8 +51,6 @@ namespace K3Daten
         Eingegeben = 26,
         ErsatzTermin = 27,
         Finished = 28,
-        gebucht = 29,
-        Gebucht = gebucht,
         Gecancelt = 30,
         gestartet = 31,
         Gestrichen = 32,
@@ -79,7 +82,7 @@ namespace K3Daten
         Vormerker = 58,
         Vormerkung = 59,
         Vorplanung = 60,
-        Warteliste = 61,
+        Abgebrochen = 61,
         WartelisteNichtBestätigt = 62
     }
 }

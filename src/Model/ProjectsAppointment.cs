@@ -11,6 +11,9 @@ namespace K3Daten
         public ProjectsAppointment(Session session) : base(session) { }
         public ProjectsAppointment() : base() { }
 
+        [Key(true)]
+        public int BaseID { get; set; }
+        public int ReferenceToParent { get; set; }
         [Association("tblKursTimelineMainEntry-ProjectDates")]
         public tblKursTimelineMainEntry GuidKursID { get; set; }
         public tblKursPool KursIDReftblKursPool { get; set; }
@@ -22,5 +25,19 @@ namespace K3Daten
         public string Kurskurz { get; set; }
         public string Kursnummer { get; set; }
         public bool isFull { get; set; }
+        public bool allDay { get; set; }
+        public int AppType { get; set; }
+        public int Label { get; set; }
+        public int StatusInternalAppointments { get; set; }
+        public string Headline { get; set; }
+        [Size(SizeAttribute.Unlimited)]
+        public string Description { get; set; }
+        public string AppointmentLocation { get; set; }
+        [Size(SizeAttribute.Unlimited)]
+        public string RecurrenceStore { get; set; }
+        [Size(SizeAttribute.Unlimited)]
+        public string ReminderStore { get; set; }
+        [Size(SizeAttribute.Unlimited)]
+        public string ResourceIDs { get; set; }
     }
 }

@@ -131,7 +131,7 @@ namespace K3Daten
 
         /// <summary>
         /// The totals of the invoice (GroupForSummaryInt) as printed: the gross total of its valid
-        /// instalments that are not credit notes.
+        /// instalments that are not credit notes or reminders (Mahnstufe 0).
         /// </summary>
         public InvoiceTotalValuesList getValuesfromInvoicePrintig()
         {
@@ -139,7 +139,7 @@ namespace K3Daten
             if (GroupForSummaryInt <= 0)
                 return values;
             decimal total = new XPQuery<tblCashTermine>(Session)
-                .Where(x => x.GroupForSummaryInt == GroupForSummaryInt && !x.entwertet && !x.IsGutschrift)
+                .Where(x => x.GroupForSummaryInt == GroupForSummaryInt && !x.entwertet && !x.IsGutschrift && x.Mahnstufe == 0)
                 .ToList()
                 .Sum(x => x.CashBetrag);
             values.InvoiceValueCollection.Add(new InvoiceTotalValuesOnDocument { LineType = InvoiceTotalValuesOnDocument.lineType.total, BruttoValue = total });

@@ -74,6 +74,13 @@ namespace K3Daten
         /// </summary>
         public string Uhrzeiten => StartTime.ToString("HH:mm") + " - " + EndTime.ToString("HH:mm");
 
+        /// <summary>
+        /// The status as a number, for the calendar's status mapping.
+        /// </summary>
+        public int StatusInt => (int)Status;
+
+        public int VeranstalterAdresseID => VeranstalterAdresse == null ? 0 : VeranstalterAdresse.TNID;
+
         public string DisplayedKursNameLong => Kursnummer + " - " + DisplayedKursName;
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace K3Daten
         public bool AppointmentToConfirm { get; set; }
         public bool AppointmentToConfirmForThisDate { get; set; }
         public bool Anwesend { get; set; }
-        public int AttendanceInPercent { get; set; }
+        public decimal AttendanceInPercent { get; set; }
         public string AbwesenheitsGrund { get; set; }
         public bool KursGestrichen { get; set; }
         public DateTime DateKursstreichung { get; set; }

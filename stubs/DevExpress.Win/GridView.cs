@@ -23,12 +23,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public int[] GetSelectedRows() => selectedRows.ToArray();
 
-        public void SelectRow(int rowHandle)
-        {
-            if (!selectedRows.Contains(rowHandle))
-                selectedRows.Add(rowHandle);
-        }
-
         /// <summary>The row at rowHandle of the grid's DataSource, or null.</summary>
         public object GetRow(int rowHandle) =>
             GridControl?.DataSource is IList rows && rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;

@@ -22,13 +22,14 @@ namespace DevExpress.Xpo
         internal bool writing;
         readonly Dictionary<string, object> collections = new Dictionary<string, object>();
 
+        /// <summary>Without a session (null) the object belongs to XpoDefault.Session.</summary>
         protected PersistentBase(Session session)
         {
-            Session = session;
+            Session = session ?? XpoDefault.Session;
             var key = ClassInfo.KeyProperty;
             if (key.AutoGenerate && key.StorageType == typeof(Guid))
                 key.SetValue(this, Guid.NewGuid());
-            session?.Created(this);
+            Session?.Created(this);
         }
 
         protected PersistentBase() : this(XpoDefault.Session) { }
@@ -51,6 +52,9 @@ namespace DevExpress.Xpo
         public virtual void Save() => Session.Save(this);
         public virtual void Delete() => Session.Delete(this);
         public virtual void Reload() => Session.Reload(this);
+
+        /// <summary>The key value as text, e.g. "42": dbMaps looks records up by a reference's ToString().</summary>
+        public override string ToString() => KeyValue?.ToString();
 
         /// <summary>The association collection of the property with [Association(name)]: every object of T whose reference with the same association name points at this one.</summary>
         protected XPCollection<T> GetCollection<T>(string propertyName) where T : PersistentBase

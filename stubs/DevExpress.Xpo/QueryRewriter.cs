@@ -13,7 +13,7 @@ namespace DevExpress.Xpo
     /// a member or method on a null row value gives the default instead of throwing; comparisons go
     /// through ValueComparer (a null on the path counts as NULL, persistent objects by key, strings
     /// without case), also list.Contains(x) of strings and objects; string Contains, StartsWith,
-    /// EndsWith, CompareTo and OrderBy on strings ignore case.
+    /// EndsWith, CompareTo and OrderBy on strings ignore case; OrderBy on a persistent object orders by its key.
     /// </summary>
     internal class QueryRewriter : ExpressionVisitor
     {
@@ -55,10 +55,12 @@ namespace DevExpress.Xpo
                 return Expression.Call(Helper("In", 2), Expression.Convert(Visit(m.IsStatic ? args[0] : node.Object), typeof(IEnumerable)), Box(args.Last()));
             if (!m.IsStatic && m.Name == "Equals" && args.Count == 1 && (Depends(node.Object) || Depends(args[0])))
                 return Comparison(ExpressionType.Equal, node.Object, args[0]);
-            if (m.DeclaringType == typeof(Queryable) && (m.Name.StartsWith("OrderBy") || m.Name.StartsWith("ThenBy")) && args.Count == 2 && m.GetGenericArguments()[1] == typeof(string))
+            var key = m.IsGenericMethod && m.GetGenericArguments().Length == 2 ? m.GetGenericArguments()[1] : null;
+            if (m.DeclaringType == typeof(Queryable) && (m.Name.StartsWith("OrderBy") || m.Name.StartsWith("ThenBy")) && args.Count == 2 && (key == typeof(string) || typeof(PersistentBase).IsAssignableFrom(key)))
             {
                 var withComparer = typeof(Queryable).GetMethods().First(x => x.Name == m.Name && x.GetParameters().Length == 3).MakeGenericMethod(m.GetGenericArguments());
-                return Expression.Call(withComparer, Visit(args[0]), Visit(args[1]), Expression.Constant(StringComparer.InvariantCultureIgnoreCase, typeof(IComparer<string>)));
+                object comparer = key == typeof(string) ? StringComparer.InvariantCultureIgnoreCase : (object)ValueComparer.Instance;
+                return Expression.Call(withComparer, Visit(args[0]), Visit(args[1]), Expression.Constant(comparer, typeof(IComparer<>).MakeGenericType(key)));
             }
             var instance = Visit(node.Object);
             var visitedArgs = Visit(args);

@@ -304,7 +304,7 @@ namespace DevExpress.Xpo
             return cmd;
         }
 
-        /// <summary>Runs a statement without result; returns the auto-increment id it generated.</summary>
+        /// <summary>Runs a statement without result; returns the auto-increment id it generated. A refused statement throws SqlExecutionErrorException around the database's error.</summary>
         internal long Execute(string sql, params object[] args)
         {
             lock (SyncRoot)
@@ -315,6 +315,10 @@ namespace DevExpress.Xpo
                         cmd.ExecuteNonQuery();
                         return cmd.LastInsertedId;
                     }
+                }
+                catch (MySqlException e)
+                {
+                    throw new DB.Exceptions.SqlExecutionErrorException(sql, e);
                 }
                 finally
                 {

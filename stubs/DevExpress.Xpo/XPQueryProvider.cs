@@ -1,5 +1,6 @@
 // Stand-in for DevExpress XPO, which no registry serves here: the query provider of XPQuery.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
@@ -25,6 +26,10 @@ namespace DevExpress.Xpo
         public TResult Execute<TResult>(Expression expression)
         {
             var rewritten = QueryRewriter.Rewrite(expression);
+            // As XPO's SQL aggregate, Max or Min of no rows gives 0 (the default) instead of throwing.
+            if (rewritten is MethodCallExpression call && call.Method.DeclaringType == typeof(Queryable) && (call.Method.Name == "Max" || call.Method.Name == "Min")
+                && !((IEnumerable)Expression.Lambda(call.Arguments[0]).Compile().DynamicInvoke()).GetEnumerator().MoveNext())
+                return default;
             return ((IQueryProvider)new EnumerableQuery<TResult>(rewritten)).Execute<TResult>(rewritten);
         }
 
