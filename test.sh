@@ -13,6 +13,9 @@ if [ ! -f "$CNF" ]; then
 fi
 if ! mariadb-admin ping >/dev/null 2>&1; then
     service mariadb start >/dev/null || { echo "MariaDB does not start"; echo "0 passed, 1 failed"; exit 1; }
+elif [ "$(mariadb -u root -N -e 'SELECT @@lower_case_table_names')" != "1" ]; then
+    # Started before the setting was written (e.g. by the package's installation).
+    service mariadb restart >/dev/null || { echo "MariaDB does not restart"; echo "0 passed, 1 failed"; exit 1; }
 fi
 mariadb -u root <<SQL || { echo "database set-up failed"; echo "0 passed, 1 failed"; exit 1; }
 CREATE USER IF NOT EXISTS '$DB_USER'@'127.0.0.1' IDENTIFIED BY '$DB_PASS';
