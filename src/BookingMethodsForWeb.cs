@@ -1165,6 +1165,7 @@ namespace K3Daten
                 if (tim.Status == buchungsStatus.ausgefallen)
                     continue;
                 buchungsStatus saveState = tim.Status;
+                bool saveFull = tim.isFull;
                                        
                 XPQuery<tblNMKurseTeilnehmer> nm = new XPQuery<tblNMKurseTeilnehmer>(session);
                 int teilcount = 0;
@@ -1212,8 +1213,8 @@ namespace K3Daten
                 }
 
            
-               // A date is saved only when its status changed.
-               if(!(saveState == tim.Status))
+               // A date is saved only when its status or its full flag changed.
+               if(!(saveState == tim.Status) || saveFull != tim.isFull)
                 tim.Save();
 
                

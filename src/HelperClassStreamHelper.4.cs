@@ -236,7 +236,7 @@ namespace K3Daten {
             }
 
 
-            IEnumerable<tblProducts> query2 = procHelper.getProductList(session).Where(d => d.ChannelSet.Contains(ChannelSetToSearch) && d.Available && (d.ExpiredDate >= DateTime.Today || d.ExpiredDate == null));
+            IEnumerable<tblProducts> query2 = procHelper.getProductList(session).Where(d => d.ChannelSet != null && d.ChannelSet.Contains(ChannelSetToSearch) && d.Available && (d.ExpiredDate >= DateTime.Today || d.ExpiredDate == null));
 
 
             foreach (tblProducts p in query2) {

@@ -538,7 +538,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 2));
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(2);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -551,7 +551,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 3));
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(3);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -564,7 +564,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 4));
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(4);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -606,7 +606,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 2));
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(2);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -619,7 +619,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 3));
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(3);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -632,7 +632,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 4));
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(4);
                             dtDates.Rows.Add(dr);
                         }
                     }

@@ -235,6 +235,7 @@ namespace K3Daten.Data {
             // eSal.
             foreach (var o in vk) {
                 o.updateCalculatedFields();
+                splitList.Add(o);
 
             }
 

@@ -241,6 +241,8 @@ namespace K3Daten.Data
             fillFieldListForClass(t46, replikationsStatus.propClass.Audit);
             ModificationInfo t47 = new ModificationInfo();
             fillFieldListForClass(t47, replikationsStatus.propClass.ModificationInfo);
+            tblGlobalWaitingList t48 = new tblGlobalWaitingList();
+            fillFieldListForClass(t48, replikationsStatus.propClass.tblGlobalWaitingList);
 
             foreach (fieldListXPOClasses fieldCollecription in fieldsList)
                 Console.WriteLine(fieldCollecription.PropertyName + ", " + fieldCollecription.isPrimitive.ToString() + ", "

@@ -194,6 +194,7 @@ namespace K3DBALHelper.Tests
 
             Assert.True(BookingMethodsForWeb.changeKursStatus(main, dates, Session));
 
+            dates.ForEach(d => Session.Reload(d));
             Assert.True(dates[0].isFull);
             Assert.Equal(buchungsStatus.gebucht, dates[0].Status);
             Assert.False(dates[1].isFull);

@@ -50,6 +50,16 @@ namespace K3DBALHelper.Tests
             Assert.Equal(daten.Take(12).Select(d => d.AddYears(1)), daten.Skip(12));
         }
 
+        [Theory]
+        [InlineData("Quarter", 6)]
+        [InlineData("TwoMonth", 8)]
+        public void Instalments_beyond_four_repeat_the_first_ones_two_years_later(string gruppe, int anzahl)
+        {
+            DateTime[] daten = Daten(tarifHandling.createDate(5, anzahl, gruppe, Termine(gruppe)));
+
+            Assert.Equal(daten.Take(anzahl - 4).Select(d => d.AddYears(2)), daten.Skip(4));
+        }
+
         [Fact]
         public void Yearly_instalments_start_today_and_take_the_due_date_by_their_count()
         {

@@ -122,6 +122,23 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void A_waiting_list_entry_copied_twice_gives_one_row_with_its_fields()
+        {
+            DocumentTests.FieldList();
+            var w = new tblGlobalWaitingList(Session) { idTeilnehmer = 7, Headline = "Rückruf", repGuid = G() };
+            w.Save();
+
+            using (var web = globaleWerte.Instance().WebConnect.GetNewSession())
+            {
+                dbMaps.tblGlobaleWaitingListWriteNew(w, web, Session, true);
+                dbMaps.tblGlobaleWaitingListWriteNew(w, web, Session, false);
+            }
+
+            using (var web = globaleWerte.Instance().WebConnect.GetNewSession())
+                Assert.Equal(7, new XPQuery<tblGlobalWaitingList>(web).Single(x => x.repGuid == w.repGuid).idTeilnehmer);
+        }
+
+        [Fact]
         public void A_second_copy_updates_the_participant_and_keeps_the_target_login()
         {
             DocumentTests.FieldList();

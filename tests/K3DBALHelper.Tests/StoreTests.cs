@@ -127,6 +127,20 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void J37_the_booked_out_courses_of_pools_split_when_filled_are_listed_for_splitting()
+        {
+            var pool = Plan.Pool(Session);
+            pool.OnCourseFilled = 1;
+            pool.Save();
+            var course = Plan.Course(Session, pool, Plan.Room(Session), buchungsStatus.Ausgebucht, 90, Plan.Monday());
+            var store = NewStore();
+
+            store.getKurseZumSplitten();
+
+            Assert.Contains(store.splitList, c => c.GuidKursID == course.GuidKursID);
+        }
+
+        [Fact]
         public void J38_a_date_added_after_the_last_one_moves_the_stored_course_end()
         {
             var course = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday(), Plan.Monday(2));

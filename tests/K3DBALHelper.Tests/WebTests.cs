@@ -271,6 +271,7 @@ namespace K3DBALHelper.Tests
                     Assert.Equal(webinar.GuidKursID.ToString(), (string)AuthCode(content[1].URLWithAuthParameter)["webinar"]);
                     Assert.Equal(abo.repGuid, (string)AuthCode(content[2].URLWithAuthParameter)["Contract"]);
                     Assert.StartsWith("https://videos.test/s?AuthCode=", content[2].URLWithAuthParameter);
+                    Assert.Equal(content.Select(c => c.Titel), HelperClassStreamHelper.GetAllVideosForWeb(tn, Session).Select(c => c.Titel));
                 }
                 finally
                 {
