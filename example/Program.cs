@@ -15,9 +15,9 @@ namespace K3Example
 {
     /// <summary>
     /// Does what the desktop program does before it calls the library: opens the main and web
-    /// databases, logs the user in and loads the settings. Then it books a participant into a
-    /// new course through the web booking, prints what the booking wrote, and uploads the course
-    /// list to the web database.
+    /// databases, logs the user in, loads the settings and the replication's field list. Then it
+    /// books a participant into a new course through the web booking, prints what the booking
+    /// wrote, and uploads the course list to the web database.
     /// </summary>
     internal static class Program
     {
@@ -32,6 +32,7 @@ namespace K3Example
             frm_login.Instance().User = ConfigurationManager.AppSettings["User"];
             frm_login.Instance().DataBaseName = new MySqlConnector.MySqlConnectionStringBuilder(globaleWerte.Instance().dbConnect.ConnectionString).Database;
             K3.classes.publicProperties.Instance().load();
+            centralTempDataStore.loadFieldList();
             CashLoaders.Instance().loadAdditionalCashTermine();
 
             Session session = XpoDefault.Session;

@@ -28,6 +28,14 @@ namespace K3Daten
         public static paymentItem selectedZahlart { get; set; }
 
         /// <summary>
+        /// Sets the session that the booking code reads, the default session.
+        /// </summary>
+        public static Session usedSession
+        {
+            set { XpoDefault.Session = value; }
+        }
+
+        /// <summary>
         /// The contract of the current booking, which the instalments and the invoice refer to.
         /// </summary>
         public static tblTarifeTeilnehmer ausgewaelterTarifDesTeilnehmers { get; set; }

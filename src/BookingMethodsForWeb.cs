@@ -36,7 +36,7 @@ namespace K3Daten
 
             // All later lookups in BookingMethods use this session, so it has to be set before any
             // check or query below runs.
-            XpoDefault.Session = session;
+            BookingMethods.usedSession = session;
             DateTime winterbooking = DateTime.Today;
             bool checker = true;
 

@@ -1,4 +1,4 @@
-// Stand-in for MailBee.NET, which no registry serves here: the IMAP client (TLS, login, folders, search, envelopes, messages) on MailKit.
+// Stand-in for MailBee.NET, which no registry serves here: the IMAP client (TLS, login, folders, search, envelopes, messages) on MailKit; it refuses to work unless licensed.
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Authentication;
@@ -16,6 +16,12 @@ namespace MailBee.ImapMail
 
         private readonly ImapClient client = new ImapClient();
         private ImapFolder folder;
+
+        public Imap()
+        {
+            if (!Global.Licensed)
+                throw new MailBeeLicenseException("The licence key is not valid.");
+        }
 
         public SslStartupMode SslMode { get; set; }
 

@@ -87,9 +87,11 @@ namespace K3DBALHelper.Tests
         {
             var teil = Person(Session);
             var main = Course(Session, 300);
+            XpoDefault.Session = globaleWerte.Instance().dbConnect.GetNewSession();
 
             new BookingMethodsForWeb().addPersonToCourse(teil, main, Session, "test");
 
+            Assert.Same(Session, XpoDefault.Session);
             var rows = Rows(Session, teil);
             Assert.Equal(3, rows.Count);
             Assert.All(rows, r => Assert.True(r.Teilnehmer && r.GuidIDKurs == main.GuidKursID));

@@ -23,6 +23,7 @@ namespace K3DBALHelper.Tests
         public void Dispose()
         {
             publicProperties.Instance().load();
+            MailBee.Global.Licensed = false;
         }
 
         private tblTeilnehmer Person(string name, params string[] kindAndValue)
@@ -48,6 +49,7 @@ namespace K3DBALHelper.Tests
         [Fact]
         public void Mail_download_stores_new_inbox_mails_once_and_links_the_sender()
         {
+            MailBee.Global.Licensed = true;
             string subject = Unique("Anfrage");
             string sender = Unique("absender") + "@test.example";
             var tn = Person(Unique("Mail"), "eMail", sender);
@@ -77,6 +79,14 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void Mail_download_is_refused_without_a_licence()
+        {
+            eMailProcessing.imp = null;
+
+            Assert.Throws<MailBee.MailBeeLicenseException>(() => eMailProcessing.copyEmailsToDatabase(true));
+        }
+
+        [Fact]
         public void Stored_mails_of_a_folder_are_linked_to_the_sender_in_any_case()
         {
             string folder = Unique("Ordner");
@@ -98,6 +108,7 @@ namespace K3DBALHelper.Tests
         [Fact]
         public void Imap_folders_are_read_from_the_server_once()
         {
+            MailBee.Global.Licensed = true;
             eMailProcessing.IMAPServer = "127.0.0.1";
             eMailProcessing.IMAPPort = 993;
             eMailProcessing.IMAPUser = eMailProcessing.IMAPpwd = "k3mail";

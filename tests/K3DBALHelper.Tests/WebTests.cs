@@ -286,8 +286,16 @@ namespace K3DBALHelper.Tests
         {
             string code = HelperClassStreamHelper.GetVideoValidationCode(source, "C1", "P1", Session);
 
-            string plain = KursOrganizer.classes.Crypto.DecryptStringAES(System.Net.WebUtility.HtmlDecode(code), tblTeilnehmer.cryptPWD);
-            Assert.Equal(string.Format(expected, DateTime.Today.AddDays(2).ToShortDateString()), plain);
+            // Base64 of a 16-byte salt, the 16-byte IV and the cipher text; the key is PBKDF2 of the secret and the salt.
+            byte[] data = Convert.FromBase64String(System.Net.WebUtility.HtmlDecode(code));
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var key = new System.Security.Cryptography.Rfc2898DeriveBytes(tblTeilnehmer.cryptPWD, data.Take(16).ToArray(), 10000))
+            {
+                aes.Key = key.GetBytes(32);
+                aes.IV = data.Skip(16).Take(16).ToArray();
+                string plain = System.Text.Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(data, 32, data.Length - 32));
+                Assert.Equal(string.Format(expected, DateTime.Today.AddDays(2).ToShortDateString()), plain);
+            }
         }
 
         [Fact]

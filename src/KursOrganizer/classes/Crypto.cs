@@ -41,31 +41,5 @@ namespace KursOrganizer.classes
                 }
             }
         }
-
-        public static string DecryptStringAES(string cipherText, string sharedSecret)
-        {
-            if (string.IsNullOrEmpty(cipherText)) throw new ArgumentNullException(nameof(cipherText));
-            if (string.IsNullOrEmpty(sharedSecret)) throw new ArgumentNullException(nameof(sharedSecret));
-
-            byte[] data = Convert.FromBase64String(cipherText);
-            using (Aes aes = Aes.Create())
-            {
-                int ivLength = aes.BlockSize / 8;
-                if (data.Length < SaltLength + ivLength) throw new CryptographicException("Cipher text is too short.");
-                byte[] salt = new byte[SaltLength];
-                byte[] iv = new byte[ivLength];
-                Array.Copy(data, 0, salt, 0, SaltLength);
-                Array.Copy(data, SaltLength, iv, 0, ivLength);
-                using (Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt, Iterations))
-                {
-                    aes.Key = key.GetBytes(aes.KeySize / 8);
-                    aes.IV = iv;
-                    using (MemoryStream input = new MemoryStream(data, SaltLength + ivLength, data.Length - SaltLength - ivLength))
-                    using (CryptoStream crypto = new CryptoStream(input, aes.CreateDecryptor(), CryptoStreamMode.Read))
-                    using (StreamReader reader = new StreamReader(crypto, Encoding.UTF8))
-                        return reader.ReadToEnd();
-                }
-            }
-        }
     }
 }
