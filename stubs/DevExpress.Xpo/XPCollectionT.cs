@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo.Metadata;
@@ -14,7 +13,7 @@ namespace DevExpress.Xpo
     /// whose reference points at the owner). Filter narrows the loaded objects in memory. With
     /// LoadingEnabled false it is a plain list of what is added.
     /// </summary>
-    public class XPCollection<T> : IList<T>, IList, IBindingList, IDisposable, IAssociationCollection
+    public class XPCollection<T> : IEnumerable<T>, IDisposable, IAssociationCollection
     {
         readonly List<T> items = new List<T>();
         readonly PersistentBase owner;
@@ -22,7 +21,6 @@ namespace DevExpress.Xpo
         List<T> view;
         CriteriaOperator criteria, filter;
         bool loaded;
-        int suspended;
 
         public XPCollection() : this(XpoDefault.Session) { }
         public XPCollection(Session session) : this(session, (CriteriaOperator)null) { }
@@ -75,12 +73,7 @@ namespace DevExpress.Xpo
             Changed();
         }
 
-        void Changed()
-        {
-            view = null;
-            if (suspended == 0)
-                ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
-        }
+        void Changed() => view = null;
 
         List<T> View
         {
@@ -101,19 +94,13 @@ namespace DevExpress.Xpo
 
         public void AddRange(IEnumerable<T> items)
         {
-            SuspendChangedEvents();
             foreach (var item in items.ToList())
                 Add(item);
-            ResumeChangedEvents();
         }
 
-        public void SuspendChangedEvents() => suspended++;
+        public void SuspendChangedEvents() { }
 
-        public void ResumeChangedEvents()
-        {
-            if (--suspended == 0)
-                Changed();
-        }
+        public void ResumeChangedEvents() { }
 
         void IAssociationCollection.Take(PersistentBase item)
         {
@@ -130,14 +117,9 @@ namespace DevExpress.Xpo
                 Changed();
         }
 
-        public T this[int index]
-        {
-            get => View[index];
-            set { items[items.IndexOf(View[index])] = value; Changed(); }
-        }
+        public T this[int index] => View[index];
 
         public int Count => View.Count;
-        public bool IsReadOnly => false;
 
         /// <summary>Adds an object once; in an association it also points the object's reference at the owner.</summary>
         public void Add(T item)
@@ -150,19 +132,7 @@ namespace DevExpress.Xpo
             Changed();
         }
 
-        public void Clear()
-        {
-            Load();
-            items.Clear();
-            Changed();
-        }
-
-        public bool Contains(T item) => View.Contains(item);
-        public void CopyTo(T[] array, int arrayIndex) => View.CopyTo(array, arrayIndex);
         public IEnumerator<T> GetEnumerator() => View.ToList().GetEnumerator();
-        public int IndexOf(T item) => View.IndexOf(item);
-
-        public void Insert(int index, T item) => Add(item);
 
         /// <summary>Removes an object; in an association it also clears the object's reference.</summary>
         public bool Remove(T item)
@@ -176,34 +146,7 @@ namespace DevExpress.Xpo
             return true;
         }
 
-        public void RemoveAt(int index) => Remove(View[index]);
         public void Dispose() { }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        object IList.this[int index] { get => this[index]; set => this[index] = (T)value; }
-        bool IList.IsFixedSize => false;
-        int IList.Add(object value) { Add((T)value); return IndexOf((T)value); }
-        bool IList.Contains(object value) => value is T t && Contains(t);
-        int IList.IndexOf(object value) => value is T t ? IndexOf(t) : -1;
-        void IList.Insert(int index, object value) => Insert(index, (T)value);
-        void IList.Remove(object value) { if (value is T t) Remove(t); }
-        bool ICollection.IsSynchronized => false;
-        object ICollection.SyncRoot => this;
-        void ICollection.CopyTo(Array array, int index) { foreach (var item in this) array.SetValue(item, index++); }
-        bool IBindingList.AllowEdit => true;
-        bool IBindingList.AllowNew => false;
-        bool IBindingList.AllowRemove => true;
-        bool IBindingList.IsSorted => false;
-        ListSortDirection IBindingList.SortDirection => ListSortDirection.Ascending;
-        PropertyDescriptor IBindingList.SortProperty => null;
-        bool IBindingList.SupportsChangeNotification => true;
-        bool IBindingList.SupportsSearching => false;
-        bool IBindingList.SupportsSorting => false;
-        public event ListChangedEventHandler ListChanged;
-        void IBindingList.AddIndex(PropertyDescriptor property) { }
-        object IBindingList.AddNew() => throw new NotSupportedException();
-        void IBindingList.ApplySort(PropertyDescriptor property, ListSortDirection direction) => throw new NotSupportedException();
-        int IBindingList.Find(PropertyDescriptor property, object key) => throw new NotSupportedException();
-        void IBindingList.RemoveIndex(PropertyDescriptor property) { }
-        void IBindingList.RemoveSort() { }
     }
 }

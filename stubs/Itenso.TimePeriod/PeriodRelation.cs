@@ -1,19 +1,11 @@
-// Stand-in for Itenso.TimePeriod, which no registry serves here: how a period lies against another (read from the first).
+// Stand-in for Itenso.TimePeriod, which no registry serves here: how a period lies against another (read from the first), only as far as the code tells it apart; Overlapping stands for Itenso's nine overlapping relations.
 namespace Itenso.TimePeriod
 {
     public enum PeriodRelation
     {
         After,
         StartTouching,
-        StartInside,
-        InsideStartTouching,
-        EnclosingStartTouching,
-        Enclosing,
-        EnclosingEndTouching,
-        ExactMatch,
-        Inside,
-        InsideEndTouching,
-        EndInside,
+        Overlapping,
         EndTouching,
         Before
     }

@@ -39,27 +39,14 @@ namespace Itenso.TimePeriod
             if (test.Start > End)
                 return PeriodRelation.Before;
             if (test.Start == Start && test.End == End)
-                return PeriodRelation.ExactMatch;
+                return PeriodRelation.Overlapping;
             if (test.End == Start)
                 return PeriodRelation.StartTouching;
             if (test.Start == End)
                 return PeriodRelation.EndTouching;
-            if (test.Start >= Start && test.End <= End)
-                return test.Start == Start ? PeriodRelation.EnclosingStartTouching
-                    : test.End == End ? PeriodRelation.EnclosingEndTouching : PeriodRelation.Enclosing;
-            bool startInside = test.Start <= Start;
-            bool endInside = test.End >= End;
-            if (startInside && endInside)
-                return test.Start == Start ? PeriodRelation.InsideStartTouching
-                    : test.End == End ? PeriodRelation.InsideEndTouching : PeriodRelation.Inside;
-            return startInside ? PeriodRelation.StartInside : PeriodRelation.EndInside;
+            return PeriodRelation.Overlapping;
         }
 
-        public bool OverlapsWith(ITimePeriod test)
-        {
-            PeriodRelation relation = GetRelation(test);
-            return relation != PeriodRelation.After && relation != PeriodRelation.Before
-                && relation != PeriodRelation.StartTouching && relation != PeriodRelation.EndTouching;
-        }
+        public bool OverlapsWith(ITimePeriod test) => GetRelation(test) == PeriodRelation.Overlapping;
     }
 }

@@ -6,6 +6,7 @@ using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.XtraSplashScreen;
 using K3Daten;
+using MySqlConnector;
 using Xunit;
 
 namespace K3DBALHelper.Tests
@@ -16,8 +17,17 @@ namespace K3DBALHelper.Tests
 
         private static readonly string[] Markers = { "ProjectsChanges", "UTF8Columns", "UTF8Update1Docs", "UTF8Update1Again", "UTF8Update2" };
 
-        private string Column(string table, string column, string what) =>
-            Convert.ToString(Session.ExecuteQuery($"SELECT {what} FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = '{table}' AND COLUMN_NAME = '{column}'").ResultSet[0].Rows[0].Values[0]);
+        private string Column(string table, string column, string what)
+        {
+            using (var c = new MySqlConnection(TestEnvironment.MainConnection))
+            {
+                c.Open();
+                var cmd = new MySqlCommand($"SELECT {what} FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @t AND COLUMN_NAME = @c", c);
+                cmd.Parameters.AddWithValue("@t", table);
+                cmd.Parameters.AddWithValue("@c", column);
+                return Convert.ToString(cmd.ExecuteScalar());
+            }
+        }
 
         [Fact]
         public void The_utf8_migration_runs_once_and_reports_what_MariaDB_refuses()

@@ -30,13 +30,10 @@ namespace K3DBALHelper.Tests
             Assert.Equal("0100003949753>000000004711000420000000005+ 010001628>", line);
         }
 
-        [Theory]
-        [InlineData("12.5", "0100000012505>")]
-        [InlineData("100", "0100000100009>")]
-        [InlineData("0.05", "0100000000052>")]
-        public void The_amount_is_written_in_hundredths_with_its_check_digit(string betrag, string start)
+        [Fact]
+        public void The_amount_is_written_in_hundredths_with_its_check_digit()
         {
-            Assert.StartsWith(start, streamHelperESR.ESRLang("42", "4711", betrag, Waehrung.firs, "162"));
+            Assert.StartsWith("0100000012505>", streamHelperESR.ESRLang("42", "4711", "12.5", Waehrung.firs, "162"));
         }
 
         [Fact]

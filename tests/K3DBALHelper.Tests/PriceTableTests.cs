@@ -103,11 +103,11 @@ namespace K3DBALHelper.Tests
         public void The_vat_table_sums_each_rate_in_one_row_whatever_scale_the_rate_comes_in()
         {
             DataTable dt = HelperClassStreamHelper.createdtUmsatzsteuer();
-            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 100m, 8.1m);
-            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 50m, 0.081m);
+            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 100m, 8.1m, true);
+            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 50m, 0.081m, true);
             HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 40m, 810m, true);
-            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 30m, 0m);
-            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 0m, 2.6m);
+            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 30m, 0m, true);
+            HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 0m, 2.6m, true);
 
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal(new object[] { 8.1m, 190m, 15.39m, 205.39m }, dt.Rows[0].ItemArray);
@@ -125,7 +125,7 @@ namespace K3DBALHelper.Tests
             try
             {
                 p.ErlaubeNULLRechnungen = true;
-                DataTable dt = HelperClassStreamHelper.addRowdtUmsatzsteuer(HelperClassStreamHelper.createdtUmsatzsteuer(), 0m, 2.6m);
+                DataTable dt = HelperClassStreamHelper.addRowdtUmsatzsteuer(HelperClassStreamHelper.createdtUmsatzsteuer(), 0m, 2.6m, true);
                 Assert.Equal(new object[] { 2.6m, 0m, 0m, 0m }, dt.Rows[0].ItemArray);
             }
             finally
@@ -210,7 +210,7 @@ namespace K3DBALHelper.Tests
         [Fact]
         public void Stored_vat_and_price_tables_read_back_with_decimals_in_either_separator()
         {
-            DataTable ust = HelperClassStreamHelper.addRowdtUmsatzsteuer(HelperClassStreamHelper.createdtUmsatzsteuer(), 100m, 8.1m);
+            DataTable ust = HelperClassStreamHelper.addRowdtUmsatzsteuer(HelperClassStreamHelper.createdtUmsatzsteuer(), 100m, 8.1m, true);
             Assert.Equal(8.1m, HelperClassStreamHelper.getUmsatzsteuerComplete(HelperClassStreamHelper.getdtUmsatzsteuerFromString(HelperClassStreamHelper.getStringFromTabelle(ust))));
             DataTable komma = HelperClassStreamHelper.getdtUmsatzsteuerFromString("<DocumentElement><UmsatzsteuerDetails><UST>8,1</UST><NettoBetrag>100,00</NettoBetrag><USTBetrag>8,10</USTBetrag><BruttoBetrag>108,10</BruttoBetrag></UmsatzsteuerDetails></DocumentElement>");
             Assert.Equal(8.1m, HelperClassStreamHelper.getUmsatzsteuerComplete(komma));

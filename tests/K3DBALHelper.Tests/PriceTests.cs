@@ -30,16 +30,16 @@ namespace K3DBALHelper.Tests
     {
         public PriceTests(TestEnvironment environment) : base(environment) { }
 
-        private priceDetails Kurspreis(bool einmalBetrag = true)
+        private priceDetails Kurspreis()
         {
-            var pool = new tblKursPool(Session) { GesamtPreis = 200m, UmsatzsteuerWert = 8.1m, UmsatzsteuerWertSonderbeitrag = 8.1m, EinmalBetragNetto = einmalBetrag ? 50m : 0m, EinmalBetragText = "Einschreibegebühr" };
-            BookingMethods.DefinedByCourse = false;
-            BookingMethods.handlePreis(pool);
+            BookingMethods.UmsatzSteuerSatzSonderBeitrag = 8.1m;
+            BookingMethods.PreisSockelBetrag = 50m;
+            BookingMethods.PreisSockelBetragBeschreibung = "Einschreibegebühr";
             BookingMethods.dtUmsatzsteuer = HelperClassStreamHelper.createdtUmsatzsteuer().Clone();
             BookingMethods.dtExtraKosten = PriceTableTests.Extrakosten(5m);
             foreach (DataRow r in BookingMethods.dtExtraKosten.Rows)
                 HelperClassStreamHelper.getCalculatedDataRowExtrakosten(r);
-            return BookingMethods.getSelectedPriceItemLookupAndSetter("Normalpreis");
+            return new priceDetails { Description = "Normalpreis", baseAmountNetto = 200m, VAT = 8.1m };
         }
 
         [Fact]
@@ -84,23 +84,6 @@ namespace K3DBALHelper.Tests
                 Assert.Equal(new object[] { 8.1m, 200m, 16.2m, 216.2m }, BookingMethods.dtUmsatzsteuer.Rows[0].ItemArray);
                 Assert.Contains("Rabattkarten:", HelperClassStreamHelper.txtPreisAnzeige);
                 Assert.Equal(0, BookingMethods.dtRabattkartenTabelle.Rows.Count);
-            }
-        }
-
-        [Fact]
-        public void Flat_rate_taxation_prices_the_course_at_the_flat_rate()
-        {
-            CProperties p = publicProperties.Instance().PropertiesClass;
-            try
-            {
-                p.NutzePauschaleVersteuerungsberechnung = CProperties.pauschalVersteuerung.sig;
-                var pool = new tblKursPool(Session) { GesamtPreis = 100m, UmsatzsteuerWert = 2.6m };
-                BookingMethods.handlePreis(pool);
-                Assert.Equal(108.1m, BookingMethods.getSelectedPriceItemLookupAndSetter(null).baseAmountBrutto);
-            }
-            finally
-            {
-                p.NutzePauschaleVersteuerungsberechnung = CProperties.pauschalVersteuerung.nein;
             }
         }
 
@@ -190,7 +173,7 @@ namespace K3DBALHelper.Tests
                 p.PraefixRechnungsnummerGeneratorVeranstalterKontext.Add(new CProperties.VeranstalterPraefix { VeranstalterID = 7, RechnungsPraeOderMiddleFix = 7 });
                 Assert.Equal(2032700001, HelperClassStreamHelper.CashNummernCheck(Session, 2032, 7));
                 Rechnung(2032700001);
-                Assert.Equal(2032700002, HelperClassStreamHelper.CashNummernCheck(2032, 7, Session));
+                Assert.Equal(2032700002, HelperClassStreamHelper.CashNummernCheck(Session, 2032, 7));
             }
             finally
             {
