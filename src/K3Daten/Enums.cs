@@ -48,6 +48,7 @@ namespace K3Daten
     public enum gutschriftsChooser
     {
         NurKundengutschriften,
-        Gutschrift = NurKundengutschriften
+        Gutschrift = NurKundengutschriften,
+        Personalabrechnung
     }
 }

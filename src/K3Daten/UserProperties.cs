@@ -7,7 +7,8 @@ namespace K3Daten
     {
         public enum RechteInvers
         {
-            deaktiviert
+            deaktiviert,
+            aktiviert
         }
 
         public RechteInvers NachtraeglichesBuchenVonKursen { get; set; }

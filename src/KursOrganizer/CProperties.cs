@@ -10,28 +10,28 @@ namespace KursOrganizer
     /// </summary>
     public class CProperties
     {
-        public enum boolVal { nein, _true, AFFIRMATIVE = _true, ja = _true, Wahr = _true }
+        public enum boolVal { nein, _true, ja = _true, AFFIRMATIVE, Wahr }
 
-        public enum ESRQRReferenzQuellenText { Bereichsnummer }
+        public enum ESRQRReferenzQuellenText { Bereichsnummer, DisplayedKursName }
 
-        public enum gutschriftsnummernvergabe { StarteManuell }
+        public enum gutschriftsnummernvergabe { StarteManuell, gemeinsamerNummernkreis }
 
-        public enum imapAuthService { NormalBasicUserPassword }
+        public enum imapAuthService { NormalBasicUserPassword, Regular }
 
         /// <summary>
         /// Whether the customer number on payments is the TNID or the master data number (ZusatzID).
         /// </summary>
         public enum Kundennummersetzen { Teilnehmernummer, _ZusatzID, Stammdatennummer = _ZusatzID, ZusatzfeldKunde = _ZusatzID, Zusatznummer = _ZusatzID }
 
-        public enum kursbuchungStatusAenderung { deaktiviert }
+        public enum kursbuchungStatusAenderung { deaktiviert, aktiviert }
 
         public enum kursbuchungTerminBuchungBeiSpaetEinstieg { ausgewaehlteTermineWirdStattfindenBuchen, erstenTerminBuchen }
 
-        public enum KursOrtanzeige { komplett }
+        public enum KursOrtanzeige { komplett, DisplayName }
 
         public enum kursPreisAnpassungBeiSpaeteinstieg { KeinePreisAnpassung, PreisAnpassen, immerKomplettenBetragBerechnen }
 
-        public enum kurstitelAnzeigenQuelle { ausKursStandard }
+        public enum kurstitelAnzeigenQuelle { ausKursStandard, ausKursSpezifikum }
 
         public enum mehrereKonten { nein, ja, Ja = ja, _JA = ja, MandantNutztMehrereKontenDirekt = ja }
 
@@ -46,7 +46,7 @@ namespace KursOrganizer
         /// </summary>
         public enum pauschalVersteuerung { nein, ja, Ja = ja, _JA = ja, nutzepauschalisierung = ja, sig = ja }
 
-        public enum rechnungsnummernErzeugungsMechanismus { globaleFortzählung }
+        public enum rechnungsnummernErzeugungsMechanismus { globaleFortzählung, jährlicheFortzählung }
 
         public enum RechnungsnummerPlusText { nein, ja }
 
@@ -100,7 +100,7 @@ namespace KursOrganizer
 
         public enum wartelistenOptionAnzeigeGlobaleWarteliste { ohnefachspezifischerWarteliste, nureLocationWarteliste, nurStandortspezifischeWarteliste }
 
-        public enum webPreisAnzeigeBeiEinzelStundenKalkulation { einzelstunde }
+        public enum webPreisAnzeigeBeiEinzelStundenKalkulation { einzelstunde, anzahlEinheiten }
 
         /// <summary>
         /// The part of the invoice number of one organiser (tblTeilnehmer.TNID).

@@ -42,7 +42,7 @@ SELECT DISTINCT d.Kursname, p.Vorname, p.Nachname,
     d.KursIDReftblKursPool AS KursID, p.repGuid
 FROM tblNMKurseTeilnehmer n
 JOIN tblKursTimeline d ON d.AutoIDKursDates = n.RefIDtblKursTimeline AND d.GCRecord IS NULL
-JOIN tblTeilnehmer p ON p.TNID = n.RefIDtblTeilnehmer
+JOIN tblTeilnehmer p ON p.TNID = n.RefIDtblTeilnehmer AND p.GCRecord IS NULL
 WHERE n.GCRecord IS NULL AND n.RefIDtblTeilnehmer = p_tnid AND (n.Teamleiter <> 0 OR n.CoTrainer <> 0 OR n.Assistent <> 0)
 ORDER BY d.Kursname
 $$
@@ -94,8 +94,8 @@ CREATE OR REPLACE PROCEDURE qryKursbasisdatenMitTeamleaderUndAssistenten(IN p_gu
 SELECT DISTINCT p.Vorname, p.Nachname, n.Teamleiter, e.StartTimePersistent AS StartTime, e.DisplayedKursName, r.Raum, s.Standortname,
     n.GuidIDKurs, n.Assistent
 FROM tblNMKurseTeilnehmer n
-JOIN tblTeilnehmer p ON p.TNID = n.RefIDtblTeilnehmer
-JOIN tblKursTimelineMainEntry e ON e.GuidKursID = n.GuidIDKurs
+JOIN tblTeilnehmer p ON p.TNID = n.RefIDtblTeilnehmer AND p.GCRecord IS NULL
+JOIN tblKursTimelineMainEntry e ON e.GuidKursID = n.GuidIDKurs AND e.GCRecord IS NULL
 LEFT JOIN tblKursortDetails r ON r.IDtblStandortDetails = e.KursRaumID
 LEFT JOIN tblKursstandorte s ON s.KursStandortID = r.refTotblKurstandorte
 WHERE n.GCRecord IS NULL AND n.GuidIDKurs = p_guid AND (n.Teamleiter <> 0 OR n.Assistent <> 0)

@@ -111,12 +111,18 @@ namespace K3Daten
 
         /// <summary>
         /// Works the start, end, participant counts and leaders out from the course's dates
-        /// again.
+        /// again, and stores a moved start or end in StartTimePersistent/EndTimePersistent.
         /// </summary>
         public void updateCalculatedFields()
         {
             calculateDates();
             calculateCounts();
+            if (StartTimePersistent != startTime || EndTimePersistent != endTime)
+            {
+                StartTimePersistent = startTime;
+                EndTimePersistent = endTime;
+                Save();
+            }
         }
 
         private void calculateDates()

@@ -153,6 +153,19 @@ namespace K3DBALHelper.Tests
             Book(Session, Person(Session), main, out err);
             Assert.Equal(TranslationStrings.TLS_PersonhinzubuchenFehler, err);
             Assert.Empty(Rows(Session, blocked).Concat(Rows(Session, firma)));
+
+            var ended = Course(Session, dates: 1, daysAhead: -14);
+            Book(Session, Person(Session), ended, out err);
+            Assert.Equal(TranslationStrings.TLS_Kursistbeendet, err);
+            Benutzerrechte.Instance().UserPropertiesFile.NachtraeglichesBuchenVonKursen = UserProperties.RechteInvers.aktiviert;
+            try
+            {
+                Assert.Equal(BookingMethodsForWeb.abschlussDerBuchung.erfolgt, Book(Session, Person(Session), ended, out err));
+            }
+            finally
+            {
+                Benutzerrechte.Instance().UserPropertiesFile.NachtraeglichesBuchenVonKursen = UserProperties.RechteInvers.deaktiviert;
+            }
         }
 
         [Fact]
@@ -192,7 +205,19 @@ namespace K3DBALHelper.Tests
                 for (int i = 0; i < count; i++)
                     new tblNMKurseTeilnehmer(Session) { RefIDtblKursTimeline = date, RefIDtblTeilnehmer = Person(Session), GuidIDKurs = main.GuidKursID, Teilnehmer = true }.Save();
 
+            main.Status = buchungsStatus.wirdDurchgeführt;
             Assert.True(BookingMethodsForWeb.changeKursStatus(main, dates, Session));
+            Assert.False(dates[0].isFull);
+            var props = K3.classes.publicProperties.Instance().PropertiesClass;
+            props.KursBuchungStatusAenderungBeiWirdStattfinden = CProperties.kursbuchungStatusAenderung.aktiviert;
+            try
+            {
+                Assert.True(BookingMethodsForWeb.changeKursStatus(main, dates, Session));
+            }
+            finally
+            {
+                props.KursBuchungStatusAenderungBeiWirdStattfinden = CProperties.kursbuchungStatusAenderung.deaktiviert;
+            }
 
             Assert.True(dates[0].isFull);
             Assert.Equal(buchungsStatus.gebucht, dates[0].Status);

@@ -64,7 +64,7 @@ namespace K3DBALHelper.Tests
             zeta.refTotblKurstandorte.Standortname = "Zeta " + zeta.Raum;
             alpha.refTotblKurstandorte.Standortname = "Alpha " + alpha.Raum;
             zeta.refTotblKurstandorte.Save(); alpha.refTotblKurstandorte.Save();
-            var props = new KursOrganizer.CProperties { RaumSortierungInDerKursplanung = KursOrganizer.CProperties.sortierungRaeume.ROOM_SORT_STANDORT };
+            var props = new KursOrganizer.CProperties { RaumSortierungInDerKursplanung = KursOrganizer.CProperties.sortierungRaeume.ROOM_SORT_STANDORT, KursplanungAnzeigeDerLocation = KursOrganizer.CProperties.KursOrtanzeige.DisplayName };
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CProperties.xml");
             using (var stream = File.Create(file))
                 new System.Xml.Serialization.XmlSerializer(typeof(KursOrganizer.CProperties)).Serialize(stream, props);
@@ -79,6 +79,7 @@ namespace K3DBALHelper.Tests
 
             var rooms = ((IEnumerable<tblKursortDetails>)SchedulerInitialzer.schedulerData.Resources.DataSource).ToList();
             Assert.True(rooms.IndexOf(alpha) < rooms.IndexOf(zeta));
+            Assert.Equal("DisplayName", SchedulerInitialzer.schedulerData.Resources.Mappings.Caption);
         }
 
         [Fact]

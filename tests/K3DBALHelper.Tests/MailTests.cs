@@ -77,6 +77,18 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void Imap_login_is_regular_where_set_and_automatic_for_basic_user_password()
+        {
+            var props = publicProperties.Instance().PropertiesClass;
+            props.IMAPAuthMethod = KursOrganizer.CProperties.imapAuthService.Regular;
+            eMailProcessing.setCredentials();
+            Assert.Equal(MailBee.AuthenticationMethods.Regular, eMailProcessing.authMethods);
+            props.IMAPAuthMethod = KursOrganizer.CProperties.imapAuthService.NormalBasicUserPassword;
+            eMailProcessing.setCredentials();
+            Assert.Equal(MailBee.AuthenticationMethods.Auto, eMailProcessing.authMethods);
+        }
+
+        [Fact]
         public void Stored_mails_of_a_folder_are_linked_to_the_sender_in_any_case()
         {
             string folder = Unique("Ordner");

@@ -157,7 +157,7 @@ namespace K3DBALHelper.Tests
             var vorher = props.UnvollständigeAdressdatenBeiWebanmeldungenUndVorliegendenDoublettenMitPlatzhalternErsetzen;
             try
             {
-                props.UnvollständigeAdressdatenBeiWebanmeldungenUndVorliegendenDoublettenMitPlatzhalternErsetzen = CProperties.boolVal.nein;
+                props.UnvollständigeAdressdatenBeiWebanmeldungenUndVorliegendenDoublettenMitPlatzhalternErsetzen = CProperties.boolVal.ja;
                 using (var d = new Dialogs(DialogResult.OK))
                 {
                     Assert.Equal(datenStatus.keineDatenVorhanden, HelperClassStreamHelper.checkAdress(p, Anmeldung("", ""), null));

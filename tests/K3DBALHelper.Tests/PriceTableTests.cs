@@ -113,6 +113,8 @@ namespace K3DBALHelper.Tests
             Assert.Equal(new object[] { 8.1m, 190m, 15.39m, 205.39m }, dt.Rows[0].ItemArray);
             Assert.Equal(new object[] { 0m, 30m, 0m, 30m }, dt.Rows[1].ItemArray);
             Assert.Equal(15.39m, HelperClassStreamHelper.getUmsatzsteuerComplete(dt));
+            var gelesen = HelperClassStreamHelper.getUSTDetailsFromSTring(HelperClassStreamHelper.getStringFromTabelle(dt)).UmsatzsteuerDetails;
+            Assert.Equal(new[] { 8.1m, 190m, 15.39m, 205.39m, 0m, 30m, 0m, 30m }, gelesen.SelectMany(r => new[] { r.UST, r.NettoBetrag, r.USTBetrag, r.BruttoBetrag }));
 
             HelperClassStreamHelper.addRowdtUmsatzsteuer(dt, 90m, 8.1m, false);
             Assert.Equal(new object[] { 8.1m, 100m, 8.1m, 108.1m }, dt.Rows[0].ItemArray);

@@ -179,7 +179,7 @@ namespace K3DBALHelper.Tests
             try
             {
                 p.NutzeErweiterteRechnungsnummerGenerierung = true;
-                p.RechnungsNummerMechanismus = (CProperties.rechnungsnummernErzeugungsMechanismus)1;
+                p.RechnungsNummerMechanismus = CProperties.rechnungsnummernErzeugungsMechanismus.jährlicheFortzählung;
                 p.PraefixRechnungsnummerGenerator = 3;
                 Assert.Equal(2031300001, HelperClassStreamHelper.CashNummernCheck(Session, 2031));
                 Rechnung(2031300001);
@@ -210,7 +210,17 @@ namespace K3DBALHelper.Tests
             Rechnung(0, basis + 500, true);
 
             Assert.Equal(basis + 1, HelperClassStreamHelper.CashGutschriftsnummernCheck(Session, gutschriftsChooser.NurKundengutschriften));
-            Assert.Equal(basis + 501, HelperClassStreamHelper.CashGutschriftsnummernCheck(Session, (gutschriftsChooser)1));
+            Assert.Equal(basis + 501, HelperClassStreamHelper.CashGutschriftsnummernCheck(Session, gutschriftsChooser.Personalabrechnung));
+            CProperties p = publicProperties.Instance().PropertiesClass;
+            p.VergabeDerNummernKreiseGutschriftenUndPersonalAbrechnung = CProperties.gutschriftsnummernvergabe.gemeinsamerNummernkreis;
+            try
+            {
+                Assert.Equal(basis + 501, HelperClassStreamHelper.CashGutschriftsnummernCheck(Session, gutschriftsChooser.NurKundengutschriften));
+            }
+            finally
+            {
+                p.VergabeDerNummernKreiseGutschriftenUndPersonalAbrechnung = CProperties.gutschriftsnummernvergabe.StarteManuell;
+            }
         }
     }
 }

@@ -171,6 +171,13 @@ namespace K3DBALHelper.Tests
             Assert.Equal(new object[] { kurs.Kursname, "Lea", leiter.Nachname, leiter.DisplayName, kurs.KursIDReftblKursPool.IDKursPool, leiter.repGuid }, sp);
             K3Daten.Data.centralTempDataStore.Instance().xpTeilnehmerLoad();
             Assert.Equal(leiter.DisplayName + "<br />", HelperClassStreamHelper.getCoursleaderByNameFromGivenRepGuidAsHTMLString(leiter.repGuid));
+
+            assi.Delete();
+            Assert.Equal(1, procHelper.dtMapqryKursBasisdatenMitTeamleiter(Session, g).Rows.Count);
+            kurs.Delete();
+            Assert.Equal(0, procHelper.dtMapqryKursBasisdatenMitTeamleiter(Session, g).Rows.Count);
+            leiter.Delete();
+            Assert.Empty(Rows(procHelper.getDistinctKurseKursleiter(Session, leiter.TNID)));
         }
 
         [Fact]

@@ -157,6 +157,16 @@ namespace K3DBALHelper.Tests
             Visit(Session, t, dates[2], true, percent: 100);
 
             Assert.Equal(main.Kursnummer + " - Yoga am Morgen", contract.GetProductLabel());
+            CProperties p = K3.classes.publicProperties.Instance().PropertiesClass;
+            p.ESRQRTextAufRechnungQuelle = CProperties.ESRQRReferenzQuellenText.DisplayedKursName;
+            try
+            {
+                Assert.Equal(main.Kursnummer + " - Yoga", contract.GetProductLabel());
+            }
+            finally
+            {
+                p.ESRQRTextAufRechnungQuelle = CProperties.ESRQRReferenzQuellenText.Bereichsnummer;
+            }
             Assert.Equal(270m, contract.GetTotalMinutesOfBookedCourse());
             Assert.Equal(135m, contract.GetTotalMinutesOfPresenceTimeInCourse());
         }

@@ -63,11 +63,13 @@ namespace K3DBALHelper.Tests
         public void Course_list_upload_writes_a_web_row_per_course()
         {
             string name = Unique("Web");
-            var kurs = Course(Session, name, DateTime.Today.AddDays(10).AddHours(18));
+            var start = DateTime.Today.AddDays(10).AddHours(18);
+            var kurs = Course(Session, name, start);
 
             Upload(Session, kurse: kurs);
 
             var row = Assert.Single(WebRows("GuidKursID", kurs.GuidKursID.ToString()));
+            Assert.Equal(start.ToString("dd.MM.yyyy") + " - " + start.AddDays(7).ToString("dd.MM.yyyy"), row.Datum);
             Assert.Equal(name, row.DisplayedKursName);
             Assert.Equal(120m, row.BruttoPreis);
             Assert.Equal("Zentrum", row.Ort);
@@ -75,6 +77,27 @@ namespace K3DBALHelper.Tests
             Assert.Equal("CHF 120.00" + Environment.NewLine + "Gesamtpreis", row.PricePerUnitForDisplay);
             Assert.Equal(2, row.TimeLineDate.Split(new[] { "<tr>" }, StringSplitOptions.RemoveEmptyEntries).Length);
             Assert.Equal(kurs.KursTimeLine.Min(d => d.StartTime).AddDays(-publicProperties.Instance().PropertiesClass.AnmeldeschlussBerechnungInTagen), row.lastCalculatedBookingDate);
+        }
+
+        [Fact]
+        public void The_web_row_takes_the_course_title_and_the_price_of_all_hours_where_set()
+        {
+            var kurs = Course(Session, Unique("Std"), DateTime.Today.AddDays(12).AddHours(9));
+            kurs.DisplayedKursName = "Yoga spezial";
+            kurs.Save();
+            kurs.KursIDReftblKursPool.PreisBasiertAufEinzelstunden = true;
+            kurs.KursIDReftblKursPool.BasispreisEinheit = 15m;
+            kurs.KursIDReftblKursPool.AnzahlEinheiten = 8;
+            kurs.KursIDReftblKursPool.Save();
+            var props = publicProperties.Instance().PropertiesClass;
+            props.nutzeUeberschreibmodusFuerKurstitelImWeb = KursOrganizer.CProperties.kurstitelAnzeigenQuelle.ausKursSpezifikum;
+            props.WebPreisAnzeigeBeiEinzelStundenPreis = KursOrganizer.CProperties.webPreisAnzeigeBeiEinzelStundenKalkulation.anzahlEinheiten;
+
+            Upload(Session, kurse: kurs);
+
+            var row = Assert.Single(WebRows("GuidKursID", kurs.GuidKursID.ToString()));
+            Assert.Equal("Yoga spezial", row.DisplayedKursName);
+            Assert.Equal("Normalpreis CHF 120.00", row.extendedPriceInformation);
         }
 
         [Fact]
