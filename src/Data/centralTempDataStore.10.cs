@@ -18,9 +18,9 @@ namespace K3Daten.Data
       // Only course dates in these states are counted; finished courses join only when mitBeendet
       // is true.
       var status = new List<buchungsStatus>();
-      status.Add(buchungsStatus.benoetigtAnzahlung);
-      status.Add(buchungsStatus.BuchungBezahlt);
-      status.Add(buchungsStatus.buchung);
+      status.Add(buchungsStatus.gebucht);
+      status.Add(buchungsStatus.bestätigt);
+      status.Add(buchungsStatus.angezeigt);
       if(mitBeendet)status.Add(buchungsStatus.kursBeendigt);
 
       DateTime dtToday;

@@ -53,8 +53,8 @@ namespace K3Daten.Data
 
             // Change events stay off while the list is rebuilt and come back on only after both
             // loops; an exception in between leaves them off.
-            this.AuslastungsList.RaiseListChangedEvents = false;
-            AuslastungsList.Clear();
+            this.AuslastungsListTeilnehmerPlusNachholer.RaiseListChangedEvents = false;
+            AuslastungsListTeilnehmerPlusNachholer.Clear();
 
             var tmpList = listTeilnehmerAll.ToList();
 
@@ -74,7 +74,7 @@ namespace K3Daten.Data
                     MindestTeilnehmer = item.MindestTeilnehmer,
 
                 };
-                AuslastungsList.Add(a);
+                AuslastungsListTeilnehmerPlusNachholer.Add(a);
             }
 
             // Scheduled dates with no counted bookings are added with zero participants, so each
@@ -100,14 +100,14 @@ namespace K3Daten.Data
                                 Warteliste = 0,
                                 MindestTeilnehmer = pro.KursIDReftblKursPool.TeilnehmerMin
                             };
-                            AuslastungsList.Add(a);
+                            AuslastungsListTeilnehmerPlusNachholer.Add(a);
                         }
                     }
                 }
             }
 
 
-            this.AuslastungsList.RaiseListChangedEvents = true;
+            this.AuslastungsListTeilnehmerPlusNachholer.RaiseListChangedEvents = true;
             Console.WriteLine(" Auslastungslist Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
 
         }

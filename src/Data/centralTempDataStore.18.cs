@@ -8,7 +8,7 @@ namespace K3Daten.Data
     public partial class centralTempDataStore : IDisposable
     {
         /// <summary>
-        /// Rebuilds AuslastungsList for one course: one entry per course date, counting
+        /// Rebuilds AuslastungsListTeilnehmerPlusNachholer for one course: one entry per course date, counting
         /// participants and make-up attendees. Existing entries are updated in place, cancelled
         /// dates are removed, and dates without bookings are added with zero participants.
         /// mainEntry may be null; then only dates that have bookings are handled.
@@ -16,9 +16,9 @@ namespace K3Daten.Data
         public void reloadAuslastungslistParticipantsPlusNachholer(Guid guidDesKurses, tblKursTimelineMainEntry mainEntry)
         {
             List<buchungsStatus> status = new List<buchungsStatus>();
-            status.Add(buchungsStatus.Vormerkung);
-            status.Add(buchungsStatus.Reservierung);
-            status.Add(buchungsStatus.Buchung);
+            status.Add(buchungsStatus.gebucht);
+            status.Add(buchungsStatus.bestätigt);
+            status.Add(buchungsStatus.angezeigt);
             // Completed dates count only when the main entry itself is completed, so a finished
             // course still shows its past load.
             if (mainEntry != null && mainEntry.Status == buchungsStatus.Abgeschlossen) status.Add(buchungsStatus.Abgeschlossen); 
@@ -55,7 +55,7 @@ namespace K3Daten.Data
                 // This enumerates proj again rather than proList, so the query runs a second time.
                 foreach (var pro in proj)
                 {
-                    auslastungsWrapper liste = AuslastungsList.Where(c => c.AutoIDKursdates == pro.v).FirstOrDefault();
+                    auslastungsWrapper liste = AuslastungsListTeilnehmerPlusNachholer.Where(c => c.AutoIDKursdates == pro.v).FirstOrDefault();
                     
                     if (liste != null)
                     {
@@ -64,7 +64,7 @@ namespace K3Daten.Data
                         // updated.
                         if (kursTimelineObj2.Status == buchungsStatus.Ausgefallen)
                         {
-                            AuslastungsList.Remove(liste);                            
+                            AuslastungsListTeilnehmerPlusNachholer.Remove(liste);                            
                         }
                         else
                         {
@@ -111,14 +111,14 @@ namespace K3Daten.Data
                                 liste.MindestTeilnehmer = mainEntry.KursIDReftblKursPool.TeilnehmerMin;
                                 liste.MaxTeilnehmer = mainEntry.MaxParticipantPersistent;
                             }
-                            AuslastungsList.Add(liste);
+                            AuslastungsListTeilnehmerPlusNachholer.Add(liste);
                         }
                     }
                 }    
 
             // Taken after the loop above, so it includes entries added or removed by it. The first
             // entry per date id wins.
-            var q3 = AuslastungsList.ToList().GroupBy(x => x.AutoIDKursdates);
+            var q3 = AuslastungsListTeilnehmerPlusNachholer.ToList().GroupBy(x => x.AutoIDKursdates);
             var dd = q3.Select(x => x.First()).ToDictionary(x => x.AutoIDKursdates);             
         
             
@@ -147,14 +147,14 @@ namespace K3Daten.Data
                             Warteliste = 0,
                             MindestTeilnehmer = pro.KursIDReftblKursPool.TeilnehmerMin
                         };
-                        AuslastungsList.Add(auslastungslisteNeu);
+                        AuslastungsListTeilnehmerPlusNachholer.Add(auslastungslisteNeu);
                     }
                 }
                 else
                 {
                     // Catches dates still in the list from an earlier load that no longer have any
                     // bookings.
-                    var tmpNotLoadedButActive = AuslastungsList.Where(c => c.AutoIDKursdates == pro.AutoIDKursDates).FirstOrDefault();
+                    var tmpNotLoadedButActive = AuslastungsListTeilnehmerPlusNachholer.Where(c => c.AutoIDKursdates == pro.AutoIDKursDates).FirstOrDefault();
                     if (tmpNotLoadedButActive != null)
                     {                        
                         if (proDict.ContainsKey(tmpNotLoadedButActive.AutoIDKursdates) == false)
@@ -173,7 +173,7 @@ namespace K3Daten.Data
             {
                 // Compares guid against mainEntry.GuidKursID directly. Above, the guid is read
                 // through GuidKursID.GuidKursID.
-                var q5 = AuslastungsList.Where(c => c.guid == mainEntry.GuidKursID);
+                var q5 = AuslastungsListTeilnehmerPlusNachholer.Where(c => c.guid == mainEntry.GuidKursID);
                 foreach (var kv in q5) kv.MaxTeilnehmer = mainEntry.KursIDReftblKursPool.getMaxTeilnehmer;
             }
         }

@@ -30,8 +30,8 @@ namespace K3Daten.Data
 
             List<buchungsStatus> bList = new List<buchungsStatus>();
             bList.Add(buchungsStatus.Ausgebucht);
-            bList.Add(buchungsStatus.Abgebrochen);
-            bList.Add(buchungsStatus.storniertAB);
+            bList.Add(buchungsStatus.feststehend);
+            bList.Add(buchungsStatus.wirdDurchgeführt);
             bList.Add(buchungsStatus.Angelegt);
 
             if (allCourses)
@@ -176,8 +176,8 @@ namespace K3Daten.Data
         {
             List<buchungsStatus> bList = new List<buchungsStatus>();
             bList.Add(buchungsStatus.Ausgebucht);
-            bList.Add(buchungsStatus.Abgebrochen);
-            bList.Add(buchungsStatus.storniertAB);
+            bList.Add(buchungsStatus.feststehend);
+            bList.Add(buchungsStatus.wirdDurchgeführt);
             bList.Add(buchungsStatus.Angelegt);
 
             XPQuery<tblKursTimelineMainEntry> x = new XPQuery<tblKursTimelineMainEntry>(globaleWerte.Instance().dbConnect.GetNewSession());

@@ -16,8 +16,8 @@ namespace K3Daten.Data
         {
             List<K3Daten.buchungsStatus> status = new List<K3Daten.buchungsStatus>();
             status.Add(K3Daten.buchungsStatus.bestätigt);
-            status.Add(K3Daten.buchungsStatus.geplant);
-            status.Add(K3Daten.buchungsStatus.optional);
+            status.Add(K3Daten.buchungsStatus.gebucht);
+            status.Add(K3Daten.buchungsStatus.angezeigt);
             if (mitBeendet == true)
                 status.Add(K3Daten.buchungsStatus.beendet);
 

@@ -12,9 +12,9 @@ namespace K3Daten.Data
             // Only bookings whose date status is in this list are counted; mitBeendet adds Beendet
             // to it.
             List<buchungsStatus> status = new List<buchungsStatus>();
-            status.Add(buchungsStatus.Storno);
-            status.Add(buchungsStatus.NurEventTeilnahme);
-            status.Add(buchungsStatus.WartelisteNichtBestätigt);
+            status.Add(buchungsStatus.gebucht);
+            status.Add(buchungsStatus.bestätigt);
+            status.Add(buchungsStatus.angezeigt);
             if (mitBeendet) status.Add(buchungsStatus.Beendet);
 
             // The cutoff lies days before today at midnight. Example: days = 7 also includes dates

@@ -7,7 +7,8 @@ namespace K3Daten
     /// starting from called off, and a date below ausgefallen may become wirdDurchgeführt; the
     /// utilisation counts dates that are gebucht or angemeldet, so the states that the status
     /// recalculation gives a date (takes place, waiting list) are those two. Names that differ
-    /// only in case or by a typo are one state.
+    /// only in case or by a typo are one state, and so are other versions' names for a date that
+    /// takes place (Aktiv, Aktiver_Kurs).
     /// </summary>
     public enum buchungsStatus
     {
@@ -26,13 +27,13 @@ namespace K3Daten
         wirdDurchgeführt = 7,
         gebucht = wirdDurchgeführt,
         Gebucht = wirdDurchgeführt,
+        Aktiv = wirdDurchgeführt,
+        Aktiver_Kurs = wirdDurchgeführt,
         Warteliste = 8,
         angemeldet = Warteliste,
         abgeschlossen = 9,
         Abgeschlossen = abgeschlossen,
         Absolviert = 10,
-        Aktiv = 11,
-        Aktiver_Kurs = 12,
         Angelegt = 13,
         angezeigt = 15,
         ausgefallen = 16,

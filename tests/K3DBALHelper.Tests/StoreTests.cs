@@ -363,7 +363,7 @@ namespace K3DBALHelper.Tests
         {
             var course = Plan.Course(Session, Plan.Pool(Session, min: 2), Plan.Room(Session), buchungsStatus.Angelegt, 90, Plan.Monday(), Plan.Monday(2));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
-            dates[0].Status = buchungsStatus.buchung;
+            dates[0].Status = buchungsStatus.gebucht;
             dates[1].Status = buchungsStatus.gebucht;
             dates.ForEach(d => d.Save());
             Participants(dates[0], 2, b => b.WarteListe = true);
@@ -442,10 +442,58 @@ namespace K3DBALHelper.Tests
             Assert.Equal(3, KursMaintimelineTempDataStorage.ParticipantsPlusNachholerlistInCourse[course.GuidKursID]);
         }
 
+        /// <summary>Three booked dates: a week ago 3 participants, then 2, then a make-up attendee and one on the waiting list.</summary>
+        private tblKursTimelineMainEntry BookedCourse()
+        {
+            var course = Plan.Course(Session, buchungsStatus.gebucht, DateTime.Today.AddDays(-7).AddHours(10), Plan.Monday(), Plan.Monday(2));
+            var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
+            Participants(dates[0], 3);
+            Participants(dates[1], 2);
+            Participants(dates[2], 1, b => { b.Teilnehmer = false; b.Nachholer = true; });
+            Participants(dates[2], 1, b => { b.Teilnehmer = false; b.WarteListe = true; });
+            return course;
+        }
+
+        [Fact]
+        public void J42_the_figures_of_a_course_count_its_booked_dates_and_a_running_course_is_listed()
+        {
+            var booked = BookedCourse();
+            var running = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday(), Plan.Monday(2));
+            foreach (var d in running.KursTimeLine)
+                Participants(d, 2);
+            var store = NewStore();
+            store.xpKursTermineLoad();
+
+            store.Belegungsdaten(true, true);
+
+            var lists = new[] { KursMaintimelineTempDataStorage.ParticipantsInCourse, KursMaintimelineTempDataStorage.ParticipantsInCourseFromToday, KursMaintimelineTempDataStorage.WaitingslistInCourse, KursMaintimelineTempDataStorage.NachholerlistInCourse, KursMaintimelineTempDataStorage.ParticipantsPlusNachholerlistInCourse };
+            Assert.Equal(new[] { 3, 2, 1, 1, 3 }, lists.Select(l => l[booked.GuidKursID]));
+            Assert.True(KursMaintimelineTempDataStorage.ParticipantsInCourse.ContainsKey(running.GuidKursID));
+        }
+
+        [Fact]
+        public void J42_the_single_loaders_count_the_booked_dates_each_into_its_own_list()
+        {
+            var course = BookedCourse();
+            Func<IEnumerable<auslastungsWrapper>, IEnumerable<int>> counts = l => l.Where(a => a.guid == course.GuidKursID).OrderBy(a => a.Datum).Select(a => a.Teilnehmer).ToList();
+            var store = NewStore();
+            store.xpKursTermineLoad();
+
+            store.loadAuslastungslist(true, 1000);
+            store.loadAuslastungsParticipantsPlusTeilnehmerlist(true, 1000);
+            Assert.Equal(new[] { 3, 2, 0 }, counts(store.AuslastungsList));
+            Assert.Equal(new[] { 3, 2, 1 }, counts(store.AuslastungsListTeilnehmerPlusNachholer));
+
+            store = NewStore();
+            store.reloadAuslastungslist(course.GuidKursID);
+            Assert.Equal(new[] { 3, 2, 0 }, counts(store.AuslastungsList));
+            Assert.Equal(new[] { 3, 2, 1 }, counts(store.AuslastungsListTeilnehmerPlusNachholer));
+        }
+
         [Fact]
         public void J42_the_background_load_takes_the_peak_counts_from_the_courses()
         {
-            var course = Plan.Course(Session, buchungsStatus.Ausgebucht, Plan.Monday(), Plan.Monday(2));
+            var course = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday(), Plan.Monday(2));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
             Participants(dates[0], 1);
             Participants(dates[1], 2);
