@@ -33,6 +33,7 @@ namespace K3Example
             frm_login.Instance().DataBaseName = new MySqlConnector.MySqlConnectionStringBuilder(globaleWerte.Instance().dbConnect.ConnectionString).Database;
             K3.classes.publicProperties.Instance().load();
             centralTempDataStore.loadFieldList();
+            centralTempDataStore.Instance().xpKursTermineLoad();
             CashLoaders.Instance().loadAdditionalCashTermine();
 
             Session session = XpoDefault.Session;
