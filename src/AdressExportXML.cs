@@ -175,6 +175,7 @@ namespace K3Daten
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Export fehlgeschlagen: " + ex.Message);
 
             }
         }
