@@ -271,11 +271,11 @@ namespace K3Daten.AvailabilityHandling
         /// </summary>
         private bool CourseLeadersBookedAppointments(DateTime StartTime, DateTime EndTime, tblTeilnehmer coach)
         {
-            // Overlap test: a booking counts when it starts no later than EndTime and ends after
-            // StartTime, so one ending exactly at StartTime is not a conflict, but one starting
-            // exactly at EndTime is.
+            // Overlap test: a booking counts when it starts before EndTime and ends after
+            // StartTime, so one ending exactly at StartTime or starting exactly at EndTime is
+            // not a conflict.
             var courseVeronstaltungen = (from c in coach.KursTermineDesTeilnehmers
-                                         where ((c.RefIDtblKursTimeline.StartTime <= EndTime) && (c.RefIDtblKursTimeline.EndTime > StartTime))
+                                         where ((c.RefIDtblKursTimeline.StartTime < EndTime) && (c.RefIDtblKursTimeline.EndTime > StartTime))
                                          select c).FirstOrDefault<tblNMKurseTeilnehmer>();
 
 
