@@ -139,6 +139,14 @@ namespace K3Daten
                     anzahlZahlungen = 1;
                 }
             }
+            if (anzahlZahlungen > 1)
+            {
+                int abbuchungVorab = 0;
+                if (!publicProperties.Instance().PropertiesClass.FaelligkeitSofort && publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus != 0)
+                    abbuchungVorab = Convert.ToInt32(publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus);
+                if (abbuchungVorab == 0 && (dtAusfuehrung == null || dtAusfuehrung.Rows.Count < anzahlZahlungen))
+                    throw new Exception("Bitte überprüfen Sie die Anzahl Zahlungstermine mit der Anzahl möglicher Abbuchungstermine");
+            }
             barGeldAbgewickelt = false;
             bool Auszahlung = false;
             if (tarifReferenz.gebuchteTarifeDesTeilnehmerRechnung.Count > 0)
@@ -166,7 +174,7 @@ namespace K3Daten
                 {
              
                     string temp = dr["RabattBetrag"].ToString();
-                    decimal val = Convert.ToDecimal(temp, CultureInfo.InvariantCulture);
+                    decimal val = Convert.ToDecimal(temp, CultureInfo.CurrentCulture);
                     dr["RabattBetrag"] = val / anzahlZahlungen;
                 }
 
@@ -210,7 +218,7 @@ namespace K3Daten
                     foreach (DataRow dr in dtExtraKosten.Rows)
                     {
                         string temp2 = dr["AnzahlEinheiten"].ToString();
-                        decimal val2 = Convert.ToDecimal(temp2, CultureInfo.InvariantCulture);
+                        decimal val2 = Convert.ToDecimal(temp2, CultureInfo.CurrentCulture);
                         dr["AnzahlEinheiten"] = val2 / anzahlZahlungen;
                         HelperClassStreamHelper.getCalculatedDataRowExtrakosten(dr);
                     }

@@ -139,6 +139,32 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void J7_discount_cards_are_divided_over_the_instalments_also_where_the_decimal_separator_is_a_comma()
+        {
+            var teil = Person(Session);
+            var contract = CourseContract(teil, 10);
+            contract.GuidIDFromCourse.KursRaumID = Plan.Room(Session);
+            contract.GuidIDFromCourse.Save();
+            var karten = new DataTable("RabattkartenTabelle");
+            karten.Columns.Add("RabattkartenText", typeof(string));
+            karten.Columns.Add("RabattBetrag", typeof(decimal));
+            karten.Rows.Add("Karte", 90.5m);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                BookingMethods.ZahlungsstromBuchen(contract, Termine(10, 40, 70), contract.GuidIDFromCourse, new paymentItem { NameDesZahlverfahrens = "Rate", anzahlZahlungen = 3 }, HelperClassStreamHelper.createExtraKostenTabelle(true), karten,
+                    HelperClassStreamHelper.createdtUmsatzsteuer(), props, "tester", "Preis", "", "Grundgebühr", 700, teil, teil, null, 330, 30, 0, 330, 0, 0, 0, true, false, false, false, false, "w");
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(90.5m / 3, (decimal)karten.Rows[0]["RabattBetrag"]);
+        }
+
+        [Fact]
         public void J7_the_single_posting_dates_instalments_by_lead_days_and_marks_only_the_first_as_paid_in_cash()
         {
             var teil = Person(Session);
