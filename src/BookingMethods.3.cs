@@ -343,8 +343,8 @@ namespace K3Daten
                         DataRow rRabat = dtRabattkartenChangeSpeicher.NewRow();
                         rRabat[0] = RabattkartenAnzeigeText;
 
-                        if (main.hatPsychologischenPreis)
-                            betrag = (main.PsychologischerPreis - (main.BruttoPreis - sonderRabattBerechnung)) * t.RefIDToTarif.RabattInProzent;
+                        if (main.hatPsychologischenPreis && sonderRabattBerechnung != decimal.Zero)
+                            betrag = (PreisBrutto - (main.BruttoPreis - sonderRabattBerechnung)) * t.RefIDToTarif.RabattInProzent;
                         else
                             betrag = (PreisBrutto - sonderRabattBerechnung) * t.RefIDToTarif.RabattInProzent;
 
@@ -434,6 +434,10 @@ namespace K3Daten
                     // Bonuspunkte aktiv und Rabattkarte vorhanden
                     foreach (tblTarifeTeilnehmer t in tblRabattkartenVerrechn)
                     {
+                        rabattItems previousCredit = discountData.Where(c => c.discountItem == t).FirstOrDefault();
+                        if (previousCredit != null)
+                            discountData.Remove(previousCredit);
+
                         BindingList<PauseTimes> pausenZeiten = t.getPauseStorage(t.PauseTimeStorage).Data;
                         var pausentime = pausenZeiten.Where(c => c.PauseStart <= main.StartTime && c.PauseEnd >= main.StartTime);
 
@@ -463,6 +467,9 @@ namespace K3Daten
                         if (stellenanteil.Contains("Gesamt")) stellenanteil = stellenanteil.Replace("Gesamt: ", "");
 
                         decimal.TryParse(stellenanteil, out _allCourseUnitsConct);
+
+                        if (_allCourseUnitsConct == decimal.Zero)
+                            break;
 
                         decimal restValueVerrechnungUnits = teil.getCourseUnitCounters().RestValueVerrechnungThisYearWithYear(main.StartTime.Year);
 
@@ -514,9 +521,11 @@ namespace K3Daten
                                 kurvehveG = PreisBrutto / _allCourseUnitsConct * coursePointsCalculation;
                             else
                             {
-                                // Example: credit 4 and covered 6 give -2 points. The following
-                                // line then yields a negative value.
+                                // Example: credit 4 and covered 6 give -2 points, which is
+                                // limited to 0.
                                 coursePointsCalculation -= amountCoursePointsCalculation;
+                                if (coursePointsCalculation < decimal.Zero)
+                                    coursePointsCalculation = decimal.Zero;
                                 kurvehveG = PreisBrutto / _allCourseUnitsConct * coursePointsCalculation;
                             }
                         }
