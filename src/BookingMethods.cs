@@ -167,6 +167,12 @@ namespace K3Daten
                 baseRabattkarten.Add(dtRabattkartenTabelle.Copy());
             }
 
+            if (Zahlung > 1 && (K3.classes.publicProperties.Instance().PropertiesClass.FaelligkeitSofort || Convert.ToInt32(K3.classes.publicProperties.Instance().PropertiesClass.BankeinzugEinmalzahlungTageImVorraus) == 0) && (dtAusfuehrung == null || dtAusfuehrung.Rows.Count < Zahlung))
+            {
+                XtraMessageBox.Show(window, TranslationStrings.TLS_AnzahlZahlungsterminepruefen);
+                return;
+            }
+
             bool firstRun = false;
             for (int i = 0; i < Zahlung; i++)
             {
@@ -251,9 +257,8 @@ namespace K3Daten
                         {
                             firstDate = DateTime.Today;
                             // Without a lead time, dates come from row i of dtAusfuehrung. If that
-                            // table has fewer rows than Zahlung, or holds an unparsable date, the
-                            // catch shows a message and returns. Entries already saved for earlier
-                            // instalments stay saved.
+                            // table holds an unparsable date, the catch shows a message and
+                            // returns. Entries already saved for earlier instalments stay saved.
                             dataCash.Ausfuehrungstermin = Convert.ToDateTime(dtAusfuehrung.Rows[i][0].ToString());
 
 
@@ -351,14 +356,20 @@ namespace K3Daten
                         {
                             //Kontonutzen
 
-                            tkonto = tarifReferenz.RefToTeilnehmer.TeilnehmerBank[0];
-                            dataCash.Bank = tkonto.Bank;
-                            dataCash.Blz = tkonto.Blz;
-                            dataCash.Konto = tkonto.Konto;
-                            dataCash.KontoInhaber = tkonto.KontoInhaber;
-                            dataCash.Ort = tkonto.Ort;
-                            dataCash.IBANKunde = tkonto.IBANCode;
-                            dataCash.BICKunde = tkonto.BICCode;
+                            tarifReferenz.RefToTeilnehmer.TeilnehmerBank.Load();
+                            if (tarifReferenz.RefToTeilnehmer.TeilnehmerBank.Count > 0)
+                            {
+                                tkonto = tarifReferenz.RefToTeilnehmer.TeilnehmerBank[0];
+                                dataCash.Bank = tkonto.Bank;
+                                dataCash.Blz = tkonto.Blz;
+                                dataCash.Konto = tkonto.Konto;
+                                dataCash.KontoInhaber = tkonto.KontoInhaber;
+                                dataCash.Ort = tkonto.Ort;
+                                dataCash.IBANKunde = tkonto.IBANCode;
+                                dataCash.BICKunde = tkonto.BICCode;
+                            }
+                            else
+                                XtraMessageBox.Show(window, TranslationStrings.TLS_Kontodatenpruefen);
 
                             if (KursOrganizer.CProperties.Instance.SetzenDerKundennummer == KursOrganizer.CProperties.Kundennummersetzen.Zusatznummer)
                                 dataCash.Buchungsvermerk1 = "KDNR " + tarifReferenz.RefToTeilnehmer.ZusatzID;
