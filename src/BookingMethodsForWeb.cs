@@ -82,8 +82,8 @@ namespace K3Daten
             this.dtDistinctTeilnehmer = loadDistinctTeilnehmer(main.GuidKursID, main.StartTime, main.EndTime, session);
             string ppd = string.Empty;
             // The checker flag is passed as NoDialogs, which is always true here. The booking form
-            // is confirmed without user input and the waiting-list clean-up path is taken.
-            if (addPersonToCourse(this.xpSelectedTimeLine, teil, main, this.PropertiesClass, checker, true, this.IDFromWarteListe, this.IDGuidFromWarteListe, this.dtDistinctTeilnehmer, null, window, false, session, out ppd,false) == abschlussDerBuchung.nichtErfolgt)
+            // is confirmed without user input.
+            if (addPersonToCourse(this.xpSelectedTimeLine, teil, main, this.PropertiesClass, checker, false, this.IDFromWarteListe, this.IDGuidFromWarteListe, this.dtDistinctTeilnehmer, null, window, false, session, out ppd,false) == abschlussDerBuchung.nichtErfolgt)
             {
                 this.globalWerte.setPaymentStatusFromWebBooking = false;
             }
@@ -120,7 +120,7 @@ namespace K3Daten
 
                 var guid = main.GuidKursID;
                 int bookCount = dtDistinctTeilnehmer.Count;
-                int bookCountPre = dtDistinctTeilnehmer.Count;
+                int bookCountPre = loadDistinctTeilnehmer(main.GuidKursID, main.StartTime, main.EndTime, session).Count;
 
 
                 // The tariff history is loaded with or without only the last price, following the

@@ -100,6 +100,9 @@ namespace K3DBALHelper.Tests
             Assert.Equal(300m, Assert.Single(Cash(Session, contract)).CashBetrag);
             var invoice = Session.Query<tblRechnungsbetrag>().Single(r => r.ReferenzTeilnehmerTarif.AutoIDNMTeilnehmerTarife == contract.AutoIDNMTeilnehmerTarife);
             Assert.Equal(300m, invoice.NettoBetrag);
+
+            new BookingMethodsForWeb().addPersonToCourse(teil, main, Session, "test");
+            Assert.Equal(3, Rows(Session, teil).Count);
         }
 
         [Fact]
