@@ -94,11 +94,11 @@ namespace K3Daten.Data {
 
             DateTime fromDate = DateTime.Today;
             // The time of day is removed, so the filter compares ToDate with midnight today.
-            CriteriaOperator fromDateCriteria = CriteriaOperator.Parse("[ToDate] <= ?", DateTime.Parse(fromDate.ToShortDateString()));
+            CriteriaOperator fromDateCriteria = CriteriaOperator.Parse("[ToDate] >= ?", DateTime.Parse(fromDate.ToShortDateString()));
             CriteriaOperator note = CriteriaOperator.Parse("[Expired] = false");
 
             // Both conditions must hold: the tariff has not expired and its ToDate is today or
-            // earlier.
+            // later.
             dataTarife.Criteria = CriteriaOperator.And(fromDateCriteria, note);
             System.Console.WriteLine(" loadDataTarife XPColl STart: " + DateTime.Now.ToString("hh:mm:ss.fff"));
             this.dataTarife.Load();
