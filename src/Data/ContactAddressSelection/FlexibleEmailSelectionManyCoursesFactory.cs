@@ -127,10 +127,11 @@ namespace K3Daten.Data.ContactAddressSelection
             var sortedFieldMapping =
                 checkboxFieldMappings.OrderBy(kv =>
                      {
-                         // Looks up the whole column name, not the bare contact kind; names absent
+                         // Looks up the bare contact kind behind the participant prefix; names absent
                          // from the list get 100 and sort after listed ones, keeping their
                          // insertion order since OrderBy is stable.
-                         var emailOrderPrio = emailPrioList.IndexOf(item: kv.Key);
+                         var bareKontaktArt = kv.Key.Substring(kv.Key.IndexOf("K_", StringComparison.Ordinal) + 2);
+                         var emailOrderPrio = emailPrioList.IndexOf(item: bareKontaktArt);
                          if (emailOrderPrio < 0) emailOrderPrio = 100;
 
                          return emailOrderPrio;
