@@ -119,9 +119,9 @@ namespace K3Daten.Data.ContactAddressSelection
             var sortedFieldMapping =
                 checkboxFieldMappings.OrderBy(kv =>
                      {
-                         // IndexOf is searched with the prefixed column name; names not in the
-                         // list rank 100, behind every listed entry.
-                         var emailOrderPrio = emailPrioList.IndexOf(item: kv.Key);
+                         // IndexOf is searched with the bare contact kind after the "K_" prefix;
+                         // names not in the list rank 100, behind every listed entry.
+                         var emailOrderPrio = emailPrioList.IndexOf(item: kv.Key.Substring(kv.Key.IndexOf("K_", StringComparison.Ordinal) + 2));
                          if (emailOrderPrio < 0) emailOrderPrio = 100;
 
                          return emailOrderPrio;
