@@ -181,10 +181,10 @@ namespace K3Daten.Data
             K3.classes.publicProperties.Instance().load();
             switch ((K3.classes.publicProperties.Instance().PropertiesClass.RaumSortierungInDerKursplanung))
             {
-                // This case adds no OrderBy, so rooms appear in the order the query returns them.
+                // This case orders the rooms by their name.
                 case KursOrganizer.CProperties.sortierungRaeume.ROOM_SORT_NAME_ALLIGATOR:
                     // Only rooms whose site is active are shown in every sort mode.
-                    var ziel = ortedetails.Where(c => c.tblKursstandorte.Aktiv);
+                    var ziel = ortedetails.Where(c => c.tblKursstandorte.Aktiv).OrderBy(c => c.Raum);
                     schedulerData.Resources.DataSource = ziel.ToList();
                     break;
                 case KursOrganizer.CProperties.sortierungRaeume.ROOM_SORT_STANDORT:
