@@ -112,7 +112,7 @@ namespace K3Daten.Data
 
                 sInhalt = sInhalt + sLines;
             }
-            StreamWriter txtOut = new StreamWriter(sFilename);
+            StreamWriter txtOut = new StreamWriter(sFilename, false, Encoding.Default);
             txtOut.Write(sInhalt); 
             txtOut.Close();
         }
