@@ -140,7 +140,10 @@ namespace K3Daten.Data
                         item.Stadt = ktl.KursRaumID.refTotblKurstandorte.Standort;
                         item.Standort = ktl.KursRaumID.refTotblKurstandorte.Standortname;
                         item.Warteliste = 0;
-                        item.MindestTeilnehmer = ktl.KursIDReftblKursPool.TeilnehmerMin;
+                        if (ktl.KursIDReftblKursPool != null)
+                        {
+                            item.MindestTeilnehmer = ktl.KursIDReftblKursPool.TeilnehmerMin;
+                        }
                         AuslastungsList.Add(item);
                     }
                 }
