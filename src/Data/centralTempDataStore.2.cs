@@ -213,9 +213,9 @@ namespace K3Daten.Data
             else
                 allCourses.Reload();
 
-            // Each of these three blocks replaces Filter instead of combining with it. When
-            // several apply, only the last one set is in force, and the internal-courses exclusion
-            // wins over the trainer and coordinator lists.
+            // A coordinator list replaces the trainer filter; the internal-courses exclusion is
+            // combined with whichever of the two is in force.
+            allCourses.Filter = null;
             if (TrainerGuidKurse != null && TrainerGuidKurse.Count > 0)
             {
                 DevExpress.Data.Filtering.CriteriaOperator x = new DevExpress.Data.Filtering.InOperator("GuidKursID", TrainerGuidKurse);
@@ -233,7 +233,7 @@ namespace K3Daten.Data
                 // GuidInternalCourses must be a valid Guid string, or the Guid constructor throws
                 // before the filter is set.
                 DevExpress.Data.Filtering.CriteriaOperator x = CriteriaOperator.Parse("GuidKursID != '" + new Guid(publicProperties.Instance().PropertiesClass.GuidInternalCourses) + "'");
-                allCourses.Filter = x;
+                allCourses.Filter = CriteriaOperator.And(allCourses.Filter, x);
             }
 
             Console.WriteLine("1:" + DateTime.Now.ToString("hh:mm:ss.fff"));
