@@ -110,10 +110,9 @@ public partial class centralTempDataStore: IDisposable
                                 newExtension.internalID = lineCounter;
                                 try
                                 {
-                                    // A participant without a display name or reference throws
-                                    // here; the empty finally does not catch, so the whole run
-                                    // stops.
-                                    newExtension.CustomerName = pro.RefTotblTeilnehmer.DisplayName;
+                                    // A missing participant reference leaves the name empty
+                                    // instead of stopping the run.
+                                    newExtension.CustomerName = pro.RefTotblTeilnehmer?.DisplayName;
                                 }
                                 finally
                                 {
@@ -193,8 +192,8 @@ public partial class centralTempDataStore: IDisposable
                             try
                             {
                                 // The null-conditional keeps a missing participant from throwing;
-                                // the name then becomes just the prefix.
-                                newExtension.CustomerName = $"xx+{pro.RefTotblTeilnehmer?.DisplayName}";
+                                // the name then stays empty.
+                                newExtension.CustomerName = pro.RefTotblTeilnehmer?.DisplayName;
                             }
                             finally
                             {

@@ -111,7 +111,7 @@ namespace K3DBALHelper.Tests
             var rows = centralTempDataStore.Instance().dataToDisplayFromParticipantsSurveys.Where(r => r.Bogenname == bogen).ToList();
             Assert.Equal(new[] { "Alter", "Ausweis", "Farbe", "Wert" }, rows.Select(r => r.Description).ToArray());
             Assert.Equal((42m, true, "rot", 0m), (rows[0].numberValues, rows[1].boolValues, rows[2].stringValues, rows[3].numberValues));
-            Assert.All(rows, r => Assert.Equal("xx+Muster", r.CustomerName));
+            Assert.All(rows, r => Assert.Equal("Muster", r.CustomerName));
             Assert.Single(rows.Select(r => r.internalID).Distinct());
         }
 
