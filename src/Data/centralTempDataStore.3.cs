@@ -217,6 +217,7 @@ namespace K3Daten.Data
 				}
 			}
 			AnwesenheitsList.RaiseListChangedEvents = true;
+			AnwesenheitsList.ResetBindings();
 			DevExpress.Xpo.SimpleDataLayer.SuppressReentrancyAndThreadSafetyCheck = false;
 
 		}
