@@ -172,18 +172,21 @@ public partial class centralTempDataStore : IDisposable
 				decimal zusatzBetragAssistent = 0;
 				decimal zusatzBetragKursleiter = 0;
 
-				// This indexes dictKurspool without a ContainsKey check. A course whose template
-				// is missing from the dictionary throws KeyNotFoundException here.
-				var ergebnisXYZ = globaleWerteZentral.Instance().AbweichenderBetragJeLocation(dictKurspool[eintrag.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool].AbweichendeHonorareJeLocation);
-				var ergebnis2 = ergebnisXYZ.ClientConfiguration.Where(c => c.locID == eintrag.RefIDtblKursTimeline.KursRaumID.IDtblStandortDetails);
-				// The location surcharge comes from the first configuration entry whose location
-				// matches the room's site. With no match, both surcharges stay 0.
-				if (ergebnis2.Count() > 0)
+				// The location surcharges are only looked up when the course template is present
+				// in dictKurspool. Otherwise both surcharges stay 0.
+				if (dictKurspool.ContainsKey(eintrag.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool))
 				{
-					AbrechnungsbetragJeLocation ergebniswert = ergebnis2.FirstOrDefault();
-					zusatzBetragAssistent = ergebniswert.BetragAssistent;
-					zusatzBetragKursleiter = ergebniswert.BetragKL;
+					var ergebnisXYZ = globaleWerteZentral.Instance().AbweichenderBetragJeLocation(dictKurspool[eintrag.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool].AbweichendeHonorareJeLocation);
+					var ergebnis2 = ergebnisXYZ.ClientConfiguration.Where(c => c.locID == eintrag.RefIDtblKursTimeline.KursRaumID.IDtblStandortDetails);
+					// The location surcharge comes from the first configuration entry whose location
+					// matches the room's site. With no match, both surcharges stay 0.
+					if (ergebnis2.Count() > 0)
+					{
+						AbrechnungsbetragJeLocation ergebniswert = ergebnis2.FirstOrDefault();
+						zusatzBetragAssistent = ergebniswert.BetragAssistent;
+						zusatzBetragKursleiter = ergebniswert.BetragKL;
 
+					}
 				}
 
 
@@ -527,18 +530,22 @@ public partial class centralTempDataStore : IDisposable
 				decimal zusatzBetragKursleiter = 0;
 
 
-				// As in the first method, a course template missing from dictKurspool throws here.
+				// As in the first method, the surcharges are only looked up when the course
+				// template is present in dictKurspool.
 				// The surcharges read below are not used afterwards in this variant.
-				var ergebnisXYZ = globaleWerteZentral.Instance().AbweichenderBetragJeLocation(dictKurspool[eintrag.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool].AbweichendeHonorareJeLocation);
-				var ergebnis2 = ergebnisXYZ.ClientConfiguration.Where(c => c.locID == eintrag.RefIDtblKursTimeline.KursRaumID.IDtblStandortDetails);
-
-
-				if (ergebnis2.Count() > 0)
+				if (dictKurspool.ContainsKey(eintrag.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool))
 				{
-					AbrechnungsbetragJeLocation ergebniswert = ergebnis2.FirstOrDefault();
-					zusatzBetragAssistent = ergebniswert.BetragAssistent;
-					zusatzBetragKursleiter = ergebniswert.BetragKL;
+					var ergebnisXYZ = globaleWerteZentral.Instance().AbweichenderBetragJeLocation(dictKurspool[eintrag.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool].AbweichendeHonorareJeLocation);
+					var ergebnis2 = ergebnisXYZ.ClientConfiguration.Where(c => c.locID == eintrag.RefIDtblKursTimeline.KursRaumID.IDtblStandortDetails);
 
+
+					if (ergebnis2.Count() > 0)
+					{
+						AbrechnungsbetragJeLocation ergebniswert = ergebnis2.FirstOrDefault();
+						zusatzBetragAssistent = ergebniswert.BetragAssistent;
+						zusatzBetragKursleiter = ergebniswert.BetragKL;
+
+					}
 				}
 
 
