@@ -90,11 +90,11 @@ namespace K3Daten.Data {
                     AuslastungsList.Add(aw);
                 }
 
-                // Any date in xpKursTermineIntern that has no group in this batch's query result
-                // is added with zero participants. The list is checked again on every batch.
+                // Any date in xpKursTermineIntern that has no group in the results of all batches
+                // is added with zero participants. The list is checked once, after the last batch.
                 foreach (var pro in xpKursTermineIntern)
                 {
-                    if (qr.Where(x => x.AutoIDKursDates == pro.AutoIDKursDates).Count() == 0)
+                    if (q1 == anzahlDesGeteiltenGuidListen - 1 && !AuslastungsList.Any(x => x.AutoIDKursdates == pro.AutoIDKursDates))
                     {
                         if (pro.KursIDReftblKursPool != null)
                         {
@@ -125,6 +125,7 @@ namespace K3Daten.Data {
                 }
             }
             AuslastungsList.RaiseListChangedEvents = true;
+            AuslastungsList.ResetBindings();
 
             Console.WriteLine(" Auslastungslist Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
         }
