@@ -90,12 +90,11 @@ namespace K3Daten.Data
                     AuslastungsListTeilnehmerPlusNachholer.Add(aus);
                 }
 
-                // This loop runs once per batch over all of xpKursTermineIntern and only checks
-                // the current batch's results, so with several batches a date booked in one batch
-                // can still get a zero row from another batch.
+                // Zero rows are added only in the last batch and only for dates that no batch
+                // has already added to the list.
                 foreach (var prox in xpKursTermineIntern)
                 {
-                    if (pArray.Where(x => x.c1 == prox.AutoIDKursDates).Count() == 0)
+                    if (i == iguidIDITEms - 1 && AuslastungsListTeilnehmerPlusNachholer.Where(x => x.AutoIDKursdates == prox.AutoIDKursDates).Count() == 0)
                     {
                         // A date needs both a pool entry and a room, since the minimum
                         // participants and the location are read through them.
@@ -124,6 +123,7 @@ namespace K3Daten.Data
 
             }
             AuslastungsListTeilnehmerPlusNachholer.RaiseListChangedEvents = true;
+            AuslastungsListTeilnehmerPlusNachholer.ResetBindings();
             Console.WriteLine(" Auslastungslist Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
         }
 
