@@ -406,6 +406,7 @@ namespace K3Daten.Data
               else
                   DefaultFT = CriteriaOperator.Parse("([Status] = 1L Or [Status] = 2L Or [Status] = 5L OR [Status] = 7L) AND [isSpontanBuchung] = false AND [AttachedCustomer] is null"); // 5= Verschoben (Kurse verschieben). 0 = geplant
 
+            courses.Filter = null;
             if (TrainerGuidKurse != null && TrainerGuidKurse.Count > 0)
             {
                 CriteriaOperator FT2 = new DevExpress.Data.Filtering.InOperator("GuidKursID", TrainerGuidKurse);
@@ -426,10 +427,10 @@ namespace K3Daten.Data
                 // throw here, before any collection is loaded. The excluded ID is appended to
                 // DefaultFT, so it applies to whichever collection receives the criteria below.
                 DefaultFT = CriteriaOperator.And(DefaultFT, CriteriaOperator.Parse(string.Format("GuidKursID != '{0}'", new Guid(K3.classes.publicProperties.Instance().PropertiesClass.GuidInternalCourses))));
-                // This replaces any trainer or coordinator filter set above, so when
-                // GuidInternalCourses is set those In filters are lost and courses is filtered by
-                // DefaultFT instead.
-                courses.Filter = DefaultFT;
+                // This is combined with any trainer or coordinator filter set above, so when
+                // GuidInternalCourses is set those In filters are kept and courses is also
+                // filtered by DefaultFT.
+                courses.Filter = CriteriaOperator.And(courses.Filter, DefaultFT);
             }
 
 
