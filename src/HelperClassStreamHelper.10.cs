@@ -108,10 +108,10 @@ namespace K3Daten
                                             newRow[7] = Convert.ToDecimal(row[1].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                                             newRow[8] = BruttoNetto.getCalculatedNettoValue(Convert.ToDecimal(row[1].ToString().Replace(",", "."), CultureInfo.InvariantCulture), cash.UmsatzSteuerHauptbetrag, K3.classes.publicProperties.Instance().PropertiesClass);
                                             decimal bruttowert = 0;
-                                            bruttowert = Convert.ToDecimal(cash.Rabatt, CultureInfo.InvariantCulture);
+                                            bruttowert = Convert.ToDecimal(row[1].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
 
                                             // Ermittlung von Nettowert zu Bruttowert anhand der MwSt. Hauptkategorie
-                                            decimal nettowert = BruttoNetto.getCalculatedNettoValue(cash.Rabatt, cash.UmsatzSteuerHauptbetrag, K3.classes.publicProperties.Instance().PropertiesClass);
+                                            decimal nettowert = BruttoNetto.getCalculatedNettoValue(bruttowert, cash.UmsatzSteuerHauptbetrag, K3.classes.publicProperties.Instance().PropertiesClass);
 
                                             // Ermittlung der Differenz des Betrages -> entfallende MwSt. die für Steuerpflichtige gestrichen wird
                                             decimal entfallendeUST = bruttowert - nettowert;
@@ -302,9 +302,11 @@ namespace K3Daten
                 // again, and the check against existing entries below prevents double bookings.
                 if (allKurse.Count() > 0)
                 {
-                    // The participant's latest booked date is the anchor. Only course dates after
-                    // it are added.
-                    var rtt = allKurse.MaxBy(x => x.RefIDtblKursTimeline.StartTime);
+                    // In each course, the participant's latest booked date is the anchor. Only
+                    // course dates after it are added.
+                    foreach (var kursGruppe in allKurse.ToList().GroupBy(x => x.GuidIDKurs))
+                    {
+                    var rtt = kursGruppe.MaxBy(x => x.RefIDtblKursTimeline.StartTime);
                     var kursTimelines = new XPQuery<tblKursTimeline>(DevExpress.Xpo.XpoDefault.Session);
                     var allTimelines = from c in kursTimelines
                                        where c.GuidKursID.GuidKursID == rtt.GuidIDKurs
@@ -356,6 +358,7 @@ namespace K3Daten
                                 newTimeEntry.Save();
                             }
                         }
+                    }
                     }
                 }
             }
