@@ -165,8 +165,8 @@ namespace K3Daten
                                 {
                                     // Both sides are trimmed before the comparison, so values that
                                     // differ only in surrounding spaces cause no prompt.
-                                    // an.Telefon must not be null here, or Trim throws.
-                                    if (c.itemContent.Trim() != an.Telefon.Trim())
+                                    // A null an.Telefon causes no prompt and keeps the stored value.
+                                    if (an.Telefon != null && c.itemContent.Trim() != an.Telefon.Trim())
                                     {
                                         // The user sees the new value and the stored value and
                                         // decides. "No" keeps the stored value; "Yes" stores the
@@ -181,7 +181,7 @@ namespace K3Daten
                             case "Telefon geschäftlich":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Telefon2.Trim())
+                                    if (an.Telefon2 != null && c.itemContent.Trim() != an.Telefon2.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Geschaeftstelgeaendert,
                                             an.Telefon2, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -193,20 +193,20 @@ namespace K3Daten
                             case "Natel":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Handy.Trim())
+                                    if (an.Handy != null && c.itemContent.Trim() != an.Handy.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Handynummergeaendert,
                                             an.Handy, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
                                             c.itemContent = an.Handy.Trim();
                                     }
                                 }
-                                else c.itemContent = string.Empty;
+                                else c.itemContent = an.Handy;
                                 break;
                             case "Mobil":
                             case "Handy":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Handy.Trim())
+                                    if (an.Handy != null && c.itemContent.Trim() != an.Handy.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Handynummergeaendert,
                                             an.Handy, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -222,7 +222,7 @@ namespace K3Daten
                             case "EMail:":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Email.Trim())
+                                    if (an.Email != null && c.itemContent.Trim() != an.Email.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Emailgeaendert,
                                             an.Email, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -392,8 +392,8 @@ namespace K3Daten
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
                                     // Values are compared after trimming. A null field on the form
-                                    // would throw here.
-                                    if (c.itemContent.Trim() != an.Telefon.Trim())
+                                    // causes no prompt and keeps the stored value.
+                                    if (an.Telefon != null && c.itemContent.Trim() != an.Telefon.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Telefongeaendert,
                                             an.Telefon, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -405,7 +405,7 @@ namespace K3Daten
                             case "Telefon geschäftlich":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Telefon2.Trim())
+                                    if (an.Telefon2 != null && c.itemContent.Trim() != an.Telefon2.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Geschaeftstelgeaendert,
                                             an.Telefon2, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -417,20 +417,20 @@ namespace K3Daten
                             case "Natel":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Handy.Trim())
+                                    if (an.Handy != null && c.itemContent.Trim() != an.Handy.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Handynummergeaendert,
                                             an.Handy, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
                                             c.itemContent = an.Handy.Trim();
                                     }
                                 }
-                                else c.itemContent = string.Empty;
+                                else c.itemContent = an.Handy;
                                 break;
                             case "Mobil":
                             case "Handy":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Handy.Trim())
+                                    if (an.Handy != null && c.itemContent.Trim() != an.Handy.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Handynummergeaendert,
                                             an.Handy, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -444,7 +444,7 @@ namespace K3Daten
                             case "EMail:":
                                 if (!string.IsNullOrEmpty(c.itemContent))
                                 {
-                                    if (c.itemContent.Trim() != an.Email.Trim())
+                                    if (an.Email != null && c.itemContent.Trim() != an.Email.Trim())
                                     {
                                         if (XtraMessageBox.Show(window, string.Format(TranslationStrings.TLS_Emailgeaendert,
                                             an.Email, c.itemContent), TranslationStrings.TLS_MessageBoxTitleQ, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -710,9 +710,9 @@ namespace K3Daten
 
         public static Image byteArrayToImage(byte[] byteArrayIn)
         {
-            // Disposing the MemoryStream after Image.FromStream can make later use of the returned
-            // image fail in GDI+.
-            using (MemoryStream ms = new MemoryStream(byteArrayIn))
+            // The MemoryStream stays open, because disposing it after Image.FromStream can make
+            // later use of the returned image fail in GDI+.
+            MemoryStream ms = new MemoryStream(byteArrayIn);
             {
                 Image returnImage = Image.FromStream(ms);
                 return returnImage;
@@ -868,6 +868,9 @@ namespace K3Daten
                 foreach (DevExpress.Compression.ZipItem itm in archive)
                 {
                     // Each item is extracted under pathToExtract using its stored path.
+                    string target = Path.GetFullPath(Path.Combine(pathToExtract, itm.Name));
+                    if (!target.StartsWith(Path.GetFullPath(pathToExtract).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                        continue;
                     itm.Extract(pathToExtract);
                 }
             }

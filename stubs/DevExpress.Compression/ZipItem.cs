@@ -13,6 +13,8 @@ namespace DevExpress.Compression
             this.entry = entry;
         }
 
+        public string Name => entry.FullName;
+
         public void Extract(string path)
         {
             string target = Path.Combine(path, entry.FullName.Replace('\\', '/'));
