@@ -528,8 +528,10 @@ namespace K3Daten
            TranslationClientImpl client = new TranslationClientImpl(service);
 
             // Set for the whole run so XPO loads return original untranslated values; it is reset
-            // at the end, so an exception here leaves the flag set.
+            // at the end, also when an exception occurs.
             languageChoise.loadOriginalValues = true; //ab jetzt und dann auch bei allen weiteren xpo loads
+            try
+            {
 
 
             // update basisGruppen
@@ -732,8 +734,12 @@ namespace K3Daten
                 }
             }
 
-            // Restores normal XPO loading of translated values for the rest of the application.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Restores normal XPO loading of translated values for the rest of the application.
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
 
