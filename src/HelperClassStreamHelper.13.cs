@@ -169,7 +169,7 @@ namespace K3Daten
             l.data.Add(de);
           }
 
-          if (group.getLanguages.data.Where(x => x.language == languageChoise.languages.de).Count() == 1)
+          if (group.getLanguages.data.Where(x => x.language == languageChoise.languages.de).Count() < 1)
           {
             var de = group.getLanguages.data.Where(x => x.language == languageChoise.languages.de).FirstOrDefault();
             de.language = languageChoise.languages.de;
@@ -476,7 +476,8 @@ namespace K3Daten
             MetaDescription = @group.MetaDescription,
             videoHeadline = @group.videoHeadline
           };
-          b.data.Add(d);
+          if (b.data.Where(x => x.language == languageChoise.languages.de).Count() == 0)
+            b.data.Add(d);
 
           // The category is committed right after translating, so its finished translations are
           // kept if a later category fails.
