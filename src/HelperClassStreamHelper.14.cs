@@ -305,7 +305,8 @@ namespace K3Daten
                     gi.Keywords = x.Keywords;
                     gi.MetaDescription = x.MetaDescription;
                     gi.videoHeadline = x.videoHeadline;
-                    k.data.Add(gi);
+                    if (k.data.Where(l => l.language == languages.de).Count() == 0)
+                        k.data.Add(gi);
                     x.setINITLanguage(k);
                     x.Save();
                     uow.CommitChanges();
