@@ -52,7 +52,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -77,7 +77,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -102,7 +102,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -127,7 +127,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -175,7 +175,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -203,7 +203,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -231,7 +231,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -260,7 +260,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;  
@@ -292,7 +292,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
