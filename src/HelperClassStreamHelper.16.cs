@@ -32,6 +32,8 @@ namespace K3Daten
 
             // Each course is handled on its own. A course falls into at most one of the two
             // branches per run, because of the firstly flag.
+            try
+            {
             foreach (tblKursPool kurs in Kurse)
             {
 
@@ -99,7 +101,7 @@ namespace K3Daten
                     languageItemsEN.Textbaustein4 = kurs.TextBaustein4.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
                     languageItemsEN.underTitel = kurs.underTitel.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
 
-                    languageItemsEN.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
+                    languageItemsEN.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
                     languageItemsEN.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
                     languageItemsEN.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
                     languageItemsEN.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destEN);
@@ -144,7 +146,7 @@ namespace K3Daten
                     languageItemsFR.Textbaustein4 = kurs.TextBaustein4.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
                     languageItemsFR.underTitel = kurs.underTitel.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
 
-                    languageItemsFR.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
+                    languageItemsFR.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
                     languageItemsFR.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
                     languageItemsFR.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
                     languageItemsFR.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destFR);
@@ -194,7 +196,7 @@ namespace K3Daten
                     languageItemsIT.Textbaustein4 = kurs.TextBaustein4.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
                     languageItemsIT.underTitel = kurs.underTitel.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
 
-                    languageItemsIT.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
+                    languageItemsIT.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
                     languageItemsIT.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
                     languageItemsIT.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
                     languageItemsIT.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary.TranslateOriginalTexts(StringAndMiscExtensions.TranslatDestination.destIT);
@@ -223,7 +225,7 @@ namespace K3Daten
                     languageItemsXX.Textbaustein3 = kurs.TextBaustein3;
                     languageItemsXX.Textbaustein4 = kurs.TextBaustein4;
                     languageItemsXX.underTitel = kurs.underTitel;
-                    languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary;
+                    languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary;
                     languageItemsXX.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary;
                     languageItemsXX.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary;
                     languageItemsXX.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary;
@@ -278,7 +280,7 @@ namespace K3Daten
                         languageItemsXX.Textbaustein3 = kurs.TextBaustein3;
                         languageItemsXX.Textbaustein4 = kurs.TextBaustein4;
                         languageItemsXX.underTitel = kurs.underTitel;
-                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary;
+                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary;
                         languageItemsXX.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary;
                         languageItemsXX.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary;
                         languageItemsXX.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary;
@@ -312,7 +314,7 @@ namespace K3Daten
                         languageItemsXX.Textbaustein3 = kurs.TextBaustein3;
                         languageItemsXX.Textbaustein4 = kurs.TextBaustein4;
                         languageItemsXX.underTitel = kurs.underTitel;
-                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary;
+                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary;
                         languageItemsXX.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary;
                         languageItemsXX.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary;
                         languageItemsXX.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary;
@@ -345,7 +347,7 @@ namespace K3Daten
                         languageItemsXX.Textbaustein3 = kurs.TextBaustein3;
                         languageItemsXX.Textbaustein4 = kurs.TextBaustein4;
                         languageItemsXX.underTitel = kurs.underTitel;
-                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary;
+                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary;
                         languageItemsXX.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary;
                         languageItemsXX.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary;
                         languageItemsXX.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary;
@@ -377,7 +379,7 @@ namespace K3Daten
                         languageItemsXX.Textbaustein3 = kurs.TextBaustein3;
                         languageItemsXX.Textbaustein4 = kurs.TextBaustein4;
                         languageItemsXX.underTitel = kurs.underTitel;
-                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary;
+                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary;
                         languageItemsXX.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary;
                         languageItemsXX.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary;
                         languageItemsXX.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary;
@@ -415,7 +417,7 @@ namespace K3Daten
                         languageItemsXX.Textbaustein3 = kurs.TextBaustein3;
                         languageItemsXX.Textbaustein4 = kurs.TextBaustein4;
                         languageItemsXX.underTitel = kurs.underTitel;
-                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsSecondary;
+                        languageItemsXX.multiSelectableItemsPrimary = kurs.multiSelectableItemsPrimary;
                         languageItemsXX.multiSelectableItemsSecondary = kurs.multiSelectableItemsSecondary;
                         languageItemsXX.multiSelectableItemsTertiary = kurs.multiSelectableItemsTertiary;
                         languageItemsXX.multiSelectableItemsQuaternary = kurs.multiSelectableItemsQuaternary;
@@ -429,7 +431,11 @@ namespace K3Daten
                 }
             }
 
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
 
         }
 
