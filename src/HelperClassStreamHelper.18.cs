@@ -51,7 +51,7 @@ namespace K3Daten
                     newdata1.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata1.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata1.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata1.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata1.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata1.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -70,7 +70,7 @@ namespace K3Daten
                     newdata2.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata2.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata2.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata2.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata2.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata2.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -89,7 +89,7 @@ namespace K3Daten
                     newdata3.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata3.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata3.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata3.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata3.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata3.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -107,7 +107,7 @@ namespace K3Daten
                     newdata4.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata4.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata4.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata4.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata4.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata4.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -149,7 +149,7 @@ namespace K3Daten
                         newdata1.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata1.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata1.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata1.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata1.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata1.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -171,7 +171,7 @@ namespace K3Daten
                         newdata2.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata2.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata2.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata2.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata2.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata2.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -193,7 +193,7 @@ namespace K3Daten
                         newdata3.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata3.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata3.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata3.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata3.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata3.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -217,7 +217,7 @@ namespace K3Daten
                         newdata4.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata4.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata4.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata4.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata4.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata4.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -245,7 +245,7 @@ namespace K3Daten
                         newdata4.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata4.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata4.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata4.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata4.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata4.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
