@@ -99,7 +99,7 @@ namespace K3Daten
                     e.Textbaustein3 = mitglied.TextBaustein3.TranslateOriginalTexts(TranslatDestination.en);
                     e.Textbaustein4 = mitglied.TextBaustein4.TranslateOriginalTexts(TranslatDestination.en);
 
-                    e.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.en);
+                    e.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary.TranslateOriginalTexts(TranslatDestination.en);
                     e.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.en);
                     e.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary.TranslateOriginalTexts(TranslatDestination.en);
                     e.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary.TranslateOriginalTexts(TranslatDestination.en);
@@ -138,7 +138,7 @@ namespace K3Daten
                     f.Textbaustein4 = mitglied.TextBaustein4.TranslateOriginalTexts(TranslatDestination.fr);
 
 
-                    f.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.fr);
+                    f.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary.TranslateOriginalTexts(TranslatDestination.fr);
                     f.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.fr);
                     f.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary.TranslateOriginalTexts(TranslatDestination.fr);
                     f.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary.TranslateOriginalTexts(TranslatDestination.fr);
@@ -176,7 +176,7 @@ namespace K3Daten
                     i.Textbaustein3 = mitglied.TextBaustein3.TranslateOriginalTexts(TranslatDestination.it);
                     i.Textbaustein4 = mitglied.TextBaustein4.TranslateOriginalTexts(TranslatDestination.it);
 
-                    i.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.it);
+                    i.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary.TranslateOriginalTexts(TranslatDestination.it);
                     i.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.it);
                     i.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary.TranslateOriginalTexts(TranslatDestination.it);
                     i.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary.TranslateOriginalTexts(TranslatDestination.it);
@@ -204,7 +204,7 @@ namespace K3Daten
                     m.Textbaustein3 = mitglied.TextBaustein3;
                     m.Textbaustein4 = mitglied.TextBaustein4;
 
-                    m.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                    m.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                     m.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                     m.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                     m.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -253,7 +253,7 @@ namespace K3Daten
                         en.Textbaustein3 = mitglied.TextBaustein3;
                         en.Textbaustein4 = mitglied.TextBaustein4;
 
-                        en.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        en.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         en.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         en.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         en.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -276,7 +276,7 @@ namespace K3Daten
                         fr.Textbaustein3 = mitglied.TextBaustein3;
                         fr.Textbaustein4 = mitglied.TextBaustein4;
 
-                        fr.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        fr.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         fr.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         fr.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         fr.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -299,7 +299,7 @@ namespace K3Daten
                         it.Textbaustein2 = mitglied.TextBaustein2;
                         it.Textbaustein3 = mitglied.TextBaustein3;
                         it.Textbaustein4 = mitglied.TextBaustein4;
-                        it.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        it.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         it.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         it.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         it.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -325,7 +325,7 @@ namespace K3Daten
                         initLang.Textbaustein3 = mitglied.TextBaustein3;
                         initLang.Textbaustein4 = mitglied.TextBaustein4;
 
-                        initLang.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        initLang.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         initLang.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         initLang.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         initLang.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -356,7 +356,7 @@ namespace K3Daten
                         init.Textbaustein3 = mitglied.TextBaustein3;
                         init.Textbaustein4 = mitglied.TextBaustein4;
 
-                        init.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        init.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         init.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         init.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         init.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
