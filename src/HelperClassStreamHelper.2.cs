@@ -424,7 +424,7 @@ namespace K3Daten
                     i++;
                     ret.Add(bhf);
                 }
-                else
+                else if (item.ProductInfos != null)
                 {
                     List<PDFDetails> pDFDetails = new List<PDFDetails>();
                     // Each element of this list becomes one history entry carrying the element's
