@@ -49,7 +49,7 @@ namespace K3Daten
                 lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemEn.underTitel = p.underTitel;
-                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -77,7 +77,7 @@ namespace K3Daten
                 lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemFr.underTitel = p.underTitel;
-                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -102,7 +102,7 @@ namespace K3Daten
                 lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemNl.underTitel = p.underTitel;
-                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -127,7 +127,7 @@ namespace K3Daten
                 lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemDe.underTitel = p.underTitel;
-                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -170,7 +170,7 @@ namespace K3Daten
                     lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemEn.underTitel = p.underTitel;
-                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -200,7 +200,7 @@ namespace K3Daten
                     lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemFr.underTitel = p.underTitel;
-                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -229,7 +229,7 @@ namespace K3Daten
                     lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemNl.underTitel = p.underTitel;
-                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -259,7 +259,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemDe.underTitel = p.underTitel;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -293,7 +293,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -341,7 +341,7 @@ namespace K3Daten
                 lcaLangItemEn.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -362,7 +362,7 @@ namespace K3Daten
                 lcaLangItemFr.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -382,7 +382,7 @@ namespace K3Daten
                 lcaLangItemNl.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -402,7 +402,7 @@ namespace K3Daten
                 lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -440,7 +440,7 @@ namespace K3Daten
                     lcaLangItemEn.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -465,7 +465,7 @@ namespace K3Daten
                     lcaLangItemFr.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -488,7 +488,7 @@ namespace K3Daten
                     lcaLangItemNl.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -513,7 +513,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -541,7 +541,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
