@@ -89,8 +89,8 @@ namespace K3Daten
          
             // WICHTIG für durchsuchung Audit Text (Speichern von Filtern etc.)
             centralStorageEngine UTF8Update2 = ses.FindObject<centralStorageEngine>(new DevExpress.Data.Filtering.BinaryOperator("DocName", "UTF8Update2"));
-            // Unlike the other blocks, this one saves no marker record, so both statements run
-            // again on every call.
+            // Like the other blocks, this one saves a marker record, so both statements run
+            // only once per database.
             if (UTF8Update2 == null)
             {
                 try
@@ -111,6 +111,11 @@ namespace K3Daten
                 {
                     XtraMessageBox.Show(ex.Message);
                 }
+
+                centralStorageEngine store = new centralStorageEngine(ses);
+                store.DocName = "UTF8Update2";
+                store.VersionsID = 0;
+                store.Save();
             }
 
 

@@ -52,11 +52,11 @@ namespace K3DBALHelper.Tests
                 splash.CloseWaitForm();
             }
 
-            Assert.Equal(new[] { "ProjectsChanges", "UTF8Columns", "UTF8Update1Again", "UTF8Update1Docs" }, new XPQuery<centralStorageEngine>(Session).Where(x => Markers.Contains(x.DocName)).Select(x => x.DocName).OrderBy(x => x).ToArray());
+            Assert.Equal(new[] { "ProjectsChanges", "UTF8Columns", "UTF8Update1Again", "UTF8Update1Docs", "UTF8Update2" }, new XPQuery<centralStorageEngine>(Session).Where(x => Markers.Contains(x.DocName)).Select(x => x.DocName).OrderBy(x => x).ToArray());
             Assert.Equal("varchar(1000)", Column("tblkurstimeline", "ResourceIDs", "COLUMN_TYPE"));
             Assert.Equal("utf8mb4_unicode_ci", Column("centralgenerateddocuments", "RtfText", "COLLATION_NAME"));
             Assert.Equal(17, first);
-            Assert.Equal(2, second);
+            Assert.Equal(0, second);
         }
 
         [Fact]
