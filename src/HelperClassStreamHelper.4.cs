@@ -170,7 +170,7 @@ namespace K3Daten {
 
 
 
-            int idd = 0;
+            int idd = number;
 
             foreach (var item in query) {
                 BookingHistoryForWeb temp3 = datas1.Where(c => c.Titel == item.DisplayedKursName).FirstOrDefault();
