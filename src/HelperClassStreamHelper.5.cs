@@ -186,6 +186,11 @@ namespace K3Daten
                         val = "-" + val;
                     }
                     val = val.Replace(" =", "");
+                    if (count > 1)
+                    {
+                        dr[0] = dr[0].ToString() + ":" + dr[1].ToString();
+                        count = 1;
+                    }
                     dr[count] = val;
                     count++;
                 }
@@ -290,7 +295,7 @@ namespace K3Daten
                             valGesamtpreis = valGesamtpreis.Replace(",", ".");
                             decimal decGesamtpreis = System.Convert.ToDecimal(valGesamtpreis, System.Globalization.CultureInfo.InvariantCulture);
                             BookingMethods.ExtraKostenGesamtNetto += decGesamtpreis;
-                            BookingMethods.dtUmsatzsteuer = addRowdtUmsatzsteuer(BookingMethods.dtUmsatzsteuer, decGesamtpreis, getValidUST(System.Convert.ToDecimal(drExtraKosten["Umsatzsteuer"].ToString()))).Copy();
+                            BookingMethods.dtUmsatzsteuer = addRowdtUmsatzsteuer(BookingMethods.dtUmsatzsteuer, decGesamtpreis, getValidUST(decUmsatzsteuer)).Copy();
                         }
                         else
                         {
@@ -302,8 +307,10 @@ namespace K3Daten
                             else if (System.Convert.ToInt32(drExtraKosten["AnzahlEinheiten"].ToString()) > 1)
                             {
                                 BookingMethods.ExtraKostenGesamtBrutto += System.Convert.ToDecimal(drExtraKosten["Gesamtkosten"]);
-                                BookingMethods.ExtraKostenGesamtNetto += System.Convert.ToDecimal(drExtraKosten["NettoGesamtPreis"].ToString());
-                                BookingMethods.dtUmsatzsteuer = addRowdtUmsatzsteuer(BookingMethods.dtUmsatzsteuer, System.Convert.ToDecimal(drExtraKosten["NettoGesamtPreis"].ToString()), getValidUST(System.Convert.ToDecimal(drExtraKosten["Umsatzsteuer"].ToString()))).Copy();
+                                string valNettoGesamtPreis = drExtraKosten["NettoGesamtPreis"].ToString().Replace(",", ".");
+                                decimal decNettoGesamtPreis = System.Convert.ToDecimal(valNettoGesamtPreis, System.Globalization.CultureInfo.InvariantCulture);
+                                BookingMethods.ExtraKostenGesamtNetto += decNettoGesamtPreis;
+                                BookingMethods.dtUmsatzsteuer = addRowdtUmsatzsteuer(BookingMethods.dtUmsatzsteuer, decNettoGesamtPreis, getValidUST(decUmsatzsteuer)).Copy();
                             }
                         }
                     }
