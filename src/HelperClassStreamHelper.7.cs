@@ -144,8 +144,8 @@ namespace K3Daten
 				{
 					DataRow dr = dtOriginal.NewRow();
 					dr["UST"] = UST;
-					dr["NettoBetrag"] = Netto;
-					dr["USTBetrag"] = BruttoNetto.getCalculatedUmsatzsteuerValue(Netto, UST, publicProperties.Instance().PropertiesClass);
+					dr["NettoBetrag"] = -Netto;
+					dr["USTBetrag"] = BruttoNetto.getCalculatedUmsatzsteuerValue(-Netto, UST, publicProperties.Instance().PropertiesClass);
 					dr["BruttoBetrag"] = BruttoNetto.getCalculatedBruttoValue(Convert.ToDecimal(dr["NettoBetrag"].ToString()), UST, publicProperties.Instance().PropertiesClass);
 					dtOriginal.Rows.Add(dr);
 				}
@@ -254,8 +254,8 @@ namespace K3Daten
 				{
 					DataRow dr = dtOriginal.NewRow();
 					dr["UST"] = UST;
-					dr["NettoBetrag"] = Netto;
-					dr["USTBetrag"] = BruttoNetto.getCalculatedUmsatzsteuerValue(Netto, UST,  publicProperties.Instance().PropertiesClass);
+					dr["NettoBetrag"] = -Netto;
+					dr["USTBetrag"] = BruttoNetto.getCalculatedUmsatzsteuerValue(-Netto, UST,  publicProperties.Instance().PropertiesClass);
 					dr["BruttoBetrag"] = BruttoNetto.getCalculatedBruttoValue(Convert.ToDecimal(dr["NettoBetrag"].ToString()), UST,  publicProperties.Instance().PropertiesClass);
 					dtOriginal.Rows.Add(dr);
 				}
