@@ -123,9 +123,9 @@ namespace K3Daten
             string location, string street, string zusatzinfo, int autoid, tblTeilnehmer newTeil, Session ses)
         {
 
-            // Always updates the first address of the participant. The collection must hold at
-            // least one entry, otherwise indexing throws.
-            tblAdresse newAdress = newTeil.TeilnehmerAdresse[0];
+            // Updates the address whose key equals autoid, or the first address of the participant
+            // when none matches. The collection must hold at least one entry, otherwise indexing throws.
+            tblAdresse newAdress = newTeil.TeilnehmerAdresse.FirstOrDefault(a => a.AutoIDAdr == autoid) ?? newTeil.TeilnehmerAdresse[0];
 
             // Unlike the insert path, a bracketed address type is stored exactly as given.
             if (!string.IsNullOrEmpty(Adressart)) newAdress.Adressart = Adressart;
@@ -655,6 +655,8 @@ namespace K3Daten
                 // match 19.
                 if (brutto == oldVat)
                 {
+                    brutto = newVAT;
+                    dr["Umsatzsteuer"] = newVAT;
                     decimal stunde = Convert.ToDecimal(teststunde, CultureInfo.InvariantCulture);
                     dr["Gesamtkosten"] = checkForRoundedValue(Convert.ToDecimal(((anzahl) - minus1) * BruttoNetto.getCalculatedBruttoValue(stunde, brutto, K3.classes.publicProperties.Instance().PropertiesClass), CultureInfo.InvariantCulture));
                     dr["BruttoKosten"] = checkForRoundedValue(Convert.ToDecimal(BruttoNetto.getCalculatedBruttoValue(stunde, brutto, K3.classes.publicProperties.Instance().PropertiesClass), CultureInfo.InvariantCulture));

@@ -97,8 +97,8 @@ namespace K3DBALHelper.Tests
             Assert.Equal("Rechnung(5)|D|39100|Bozen|Laubengasse|xxx|xxx", string.Join("|", a[1].Adressart, a[1].Landeskennzeichen, a[1].PLZ, a[1].Ort, a[1].Strasse, a[1].Hausnummer, a[1].ZusatzInfo));
 
             HelperClassStreamHelper.UpdateAdressDataSingleValue("AT", "A-6020", "9", "", "Innsbruck", "Markt_gasse", "Tor 2", a[1].AutoIDAdr, p, Session);
-            a[0].Reload();
-            Assert.Equal("Hauptadresse|AT|6020|Innsbruck|Markt gasse|9|Tor 2", string.Join("|", a[0].Adressart, a[0].Landeskennzeichen, a[0].PLZ, a[0].Ort, a[0].Strasse, a[0].Hausnummer, a[0].ZusatzInfo));
+            a[1].Reload();
+            Assert.Equal("Hauptadresse|AT|6020|Innsbruck|Markt gasse|9|Tor 2", string.Join("|", a[1].Adressart, a[1].Landeskennzeichen, a[1].PLZ, a[1].Ort, a[1].Strasse, a[1].Hausnummer, a[1].ZusatzInfo));
         }
     }
 }
