@@ -799,17 +799,17 @@ namespace K3Daten
         ladenFuerBuchungsart _buchungsart;
 
         /// <summary>
-        /// The reference is TNID followed by day, month and four-digit year with no padding; for
-        /// example, TNID 42 on 5 March 2024 gives "42532024". Different dates can yield the same
-        /// string, such as 1 November and 11 January.
+        /// The reference is TNID followed by two-digit day, two-digit month and four-digit year; for
+        /// example, TNID 42 on 5 March 2024 gives "4205032024". The fixed-width date keeps
+        /// different dates and participants apart.
         /// </summary>
         public static string CreateSEPAMandatsReferenz(tblTeilnehmer teilnehmer)
         {
             string referenz = string.Empty;
             referenz = teilnehmer.TNID.ToString();
 
-            string tag = DateTime.Today.Day.ToString();
-            string monat = DateTime.Today.Month.ToString();
+            string tag = DateTime.Today.Day.ToString("00");
+            string monat = DateTime.Today.Month.ToString("00");
             string jahr = DateTime.Today.Year.ToString();
 
             referenz = referenz + tag + monat + jahr;
