@@ -275,6 +275,7 @@ namespace K3Daten
             }
 
 
+            tblCashTermine ersterCashTermin = null;
             for (int MonatsIndex = 0; MonatsIndex < anzahlTeilzahlungen; MonatsIndex++)
             {
 
@@ -575,7 +576,7 @@ namespace K3Daten
 
 
                 // The debtor account check runs only when the orderer is the participant.
-                if (maincash.ReferenzTeilnehmerTarif.RefToTeilnehmer.TNID == maincash.Besteller.TNID)
+                if (maincash.Besteller != null && maincash.ReferenzTeilnehmerTarif.RefToTeilnehmer.TNID == maincash.Besteller.TNID)
                     K3Daten.Data.DebitorenKontenCheck.checkDebitorenKontoAndCreateBasedOnRules(tarifReferenz.RefToTeilnehmer);
 
 
@@ -588,10 +589,11 @@ namespace K3Daten
                 Data.CashLoaders.copyCashTerminToWrapper(wrapper, maincash);
                 Data.CashLoaders.Instance().cashWrapperList.Add(wrapper);
 
-                return maincash;
+                if (ersterCashTermin == null)
+                    ersterCashTermin = maincash;
             }
 
-            return null;
+            return ersterCashTermin;
 
 
         }

@@ -211,5 +211,22 @@ namespace K3DBALHelper.Tests
             Assert.Equal("SEPA", cash.Zahlart);
             Assert.Equal(cash.AutoIDCashTermin, Assert.Single(Cash(Session, contract)).AutoIDCashTermin);
         }
+
+        [Fact]
+        public void J7_a_course_contract_in_three_instalments_gets_an_entry_for_each()
+        {
+            var teil = Person(Session);
+            var contract = CourseContract(teil, 10);
+            BookingMethods.Bareinnahme = true;
+            BookingMethods.Rabatt = 0;
+            BookingMethods.dtExtraKosten = HelperClassStreamHelper.createExtraKostenTabelle(true);
+            BookingMethods.dtRabattkartenTabelle = new DataTable("RabattkartenTabelle");
+            BookingMethods.dtUmsatzsteuer = HelperClassStreamHelper.createdtUmsatzsteuer();
+
+            var cash = contract.ZahlungsstromBuchen(Termine(10, 40, 70), contract.GuidIDFromCourse, new paymentItem { NameDesZahlverfahrens = "Rate", anzahlZahlungen = 3 }, 30, 556);
+
+            Assert.Equal(0, cash.zahlungsNummerTeilzahlung);
+            Assert.Equal(new[] { 10, 40, 70 }.Select(d => DateTime.Today.AddDays(d)), Cash(Session, contract).Select(c => c.Ausfuehrungstermin));
+        }
     }
 }
