@@ -283,7 +283,7 @@ namespace K3Daten
                 {
                     timeTableEntry.TeilnehmerDesKurses.Reload();
                     // The first existing participant row is used as the copy template. If the date
-                    // has none, a row for this participant is created first.
+                    // has none, a row for this participant is created instead.
                     var element = timeTableEntry.TeilnehmerDesKurses.Where(x => x.Teilnehmer).FirstOrDefault();
                     if (element==null)
                     {
@@ -294,10 +294,11 @@ namespace K3Daten
                         element.BookingDate = DateTime.Today;
                         element.GuidIDKurs = timeTableEntry.GuidKursID.GuidKursID;
                         element.Save();
+                        continue;
                     }
 
                     // The copy is reassigned to the booking's participant with attendance cleared.
-                    // This runs once per date of every sub-course.
+                    // This runs once per date that already had participant rows.
                     var NMzuKurs = dbMaps.tblNMTeilnehmerTermineWriteNew(element, element.Session, element.Session, true);
                     NMzuKurs.RefIDtblTeilnehmer = value.RefToTeilnehmer;
                     NMzuKurs.Anwesend = false;
