@@ -422,6 +422,17 @@ namespace K3Daten
 
             catch (Exception ex)
             {
+                DevExpress.XtraEditors.XtraMessageBox.Show("copy mails: " + ex.Message);
+                if (overwriteProgrammstart && _imp != null && _imp.IsConnected)
+                {
+                    try
+                    {
+                        _imp.Disconnect();
+                    }
+                    catch
+                    {
+                    }
+                }
             }
 
         }
