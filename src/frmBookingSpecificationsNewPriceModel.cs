@@ -1010,15 +1010,14 @@ namespace K3Daten
                 else
                 if (PropertiesKO.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == KursOrganizer.CProperties.teilZahlungsRegelExtrakosten.Einzelposition)
                 {
-                    // Einzelposition rule: every row gets the unit count of row 0 divided by the
-                    // number of payments. Example: 6 units over 3 payments gives 2 units per row.
+                    // Einzelposition rule: every row gets its own unit count divided by the
+                    // number of payments. Example: 6 units over 3 payments gives 2 units.
                     cashTerminExtrakostenbetrag = HelperClassStreamHelper.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / AnzahlZahlungen;
-
-                    string str = BookingMethods.dtExtraKosten.Rows[0]["AnzahlEinheiten"].ToString();
-                    decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
 
                     foreach (DataRow r in BookingMethods.dtExtraKosten.Rows)
                     {
+                        string str = r["AnzahlEinheiten"].ToString();
+                        decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
 
                         r["AnzahlEinheiten"] = cashteminsPreisVoll / AnzahlZahlungen;
                         HelperClassStreamHelper.getCalculatedDataRowExtrakosten(r);
