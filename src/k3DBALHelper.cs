@@ -310,7 +310,7 @@ namespace K3Daten
             // payment method is not SEPA-based.
             if (CreateInvoice && !mit.isRueckwirkendeKursAbrechnung)
             {
-                createZahlungstermine(paymentWith.NameDesZahlverfahrens, teilNehmerTarif.RefIDToTarif);
+                if (!createZahlungstermine(paymentWith.NameDesZahlverfahrens, teilNehmerTarif.RefIDToTarif)) return;
 
                 ZahlungsstromBuchen(teilNehmerTarif, Teminliste, mit, selectedZahlart,
                     specs, dt, null, K3.classes.publicProperties.Instance().PropertiesClass, "automatic - Bookingserver", string.Empty, string.Empty, string.Empty, 0, teilNehmerTarif.Besteller, teilNehmerTarif.RefToTeilnehmer, null,
@@ -579,8 +579,8 @@ namespace K3Daten
                 setSEPADates(Cash);
 
                 // The debtor account check runs only when the participant is also the orderer. A
-                // null Besteller fails here.
-                if (Cash.ReferenzTeilnehmerTarif.RefToTeilnehmer.TNID == Cash.Besteller.TNID) Data.DebitorenKontenCheck.checkDebitorenKontoAndCreateBasedOnRules(tarifReferenz.RefToTeilnehmer);
+                // null Besteller skips the check.
+                if (Cash.Besteller != null && Cash.ReferenzTeilnehmerTarif.RefToTeilnehmer.TNID == Cash.Besteller.TNID) Data.DebitorenKontenCheck.checkDebitorenKontoAndCreateBasedOnRules(tarifReferenz.RefToTeilnehmer);
 
 
                 // With flat-rate taxation, split payments are recalculated with tax divided across
