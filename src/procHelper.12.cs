@@ -79,9 +79,10 @@ namespace K3Daten
                 }
                 catch (Exception ex)
                 {
-                    // A failing row is written to the console and skipped, so the list can end up
-                    // with fewer rows than matching entries and without any signal to the caller.
+                    // A failing row is written to the console and the exception is passed on to
+                    // the caller.
                     Console.WriteLine(ex.Message);
+                    throw;
                 }
             }
         }
