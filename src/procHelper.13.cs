@@ -422,7 +422,7 @@ namespace K3Daten
             {
                 dataRow = dataTable.NewRow();
 
-                dataRow[0] = cd.GuidKursID;
+                dataRow[0] = cd.GuidKursID.GuidKursID.ToString();
                 dataRow[1] = cd.StartTime;
                 dataRow[2] = cd.Status;
 
@@ -747,9 +747,8 @@ namespace K3Daten
                     dataRow[1] = item.RefIDtblTeilnehmer.Vorname;
                     dataRow[2] = item.RefIDtblTeilnehmer.Nachname;
                     dataRow[3] = item.RefIDtblTeilnehmer.DisplayName;
-                    // Each name is paired with the pool ID at the same position in the other
-                    // distinct sequence.
-                    dataRow[4] = distinctKursIDPool.ElementAt(startIndex);
+                    // Each name is paired with the pool ID of an entry that has this course name.
+                    dataRow[4] = allUsers.First(x => x.RefIDtblKursTimeline.Kursname == kursname).RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool;
                     dataRow["repGuid"] = item.repGuid;
 
                     dataTable.Rows.Add(dataRow);
