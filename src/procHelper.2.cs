@@ -42,6 +42,7 @@ namespace K3Daten
             }
             catch
             {
+                throw;
                 XPQuery<tblTeilnehmer> vXPQuery1 = new XPQuery<tblTeilnehmer>(session);
                 tblTeilnehmer vTeilnehmer = (from c in vXPQuery1 select c)
                                             .Take(1)
