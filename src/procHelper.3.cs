@@ -580,6 +580,8 @@ namespace K3Daten
                             }
                         }
                     }
+                    if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible)
+                        splashScreenManager.CloseWaitForm();
                     return true;
                 }
 
