@@ -201,7 +201,7 @@ namespace K3Daten
                     dr["Email"] = tn.RefIDtblTeilnehmer.getEMail;
                     // Only the first address of the participant is printed. A participant without
                     // any address gets no value in Anschrift.
-                    dr["Anschrift"] = tn.RefIDtblTeilnehmer.TeilnehmerAdresse.FirstOrDefault()?.htmlAdress;
+                    dr["Anschrift"] = tn.RefIDtblTeilnehmer.TeilnehmerAdresse.FirstOrDefault()?.htmlAdress ?? (object)DBNull.Value;
 
                     // The currency format follows the current culture, so the symbol and
                     // separators depend on the machine running the report.
