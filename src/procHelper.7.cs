@@ -150,10 +150,10 @@ namespace K3Daten
                     foreach (BookingHistory dr in retValue)
                     {
                         var cy = cx.Where(x => x.ReferenzTeilnehmerTarif.AutoIDNMTeilnehmerTarife == Convert.ToInt32(dr.AutoIDNMTeilnehmerTarife));
-                        // Sorted ascending by Ausfuehrungstermin, so FirstOrDefault takes the cash
-                        // date with the earliest execution date. Entries without cash dates keep
+                        // Sorted descending by Ausfuehrungstermin, so FirstOrDefault takes the cash
+                        // date with the latest execution date. Entries without cash dates keep
                         // letzterVerkaufspreis unchanged.
-                        var cz = cy.OrderBy(x => x.Ausfuehrungstermin);
+                        var cz = cy.OrderByDescending(x => x.Ausfuehrungstermin);
                         try
                         {
                             var cn = cz.FirstOrDefault();
@@ -388,7 +388,7 @@ namespace K3Daten
                 {
                     // The id goes through a string and back to int, which gives the same value.
                     var cy = cx.Where(x => x.ReferenzTeilnehmerTarif.AutoIDNMTeilnehmerTarife == Convert.ToInt32(dr.AutoIDNMTeilnehmerTarife.ToString()));
-                    var cz = cy.OrderBy(x => x.Ausfuehrungstermin);
+                    var cz = cy.OrderByDescending(x => x.Ausfuehrungstermin);
                     try
                     {
                         var cn = cz.FirstOrDefault();

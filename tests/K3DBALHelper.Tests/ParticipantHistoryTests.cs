@@ -46,7 +46,7 @@ namespace K3DBALHelper.Tests
             Assert.Equal(("Interesse - " + interesse.Kursnummer + " " + interesse.DisplayedKursName, 9999), (h[3].Beschriftung, h[3].AutoIDNMTeilnehmerTarife));
 
             var nurKurse = procHelper.dtMapTarifHistory(p.TNID, true, true, Session);
-            Assert.Equal((kurs.Kursnummer + " | " + kurs.DisplayedKursName, 40m, "Zürich"), (nurKurse.Single().Beschriftung, nurKurse.Single().letzterVerkaufspreis, nurKurse.Single().LocationCity));
+            Assert.Equal((kurs.Kursnummer + " | " + kurs.DisplayedKursName, 80m, "Zürich"), (nurKurse.Single().Beschriftung, nurKurse.Single().letzterVerkaufspreis, nurKurse.Single().LocationCity));
         }
 
         [Theory]
