@@ -365,9 +365,9 @@ namespace K3Daten
                     dt.Add(newBooking);
                 }
 
-                // The waiting-list query always filters by rep GUID, so only the strRepID list
-                // selects these rows, not the numeric ids.
-                CriteriaOperator nn1 = new InOperator("RefIDtblTeilnehmer.repGuid", strRepID);
+                // The waiting-list query filters by rep GUID when strRepID is given, otherwise by
+                // the numeric ids.
+                CriteriaOperator nn1 = strRepID != null ? new InOperator("RefIDtblTeilnehmer.repGuid", strRepID) : new InOperator("RefIDtblTeilnehmer.TNID", id);
                 // Entries without a course timeline are excluded because every later field is read
                 // through that timeline.
                 CriteriaOperator nn2 = CriteriaOperator.Parse("RefIDtblKursTimeline != ?", null);
