@@ -330,7 +330,7 @@ namespace K3Daten
                         newBookingHistory.abgelaufen = dr.Expired;
                         newBookingHistory.bestanden = (dr.passFailTest);
                         newBookingHistory.CustomerName = dr.participantName;
-                        newBookingHistory.LocationCity = dr.GuidIDFromCourse.courseLocation;
+                        newBookingHistory.LocationCity = dr.GuidIDFromCourse.courseCity;
                         newBookingHistory.KursStatus = dr.GuidIDFromCourse.Status;
                         newBookingHistory.GuidKurs = dr.GuidIDFromCourse.GuidKursID.ToString();
                         try
@@ -419,10 +419,10 @@ namespace K3Daten
                     // Round-tripping the int through a string gives the same value. The filter
                     // picks the payment dates of this one history entry.
                     var refTermine = termine.Where(x => x.ReferenzTeilnehmerTarif.AutoIDNMTeilnehmerTarife == Convert.ToInt32(dr.AutoIDNMTeilnehmerTarife.ToString()));
-                    // Sorted by ascending Ausfuehrungstermin, FirstOrDefault returns the earliest
-                    // payment date, not the latest. An entry with no payment dates keeps its
+                    // Sorted by descending Ausfuehrungstermin, FirstOrDefault returns the latest
+                    // payment date. An entry with no payment dates keeps its
                     // default letzterVerkaufspreis.
-                    var sortTermine = refTermine.OrderBy(x => x.Ausfuehrungstermin);
+                    var sortTermine = refTermine.OrderByDescending(x => x.Ausfuehrungstermin);
                     try
                     {
                         var item = sortTermine.FirstOrDefault();
@@ -493,7 +493,7 @@ namespace K3Daten
                 newRow["KursIDReftblKursPool"] = q.IDKursPool;
                 newRow["Unentschlossen"] = q.Unentschlossen;
                 newRow["WarteListe"] = q.WarteListe;
-                newRow["GuidKursID"] = q.GuidKursID;
+                newRow["GuidKursID"] = q.GuidKursID.GuidKursID.ToString();
                 dtMap.Rows.Add(newRow);
             }
             #endregion
