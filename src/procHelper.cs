@@ -285,10 +285,10 @@ namespace K3Daten
             var query2 = userQuery
                 .Where(c => relatedAutoIds.Contains(c.UrsprungsrechungsID) && c.Mahnstufe == 0);
 
-            // An item matching both queries is added twice and then counted twice in every sum
+            // An item matching both queries is added only once, so it is counted once in every sum
             // below.
             postenList.AddRange(query.ToList());
-            postenList.AddRange(query2.ToList());
+            postenList.AddRange(query2.ToList().Where(x => !relatedAutoIds.Contains(x.AutoIDCashTermin)));
 
             //get the value of the invoices:
             decimal value = postenList.Where(x => x.isProcessedCashTermine)

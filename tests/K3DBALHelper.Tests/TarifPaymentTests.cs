@@ -222,6 +222,11 @@ namespace K3DBALHelper.Tests
 
             Assert.Equal(50m, procHelper.GetOpenAmountOfSpecificInvoice(invoice, Session));
             Assert.Equal(0m, procHelper.GetOpenAmountOfSpecificInvoice(paid, Session));
+
+            int followed = random.Next(1000000, int.MaxValue);
+            var first = Cash(Session, contract, 100, followed);
+            Cash(Session, contract, 40, followed, c => { c.UrsprungsrechungsID = first.AutoIDCashTermin; c.paymentAmountStatus = 10; });
+            Assert.Equal(130m, procHelper.GetOpenAmountOfSpecificInvoice(followed, Session));
         }
 
         [Theory]
