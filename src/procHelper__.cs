@@ -102,6 +102,7 @@ namespace K3Daten {
         /// </summary>
         public static bool setCourseLeadersDates(tblKursTimelineMainEntry m, tblTeilnehmer courseLeader, bool setDates, System.ComponentModel.BindingList<courseLeader> dtKursleiter, bool nutzeKollisionspruefung, IWin32Window window, SplashScreenManager splashScreenManager = null) {
             if (courseLeader == null || m == null || m.Status == buchungsStatus.Storniert) return false;
+            bool speicherFehler = false;
             // Removing a leader is blocked when exactly one row in dtKursleiter is selected, so a
             // course not on the waiting list keeps at least one leader; waiting-list courses skip
             // this check.
@@ -241,6 +242,7 @@ namespace K3Daten {
                             Data.centralTempDataStore.Instance().xpKursTermineLeiterIntern.Add(T);
                         }
                         catch {
+                            speicherFehler = true;
                         }
                     }
                 }
@@ -269,7 +271,7 @@ namespace K3Daten {
                 XpoDefault.Session.Delete(add);
             }
             if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible) splashScreenManager.CloseWaitForm();
-            return true;
+            return !speicherFehler;
         }
 
         /// <summary>
@@ -279,6 +281,7 @@ namespace K3Daten {
         /// </summary>
         public static bool setCourseLeadersDatesAngefragt(tblKursTimelineMainEntry m, tblTeilnehmer courseLeader, bool setDates, System.ComponentModel.BindingList<courseLeader> dtKursleiter, bool nutzeKollisionspruefung, IWin32Window window, SplashScreenManager splashScreenManager = null) {
             if (courseLeader == null || m == null || m.Status == buchungsStatus.Storniert) return false;
+            bool speicherFehler = false;
             if (m.Status != buchungsStatus.Warteliste && !setDates) {
                 int anzahlKursleiter = 0;
                 foreach (var dr in dtKursleiter) {
@@ -349,8 +352,8 @@ namespace K3Daten {
                                         ClosedCase = false,
                                         AppointmentToConfirm = true                                    
                                     };
-                                    // Errors per date are swallowed here too, so a partly booked
-                                    // course still returns true.
+                                    // Errors per date are recorded, so the remaining dates are
+                                    // still booked but a partly booked course returns false.
                                     try {
                                         if (globaleWerte.Instance().nutzeReplikation) {
                                             T.repGuid = HelperClassStreamHelper.getGuid();
@@ -361,13 +364,14 @@ namespace K3Daten {
                                         Data.centralTempDataStore.Instance().xpKursTermineLeiterIntern.Add(T);
                                     }
                                     catch {
+                                        speicherFehler = true;
                                     }
                                 }
                             }
                         }
 
                         if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible) splashScreenManager.CloseWaitForm();
-                        return true;
+                        return !speicherFehler;
                     }
                 }
                 for (int i = 0; i < m.KursTimeLine.Count; i++) {
@@ -400,6 +404,7 @@ namespace K3Daten {
                             Data.centralTempDataStore.Instance().xpKursTermineLeiterIntern.Add(T);
                         }
                         catch {
+                            speicherFehler = true;
                         }
                     }
                 }
@@ -426,7 +431,7 @@ namespace K3Daten {
                 XpoDefault.Session.Delete(add);
             }
             if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible) splashScreenManager.CloseWaitForm();
-            return true;
+            return !speicherFehler;
         }
     }
 }
