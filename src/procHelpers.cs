@@ -377,10 +377,10 @@ namespace K3Daten
                     {
                         var qryLastBets = from x in cboLastChash where x.ReferenzTeilnehmerTarif.AutoIDNMTeilnehmerTarife == dr.AutoIDNMTeilnehmerTarife select x;
 
-                        // Ascending order by Ausfuehrungstermin, so FirstOrDefault picks the
-                        // payment date that comes earliest, and that amount is stored as
+                        // Descending order by Ausfuehrungstermin, so FirstOrDefault picks the
+                        // payment date that comes latest, and that amount is stored as
                         // letzterVerkaufspreis.
-                        var reihung = from x in qryLastBets orderby x.Ausfuehrungstermin select x;
+                        var reihung = from x in qryLastBets orderby x.Ausfuehrungstermin descending select x;
                         try
                         {
                             tblCashTermine cash = reihung.FirstOrDefault();

@@ -38,7 +38,7 @@ namespace K3DBALHelper.Tests
 
             Assert.Equal(4, h.Count);
             var k = h.Single(x => x.AutoIDNMTeilnehmerTarife == kursVertrag.AutoIDNMTeilnehmerTarife);
-            Assert.Equal((" " + kurs.Kursnummer + " | " + kurs.DisplayedKursName, 40m, true, false), (k.Beschriftung, k.letzterVerkaufspreis, k.InvoiceGenerated, k.Storno));
+            Assert.Equal((" " + kurs.Kursnummer + " | " + kurs.DisplayedKursName, 80m, true, false), (k.Beschriftung, k.letzterVerkaufspreis, k.InvoiceGenerated, k.Storno));
             Assert.Equal(abo.RefIDToTarif.Description, h.Single(x => x.AutoIDNMTeilnehmerTarife == abo.AutoIDNMTeilnehmerTarife).Beschriftung);
             var w = h[2];
             Assert.Equal(("WL - " + wl.Kursnummer + " " + wl.DisplayedKursName, "bitte anrufen"), (w.Beschriftung, w.InternalNote));
