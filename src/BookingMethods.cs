@@ -95,7 +95,7 @@ namespace K3Daten
                 {
 
                     string helpTable = item["RabattBetrag"].ToString();
-                    decimal test = Convert.ToDecimal(helpTable, CultureInfo.InvariantCulture);
+                    decimal test = Convert.ToDecimal(helpTable, CultureInfo.CurrentCulture);
                     // This divides the card amount in place on the shared dtRabattkartenTabelle,
                     // so the state stays divided after this call returns. Example: 90 over 3
                     // payments stores 30 in each row.
@@ -141,7 +141,7 @@ namespace K3Daten
                     foreach (DataRow temp in dtExtraKosten.Rows)
                     {
                         string helpValue = temp["AnzahlEinheiten"].ToString();
-                        var helpCount = Convert.ToDecimal(helpValue, CultureInfo.InvariantCulture);
+                        var helpCount = Convert.ToDecimal(helpValue, CultureInfo.CurrentCulture);
                         // Units are divided in place, so every instalment shows a fractional unit
                         // count. Example: 3 units over 2 payments gives 1.5 per payment.
                         temp["AnzahlEinheiten"] = helpCount / Zahlung;

@@ -214,12 +214,12 @@ namespace K3Daten
             else
             {
                 // Each discount amount is divided evenly, e.g. 30 over 3 installments gives 10.
-                // The value is parsed with the invariant culture. This changes the shared
+                // The value is parsed with the current culture. This changes the shared
                 // BookingMethods table in place.
                 foreach (System.Data.DataRow rabattkartenZeile in BookingMethods.dtRabattkartenTabelle.Rows)
                 {
                     var ursprunglichEingegebenerRabattbetragString = rabattkartenZeile["RabattBetrag"].ToString();
-                    var ursprünglicherRabattBetrag = System.Convert.ToDecimal(ursprunglichEingegebenerRabattbetragString, CultureInfo.InvariantCulture);
+                    var ursprünglicherRabattBetrag = System.Convert.ToDecimal(ursprunglichEingegebenerRabattbetragString, CultureInfo.CurrentCulture);
                     rabattkartenZeile["RabattBetrag"] = ursprünglicherRabattBetrag / anzahlTeilzahlungen;
                 }
                
@@ -263,7 +263,7 @@ namespace K3Daten
                     foreach (System.Data.DataRow kostenZeile in BookingMethods.dtExtraKosten.Rows)
                     {
                         var ursprunglichEingegebenerPreis = kostenZeile["AnzahlEinheiten"].ToString();
-                        var ursprünglicherPreis = System.Convert.ToDecimal(ursprunglichEingegebenerPreis, CultureInfo.InvariantCulture);
+                        var ursprünglicherPreis = System.Convert.ToDecimal(ursprunglichEingegebenerPreis, CultureInfo.CurrentCulture);
                         kostenZeile["AnzahlEinheiten"] = ursprünglicherPreis / anzahlTeilzahlungen;
                         HelperClassStreamHelper.getCalculatedDataRowExtrakosten(kostenZeile);
                     }

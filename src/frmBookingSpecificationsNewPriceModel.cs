@@ -966,7 +966,7 @@ namespace K3Daten
                 foreach (DataRow row in BookingMethods.dtRabattkartenTabelle.Rows)
                 {
                     string str = row["RabattBetrag"].ToString();
-                    decimal RabattBetrag = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
+                    decimal RabattBetrag = Convert.ToDecimal(str, CultureInfo.CurrentCulture);
                     // This changes BookingMethods.dtRabattkartenTabelle in place. Example: a card
                     // worth 60 over 3 payments leaves 20 in each row.
                     row["RabattBetrag"] = RabattBetrag / AnzahlZahlungen;
@@ -1017,7 +1017,7 @@ namespace K3Daten
                     foreach (DataRow r in BookingMethods.dtExtraKosten.Rows)
                     {
                         string str = r["AnzahlEinheiten"].ToString();
-                        decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
+                        decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.CurrentCulture);
 
                         r["AnzahlEinheiten"] = cashteminsPreisVoll / AnzahlZahlungen;
                         HelperClassStreamHelper.getCalculatedDataRowExtrakosten(r);
