@@ -82,6 +82,7 @@ namespace K3Daten.Data
 
 
       AuslastungsListWarteliste.RaiseListChangedEvents = true;
+      AuslastungsListWarteliste.ResetBindings();
       Console.WriteLine(" Auslastungslist Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
     }
 

@@ -86,6 +86,7 @@ namespace K3Daten.Data
             // Notifications resume only after both loops, so the list is reported changed once it
             // is complete.
             AuslastungsListNachholer.RaiseListChangedEvents = true;
+            AuslastungsListNachholer.ResetBindings();
             System.Console.WriteLine(" AuslastungslistNAchholer Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
 
         }

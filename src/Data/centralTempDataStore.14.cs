@@ -129,6 +129,7 @@ namespace K3Daten.Data
 
             // Events turn back on only after the whole rebuild.
             this.AuslastungsList.RaiseListChangedEvents = true;
+            this.AuslastungsList.ResetBindings();
             Console.WriteLine(" Auslastungslist Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
             
         }

@@ -108,6 +108,7 @@ namespace K3Daten.Data
 
 
             this.AuslastungsListTeilnehmerPlusNachholer.RaiseListChangedEvents = true;
+            this.AuslastungsListTeilnehmerPlusNachholer.ResetBindings();
             Console.WriteLine(" Auslastungslist Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
 
         }

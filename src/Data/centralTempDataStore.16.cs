@@ -176,6 +176,7 @@ namespace K3Daten.Data
                 }
             }
             AuslastungsList.RaiseListChangedEvents = true;
+            AuslastungsList.ResetBindings();
 
         }
     }

@@ -114,6 +114,7 @@ namespace K3Daten.Data
                 }
             }
             AuslastungsListAbHeute.RaiseListChangedEvents = true;
+            AuslastungsListAbHeute.ResetBindings();
             Console.WriteLine(" Auslastungslist ab heute Ende: " + DateTime.Now.ToString("hh:mm:ss.fff"));
         }
 
