@@ -84,9 +84,9 @@ namespace K3Daten.Data
                 }
                 foreach (var pro in xpKursTermineIntern)
                 {
-                    // Dates in xpKursTermineIntern that have no counted bookings in this batch are
-                    // listed with zero participants.
-                    if (data.Where(x => x.v == pro.AutoIDKursDates).Count() == 0)
+                    // Dates in xpKursTermineIntern that have no counted bookings in any batch are
+                    // listed with zero participants, once, after the last batch.
+                    if (i == dc - 1 && AuslastungsListAbHeute.Where(x => x.AutoIDKursdates == pro.AutoIDKursDates).Count() == 0)
                     {
                         // Dates without a pool entry or a room are skipped, because the minimum
                         // and the location are read through them.
