@@ -33,6 +33,8 @@ namespace K3Daten
     {
       // SET LANGUAGEINFORMATION
       languageChoise.loadOriginalValues = true;
+      try
+      {
       // The query is enumerated while changes are committed inside the loop. Each group is saved
       // and committed on its own, so groups handled before a failure stay stored.
       XPQuery<tblCoursGroupingDetailed> groups = new XPQuery<tblCoursGroupingDetailed>(uow);
@@ -187,8 +189,12 @@ namespace K3Daten
           uow.CommitChanges();
         }
       }
-      // Reset after the loop so that code running afterwards is no longer in original-values mode.
-      languageChoise.loadOriginalValues = false;
+      }
+      finally
+      {
+          // Reset after the loop so that code running afterwards is no longer in original-values mode.
+          languageChoise.loadOriginalValues = false;
+      }
     }
 
     /// <summary>
@@ -198,6 +204,8 @@ namespace K3Daten
     {
       // SET LANGUAGEINFORMATION
       languageChoise.loadOriginalValues = true;
+      try
+      {
       // Each category is committed on its own, so earlier categories remain stored if a later one
       // fails.
       XPQuery<tblCourseCategory> groups = new XPQuery<tblCourseCategory>(uow);
@@ -350,7 +358,11 @@ namespace K3Daten
           uow.CommitChanges();
         }
       }
-      languageChoise.loadOriginalValues = false;
+      }
+      finally
+      {
+          languageChoise.loadOriginalValues = false;
+      }
     }
 
     /// <summary>
@@ -368,6 +380,8 @@ namespace K3Daten
       TranslationClient client = new TranslationClientImpl(service, TranslationModel.ServiceDefault);
       // SET LANGUAGEINFORMATION
       languageChoise.loadOriginalValues = true;
+      try
+      {
       XPQuery<tblCourseCategory> groups = new XPQuery<tblCourseCategory>(uow);
       foreach (var group in groups)
       {
@@ -571,8 +585,12 @@ namespace K3Daten
           uow.CommitChanges();
         }
       }
-      // Reset after the loop so later reads of the groups no longer run in original-values mode.
-      languageChoise.loadOriginalValues = false;
+      }
+      finally
+      {
+          // Reset after the loop so later reads of the groups no longer run in original-values mode.
+          languageChoise.loadOriginalValues = false;
+      }
     }
   }
 }

@@ -26,6 +26,8 @@ namespace K3Daten
             // Set before any record is read so the properties below return the stored original
             // values. It is reset once the loop ends.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             var q = new XPQuery<tblKursGruppen>(uow);
             foreach (var x in q)
             { 
@@ -176,7 +178,11 @@ namespace K3Daten
             }
 
 
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
 
@@ -206,6 +212,8 @@ namespace K3Daten
 
 
             languageChoise.loadOriginalValues = true;
+            try
+            {
             var q = new XPQuery<tblKursGruppen>(uow);
             foreach (var x in q)
             {
@@ -393,7 +401,11 @@ namespace K3Daten
                 }
             }
 
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
 
@@ -407,6 +419,8 @@ namespace K3Daten
             // The flag makes reads return the stored original values instead of a
             // language-specific view.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             var q = new XPQuery<tblCMS>(uow);
             foreach (var x in q)
             {
@@ -554,8 +568,12 @@ namespace K3Daten
                 }
             }
 
-            // Restored so later reads return language-specific values again.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Restored so later reads return language-specific values again.
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
     }

@@ -20,6 +20,8 @@ namespace K3Daten
             // This stays set for the whole loop and is cleared only after every course has been
             // visited.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             DevExpress.Xpo.XPQuery<tblKursPool> objs = new DevExpress.Xpo.XPQuery<tblKursPool>(uow);
             foreach (tblKursPool c in objs)
             {
@@ -307,8 +309,12 @@ namespace K3Daten
                 
                 }
             }
-            // Cleared only once the loop ends normally.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Cleared only once the loop ends normally.
+                languageChoise.loadOriginalValues = false;
+            }
         }
     }
 }

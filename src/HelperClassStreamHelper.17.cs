@@ -19,6 +19,8 @@ namespace K3Daten
         {
             // Set before any listing field is read and reset only after the last one is saved.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             XPQuery<tblKursTimelineMainEntry> MainEntrys = new XPQuery<tblKursTimelineMainEntry>(uow);
             // Listings marked STATUS_ANZEIGE_LOESCHEN are skipped. The result is turned into a
             // list first, so the loop does not run over the query while entries are being saved.
@@ -149,7 +151,11 @@ namespace K3Daten
                 }
             }
 
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
 
 
         }
@@ -161,6 +167,8 @@ namespace K3Daten
         public static void setInitLanguageMainTimelineAutoTranslate(UnitOfWork uow)
         {
             languageChoise.loadOriginalValues = true;
+            try
+            {
             XPQuery<tblKursTimelineMainEntry> MainEntrys = new XPQuery<tblKursTimelineMainEntry>(uow);
             List<tblKursTimelineMainEntry> Kursanzeigen = MainEntrys.Where(x => x.Status != (tblKursTimelineMainEntry.row_Status.STATUS_ANZEIGE_LOESCHEN)).ToList();
 
@@ -288,8 +296,12 @@ namespace K3Daten
                 }
             }
 
-            // Reset only after all listings are processed.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Reset only after all listings are processed.
+                languageChoise.loadOriginalValues = false;
+            }
 
 
         }
@@ -308,6 +320,8 @@ namespace K3Daten
         {
             // Set before the listing's fields are read.
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             bool execSetInitLangug = false;
             // As in the database pass, only a missing set gets the full four items here. An empty
@@ -422,8 +436,12 @@ namespace K3Daten
 
             }
 
-            // Reset at the end of the single-listing fill.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Reset at the end of the single-listing fill.
+                languageChoise.loadOriginalValues = false;
+            }
         }
         
     }

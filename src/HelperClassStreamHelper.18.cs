@@ -22,6 +22,8 @@ namespace K3Daten
             // The flag stays true for the whole loop and is set back to false only after the last
             // tariff.
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             XPQuery<tblMitgliedschaft> mitgliedschaften = new XPQuery<tblMitgliedschaft>(uow);
             foreach (tblMitgliedschaft mitgliedschaft in mitgliedschaften)
@@ -260,7 +262,11 @@ namespace K3Daten
                     uow.CommitChanges();
                 }
             }
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
     }

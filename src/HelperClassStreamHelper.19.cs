@@ -42,9 +42,11 @@ namespace K3Daten
             var client = new TranslationClientImpl(service);
 
             // The flag is process-wide and stays set for the whole loop, so every property read
-            // while it is set uses original values. It is only reset after the last record; if a
-            // translation call or commit throws, it stays true for the rest of the process.
+            // while it is set uses original values. It is reset after the last record, and also
+            // when a translation call or commit throws.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             XPQuery<tblMitgliedschaft> mitglieder = new XPQuery<tblMitgliedschaft>(uow);
             foreach (tblMitgliedschaft mitglied in mitglieder)
             {
@@ -372,9 +374,13 @@ namespace K3Daten
                 }
                 
             }
-            // After this line, property reads elsewhere see the language-dependent values again
-            // instead of the originals.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // After this line, property reads elsewhere see the language-dependent values again
+                // instead of the originals.
+                languageChoise.loadOriginalValues = false;
+            }
 
 
         }
@@ -386,9 +392,11 @@ namespace K3Daten
         /// </summary>
         public static void setInitLanguageParticipants(UnitOfWork uow)
         {
-            // The flag stays set for the whole loop and is only reset after it ends, so an
-            // exception part way leaves it true.
+            // The flag stays set for the whole loop and is reset after it ends, also when an
+            // exception stops it part way.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             XPQuery<tblTeilnehmer> teilnehmer = new XPQuery<tblTeilnehmer>(uow);
             // Only participants without any language information are loaded, so every record in
             // this loop takes the first branch.
@@ -519,7 +527,11 @@ namespace K3Daten
                 }
 
             }
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
 
 
         }

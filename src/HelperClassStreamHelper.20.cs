@@ -34,6 +34,8 @@ namespace K3Daten
             // read as stored values rather than a per-language variant. Every field copied or
             // translated below depends on it, and it is reset at the end of the method.
             languageChoise.loadOriginalValues = true;
+            try
+            {
                 XPQuery<tblTeilnehmer> qq = new XPQuery<tblTeilnehmer>(uow);
                 // Only participants without stored language information are selected. The count
                 // check below, and the branch that tops up an incomplete list, matter only when
@@ -209,9 +211,13 @@ namespace K3Daten
                     
                 }
 
-                // Reset only after the loop finishes. If any translation or commit throws first,
-                // the flag stays true for the rest of the process.
+            }
+            finally
+            {
+                // Reset after the loop, and also when a translation or commit throws, so the flag
+                // never stays true for the rest of the process.
                 languageChoise.loadOriginalValues = false;
+            }
             
             
         }
@@ -223,6 +229,8 @@ namespace K3Daten
         public static void setInitLanguageParticipants(tblTeilnehmer p)
         {
                 languageChoise.loadOriginalValues = true;
+                try
+                {
                
                     // Only a null field triggers the full build here. An empty list falls through
                     // to the top-up branch below, which adds all four items.
@@ -321,7 +329,11 @@ namespace K3Daten
                     }
                 
 
-                languageChoise.loadOriginalValues = false;
+                }
+                finally
+                {
+                    languageChoise.loadOriginalValues = false;
+                }
             
         }
 
@@ -334,6 +346,8 @@ namespace K3Daten
             // This is the same global flag as for participants. The copied agenda fields are read
             // as stored values while it is set.
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             if (p.languagesInformation == null)
             {
@@ -430,7 +444,11 @@ namespace K3Daten
             }
 
 
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
 
         }
 
@@ -441,6 +459,8 @@ namespace K3Daten
         public static void setInitLanguageSingleAgendaItemTimeLine(AgendaEditorKursTimeline p)
         {
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             if (p.languagesInformation == null)
             {
@@ -536,8 +556,12 @@ namespace K3Daten
             }
 
 
-            // The flag is cleared on normal return only. An exception above leaves it set.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // The flag is cleared on normal return only. An exception above leaves it set.
+                languageChoise.loadOriginalValues = false;
+            }
 
         }
 

@@ -26,6 +26,8 @@ namespace K3Daten
             // cleared only on the last line. Any read moved below the reset runs with the flag
             // off.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // Despite its name, true means the top-up branch below may run. The first branch sets
             // it to false so one call never saves twice.
             bool skipSaveOperation = true;
@@ -157,8 +159,12 @@ namespace K3Daten
                 p.setINITLanguage(data);
                 p.Save();
             }
-            // Resets the shared flag for code that runs after this method.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Resets the shared flag for code that runs after this method.
+                languageChoise.loadOriginalValues = false;
+            }
         }
         /// <summary>
         /// Same steps as the course category method, for a detailed course grouping. A record with
@@ -170,6 +176,8 @@ namespace K3Daten
             // The flag covers all reads of p's text fields here and is cleared only at the end of
             // the method.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // True lets the top-up branch run. The first branch clears it so a freshly built
             // record is not saved a second time.
             bool skipSaveOperation = true;
@@ -294,7 +302,11 @@ namespace K3Daten
                 p.setINITLanguage(data);
                 p.Save();
             }
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
         }
         /// <summary>
         /// Same steps for a course group. The top-up branch also differs: when exactly one IT entry
@@ -305,6 +317,8 @@ namespace K3Daten
             // The flag stays on for every read of p's text fields below and is cleared only on the
             // last line.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // True lets the top-up branch run. Building the full set clears it, which prevents a
             // second Save in the same call.
             bool skipSaveOperation = true;
@@ -432,8 +446,12 @@ namespace K3Daten
                 p.setINITLanguage(data);
                 p.Save();
             }
-            // Clears the shared flag so later reads elsewhere run with it off.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Clears the shared flag so later reads elsewhere run with it off.
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
 

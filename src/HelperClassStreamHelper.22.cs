@@ -22,6 +22,8 @@ namespace K3Daten
             // set back to false only at the very end. Any code that reads
             // languageChoise.loadOriginalValues while this runs sees true.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // No additional price information means the item has never had language data, so all
             // four entries are built from scratch here.
             if (p.additionalPriceInformation == null)
@@ -305,9 +307,13 @@ namespace K3Daten
                 p.setINITLanguage(lcaAddPricesCollection);
                 p.Save();
             }
-            // Cleared only on a normal return. The flag is reset after both the create path and
-            // the top-up path have saved.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // The flag is reset after both the create path and the top-up path have saved, and
+                // also when either throws.
+                languageChoise.loadOriginalValues = false;
+            }
         }
         /// <summary>
         /// Membership counterpart of the course-pool method. It uses LanguageDataMitgliedschaften
@@ -320,6 +326,8 @@ namespace K3Daten
             // The flag is true for the whole method and is set back to false at the very end, as
             // in the course-pool method.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // No additional price information means no membership language data exists yet, so all
             // four entries are built here.
             if (p.additionalPriceInformation == null)
@@ -552,9 +560,13 @@ namespace K3Daten
                 p.setINITLanguage(lcaAddPricesCollection);
                 p.Save();
             }
-            // Reset only on a normal return, after both the create path and the top-up path have
-            // saved.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Reset after both the create path and the top-up path have saved, and also when
+                // either throws.
+                languageChoise.loadOriginalValues = false;
+            }
         }
     }
 }

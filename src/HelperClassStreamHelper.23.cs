@@ -18,6 +18,8 @@ namespace K3Daten
             // The flag stays set for the whole method, so every read of the base properties below
             // happens while it is true.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             bool neuinitiierung = true;
             // A null languagesInformation is the only case in which the list is created from
             // scratch. Existing data goes to the completion step instead.
@@ -168,8 +170,12 @@ namespace K3Daten
                 p.Save();
             }
 
-            // Reset so that reads after this method no longer run under the flag.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Reset so that reads after this method no longer run under the flag.
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
         /// <summary>
@@ -180,6 +186,8 @@ namespace K3Daten
         {
             // Held for the whole method, as in the category variant.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             bool neuinitiierung = true;
             // Null language data leads to all four entries being built from the group's base
             // fields.
@@ -312,8 +320,12 @@ namespace K3Daten
                 p.setINITLanguage(gruppenlanguages);
                 p.Save();
             }
-            // Clears the flag that was set at the start of the method.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Clears the flag that was set at the start of the method.
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
         /// <summary>
@@ -325,6 +337,8 @@ namespace K3Daten
         public static void setInitLanguageTarifCategories(DevExpress.Xpo.UnitOfWork uow)
         {
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             // Enumerating the query loads every tariff category through uow without a filter.
             // Records with complete language data are read but left unchanged.
@@ -475,8 +489,12 @@ namespace K3Daten
                     uow.CommitChanges();
                 }
             }
-            // Reset once after the loop, so the whole enumeration runs with the flag set.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Reset once after the loop, so the whole enumeration runs with the flag set.
+                languageChoise.loadOriginalValues = false;
+            }
         }
         /// <summary>
         /// Walks every stored tariff group in uow with the same steps as the category method. Each
@@ -485,6 +503,8 @@ namespace K3Daten
         public static void setInitLanguageTarifGruppen(DevExpress.Xpo.UnitOfWork uow)
         {
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             // The query has no filter, so every tariff group is loaded and checked.
             DevExpress.Xpo.XPQuery<tblTarifGruppen> basis = new DevExpress.Xpo.XPQuery<tblTarifGruppen>(uow);
@@ -626,7 +646,11 @@ namespace K3Daten
                     uow.CommitChanges();
                 }
             }
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
         }
     }
 }
