@@ -33,6 +33,8 @@ namespace K3Daten
     {
       // SET LANGUAGEINFORMATION
       languageChoise.loadOriginalValues = true;
+      try
+      {
       // The query is enumerated while changes are committed inside the loop. Each group is saved
       // and committed on its own, so groups handled before a failure stay stored.
       XPQuery<tblCoursGroupingDetailed> groups = new XPQuery<tblCoursGroupingDetailed>(uow);
@@ -169,7 +171,7 @@ namespace K3Daten
             l.data.Add(de);
           }
 
-          if (group.getLanguages.data.Where(x => x.language == languageChoise.languages.de).Count() == 1)
+          if (group.getLanguages.data.Where(x => x.language == languageChoise.languages.de).Count() < 1)
           {
             var de = group.getLanguages.data.Where(x => x.language == languageChoise.languages.de).FirstOrDefault();
             de.language = languageChoise.languages.de;
@@ -187,8 +189,12 @@ namespace K3Daten
           uow.CommitChanges();
         }
       }
-      // Reset after the loop so that code running afterwards is no longer in original-values mode.
-      languageChoise.loadOriginalValues = false;
+      }
+      finally
+      {
+          // Reset after the loop so that code running afterwards is no longer in original-values mode.
+          languageChoise.loadOriginalValues = false;
+      }
     }
 
     /// <summary>
@@ -198,6 +204,8 @@ namespace K3Daten
     {
       // SET LANGUAGEINFORMATION
       languageChoise.loadOriginalValues = true;
+      try
+      {
       // Each category is committed on its own, so earlier categories remain stored if a later one
       // fails.
       XPQuery<tblCourseCategory> groups = new XPQuery<tblCourseCategory>(uow);
@@ -350,7 +358,11 @@ namespace K3Daten
           uow.CommitChanges();
         }
       }
-      languageChoise.loadOriginalValues = false;
+      }
+      finally
+      {
+          languageChoise.loadOriginalValues = false;
+      }
     }
 
     /// <summary>
@@ -368,6 +380,8 @@ namespace K3Daten
       TranslationClient client = new TranslationClientImpl(service, TranslationModel.ServiceDefault);
       // SET LANGUAGEINFORMATION
       languageChoise.loadOriginalValues = true;
+      try
+      {
       XPQuery<tblCourseCategory> groups = new XPQuery<tblCourseCategory>(uow);
       foreach (var group in groups)
       {
@@ -476,7 +490,8 @@ namespace K3Daten
             MetaDescription = @group.MetaDescription,
             videoHeadline = @group.videoHeadline
           };
-          b.data.Add(d);
+          if (b.data.Where(x => x.language == languageChoise.languages.de).Count() == 0)
+            b.data.Add(d);
 
           // The category is committed right after translating, so its finished translations are
           // kept if a later category fails.
@@ -570,8 +585,12 @@ namespace K3Daten
           uow.CommitChanges();
         }
       }
-      // Reset after the loop so later reads of the groups no longer run in original-values mode.
-      languageChoise.loadOriginalValues = false;
+      }
+      finally
+      {
+          // Reset after the loop so later reads of the groups no longer run in original-values mode.
+          languageChoise.loadOriginalValues = false;
+      }
     }
   }
 }

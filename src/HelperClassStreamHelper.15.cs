@@ -20,6 +20,8 @@ namespace K3Daten
             // This stays set for the whole loop and is cleared only after every course has been
             // visited.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             DevExpress.Xpo.XPQuery<tblKursPool> objs = new DevExpress.Xpo.XPQuery<tblKursPool>(uow);
             foreach (tblKursPool c in objs)
             {
@@ -52,7 +54,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -77,7 +79,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -102,7 +104,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -127,7 +129,7 @@ namespace K3Daten
                     thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                     thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                     thesesAdditionalPrices.underTitel = c.underTitel;
-                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                    thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                     thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                     thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                     thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -175,7 +177,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -203,7 +205,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -231,7 +233,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -260,7 +262,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;  
@@ -292,7 +294,7 @@ namespace K3Daten
                         thesesAdditionalPrices.Textbaustein3 = c.TextBaustein3;
                         thesesAdditionalPrices.Textbaustein4 = c.TextBaustein4;
                         thesesAdditionalPrices.underTitel = c.underTitel;
-                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsSecondary;
+                        thesesAdditionalPrices.multiSelectableItemsPrimary = c.multiSelectableItemsPrimary;
                         thesesAdditionalPrices.multiSelectableItemsSecondary = c.multiSelectableItemsSecondary;
                         thesesAdditionalPrices.multiSelectableItemsTertiary = c.multiSelectableItemsTertiary;
                         thesesAdditionalPrices.multiSelectableItemsQuaternary = c.multiSelectableItemsQuaternary;
@@ -307,8 +309,12 @@ namespace K3Daten
                 
                 }
             }
-            // Cleared only once the loop ends normally.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Cleared only once the loop ends normally.
+                languageChoise.loadOriginalValues = false;
+            }
         }
     }
 }

@@ -22,6 +22,8 @@ namespace K3Daten
             // The flag stays true for the whole loop and is set back to false only after the last
             // tariff.
             languageChoise.loadOriginalValues = true;
+            try
+            {
 
             XPQuery<tblMitgliedschaft> mitgliedschaften = new XPQuery<tblMitgliedschaft>(uow);
             foreach (tblMitgliedschaft mitgliedschaft in mitgliedschaften)
@@ -51,7 +53,7 @@ namespace K3Daten
                     newdata1.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata1.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata1.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata1.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata1.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata1.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -70,7 +72,7 @@ namespace K3Daten
                     newdata2.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata2.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata2.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata2.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata2.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata2.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -89,7 +91,7 @@ namespace K3Daten
                     newdata3.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata3.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata3.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata3.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata3.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata3.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -107,7 +109,7 @@ namespace K3Daten
                     newdata4.Textbaustein2 = mitgliedschaft.TextBaustein2;
                     newdata4.Textbaustein3 = mitgliedschaft.TextBaustein3;
                     newdata4.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                    newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                    newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                     newdata4.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                     newdata4.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                     newdata4.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -149,7 +151,7 @@ namespace K3Daten
                         newdata1.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata1.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata1.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata1.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata1.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata1.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata1.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -171,7 +173,7 @@ namespace K3Daten
                         newdata2.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata2.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata2.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata2.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata2.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata2.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata2.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -193,7 +195,7 @@ namespace K3Daten
                         newdata3.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata3.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata3.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata3.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata3.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata3.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata3.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -217,7 +219,7 @@ namespace K3Daten
                         newdata4.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata4.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata4.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata4.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata4.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata4.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -245,7 +247,7 @@ namespace K3Daten
                         newdata4.Textbaustein2 = mitgliedschaft.TextBaustein2;
                         newdata4.Textbaustein3 = mitgliedschaft.TextBaustein3;
                         newdata4.Textbaustein4 = mitgliedschaft.TextBaustein4;
-                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsSecondary;
+                        newdata4.multiSelectableItemsPrimary = mitgliedschaft.multiSelectableItemsPrimary;
                         newdata4.multiSelectableItemsSecondary = mitgliedschaft.multiSelectableItemsSecondary;
                         newdata4.multiSelectableItemsTertiary = mitgliedschaft.multiSelectableItemsTertiary;
                         newdata4.multiSelectableItemsQuaternary = mitgliedschaft.multiSelectableItemsQuaternary;
@@ -260,7 +262,11 @@ namespace K3Daten
                     uow.CommitChanges();
                 }
             }
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
         }
 
     }

@@ -42,9 +42,11 @@ namespace K3Daten
             var client = new TranslationClientImpl(service);
 
             // The flag is process-wide and stays set for the whole loop, so every property read
-            // while it is set uses original values. It is only reset after the last record; if a
-            // translation call or commit throws, it stays true for the rest of the process.
+            // while it is set uses original values. It is reset after the last record, and also
+            // when a translation call or commit throws.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             XPQuery<tblMitgliedschaft> mitglieder = new XPQuery<tblMitgliedschaft>(uow);
             foreach (tblMitgliedschaft mitglied in mitglieder)
             {
@@ -99,7 +101,7 @@ namespace K3Daten
                     e.Textbaustein3 = mitglied.TextBaustein3.TranslateOriginalTexts(TranslatDestination.en);
                     e.Textbaustein4 = mitglied.TextBaustein4.TranslateOriginalTexts(TranslatDestination.en);
 
-                    e.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.en);
+                    e.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary.TranslateOriginalTexts(TranslatDestination.en);
                     e.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.en);
                     e.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary.TranslateOriginalTexts(TranslatDestination.en);
                     e.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary.TranslateOriginalTexts(TranslatDestination.en);
@@ -138,7 +140,7 @@ namespace K3Daten
                     f.Textbaustein4 = mitglied.TextBaustein4.TranslateOriginalTexts(TranslatDestination.fr);
 
 
-                    f.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.fr);
+                    f.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary.TranslateOriginalTexts(TranslatDestination.fr);
                     f.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.fr);
                     f.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary.TranslateOriginalTexts(TranslatDestination.fr);
                     f.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary.TranslateOriginalTexts(TranslatDestination.fr);
@@ -176,7 +178,7 @@ namespace K3Daten
                     i.Textbaustein3 = mitglied.TextBaustein3.TranslateOriginalTexts(TranslatDestination.it);
                     i.Textbaustein4 = mitglied.TextBaustein4.TranslateOriginalTexts(TranslatDestination.it);
 
-                    i.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.it);
+                    i.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary.TranslateOriginalTexts(TranslatDestination.it);
                     i.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary.TranslateOriginalTexts(TranslatDestination.it);
                     i.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary.TranslateOriginalTexts(TranslatDestination.it);
                     i.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary.TranslateOriginalTexts(TranslatDestination.it);
@@ -204,7 +206,7 @@ namespace K3Daten
                     m.Textbaustein3 = mitglied.TextBaustein3;
                     m.Textbaustein4 = mitglied.TextBaustein4;
 
-                    m.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                    m.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                     m.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                     m.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                     m.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -253,7 +255,7 @@ namespace K3Daten
                         en.Textbaustein3 = mitglied.TextBaustein3;
                         en.Textbaustein4 = mitglied.TextBaustein4;
 
-                        en.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        en.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         en.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         en.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         en.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -276,7 +278,7 @@ namespace K3Daten
                         fr.Textbaustein3 = mitglied.TextBaustein3;
                         fr.Textbaustein4 = mitglied.TextBaustein4;
 
-                        fr.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        fr.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         fr.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         fr.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         fr.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -299,7 +301,7 @@ namespace K3Daten
                         it.Textbaustein2 = mitglied.TextBaustein2;
                         it.Textbaustein3 = mitglied.TextBaustein3;
                         it.Textbaustein4 = mitglied.TextBaustein4;
-                        it.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        it.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         it.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         it.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         it.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -325,7 +327,7 @@ namespace K3Daten
                         initLang.Textbaustein3 = mitglied.TextBaustein3;
                         initLang.Textbaustein4 = mitglied.TextBaustein4;
 
-                        initLang.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        initLang.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         initLang.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         initLang.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         initLang.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -356,7 +358,7 @@ namespace K3Daten
                         init.Textbaustein3 = mitglied.TextBaustein3;
                         init.Textbaustein4 = mitglied.TextBaustein4;
 
-                        init.multiSelectableItemsPrimary = mitglied.multiSelectableItemsSecondary;
+                        init.multiSelectableItemsPrimary = mitglied.multiSelectableItemsPrimary;
                         init.multiSelectableItemsSecondary = mitglied.multiSelectableItemsSecondary;
                         init.multiSelectableItemsTertiary = mitglied.multiSelectableItemsTertiary;
                         init.multiSelectableItemsQuaternary = mitglied.multiSelectableItemsQuaternary;
@@ -372,9 +374,13 @@ namespace K3Daten
                 }
                 
             }
-            // After this line, property reads elsewhere see the language-dependent values again
-            // instead of the originals.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // After this line, property reads elsewhere see the language-dependent values again
+                // instead of the originals.
+                languageChoise.loadOriginalValues = false;
+            }
 
 
         }
@@ -386,9 +392,11 @@ namespace K3Daten
         /// </summary>
         public static void setInitLanguageParticipants(UnitOfWork uow)
         {
-            // The flag stays set for the whole loop and is only reset after it ends, so an
-            // exception part way leaves it true.
+            // The flag stays set for the whole loop and is reset after it ends, also when an
+            // exception stops it part way.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             XPQuery<tblTeilnehmer> teilnehmer = new XPQuery<tblTeilnehmer>(uow);
             // Only participants without any language information are loaded, so every record in
             // this loop takes the first branch.
@@ -519,7 +527,11 @@ namespace K3Daten
                 }
 
             }
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                languageChoise.loadOriginalValues = false;
+            }
 
 
         }

@@ -22,6 +22,8 @@ namespace K3Daten
             // set back to false only at the very end. Any code that reads
             // languageChoise.loadOriginalValues while this runs sees true.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // No additional price information means the item has never had language data, so all
             // four entries are built from scratch here.
             if (p.additionalPriceInformation == null)
@@ -49,7 +51,7 @@ namespace K3Daten
                 lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemEn.underTitel = p.underTitel;
-                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -77,7 +79,7 @@ namespace K3Daten
                 lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemFr.underTitel = p.underTitel;
-                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -102,7 +104,7 @@ namespace K3Daten
                 lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemNl.underTitel = p.underTitel;
-                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -127,7 +129,7 @@ namespace K3Daten
                 lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
                 lcaLangItemDe.underTitel = p.underTitel;
-                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -170,7 +172,7 @@ namespace K3Daten
                     lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemEn.underTitel = p.underTitel;
-                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -200,7 +202,7 @@ namespace K3Daten
                     lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemFr.underTitel = p.underTitel;
-                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -229,7 +231,7 @@ namespace K3Daten
                     lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemNl.underTitel = p.underTitel;
-                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -259,7 +261,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
                     lcaLangItemDe.underTitel = p.underTitel;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -293,7 +295,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -305,9 +307,13 @@ namespace K3Daten
                 p.setINITLanguage(lcaAddPricesCollection);
                 p.Save();
             }
-            // Cleared only on a normal return. The flag is reset after both the create path and
-            // the top-up path have saved.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // The flag is reset after both the create path and the top-up path have saved, and
+                // also when either throws.
+                languageChoise.loadOriginalValues = false;
+            }
         }
         /// <summary>
         /// Membership counterpart of the course-pool method. It uses LanguageDataMitgliedschaften
@@ -320,6 +326,8 @@ namespace K3Daten
             // The flag is true for the whole method and is set back to false at the very end, as
             // in the course-pool method.
             languageChoise.loadOriginalValues = true;
+            try
+            {
             // No additional price information means no membership language data exists yet, so all
             // four entries are built here.
             if (p.additionalPriceInformation == null)
@@ -341,7 +349,7 @@ namespace K3Daten
                 lcaLangItemEn.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -362,7 +370,7 @@ namespace K3Daten
                 lcaLangItemFr.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -382,7 +390,7 @@ namespace K3Daten
                 lcaLangItemNl.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -402,7 +410,7 @@ namespace K3Daten
                 lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                 lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                 lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                 lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                 lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                 lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -440,7 +448,7 @@ namespace K3Daten
                     lcaLangItemEn.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemEn.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemEn.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemEn.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemEn.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemEn.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemEn.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -465,7 +473,7 @@ namespace K3Daten
                     lcaLangItemFr.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemFr.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemFr.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemFr.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemFr.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemFr.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemFr.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -488,7 +496,7 @@ namespace K3Daten
                     lcaLangItemNl.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemNl.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemNl.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemNl.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemNl.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemNl.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemNl.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -513,7 +521,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -541,7 +549,7 @@ namespace K3Daten
                     lcaLangItemDe.Textbaustein2 = p.TextBaustein2;
                     lcaLangItemDe.Textbaustein3 = p.TextBaustein3;
                     lcaLangItemDe.Textbaustein4 = p.TextBaustein4;
-                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsSecondary;
+                    lcaLangItemDe.multiSelectableItemsPrimary = p.multiSelectableItemsPrimary;
                     lcaLangItemDe.multiSelectableItemsSecondary = p.multiSelectableItemsSecondary;
                     lcaLangItemDe.multiSelectableItemsTertiary = p.multiSelectableItemsTertiary;
                     lcaLangItemDe.multiSelectableItemsQuaternary = p.multiSelectableItemsQuaternary;
@@ -552,9 +560,13 @@ namespace K3Daten
                 p.setINITLanguage(lcaAddPricesCollection);
                 p.Save();
             }
-            // Reset only on a normal return, after both the create path and the top-up path have
-            // saved.
-            languageChoise.loadOriginalValues = false;
+            }
+            finally
+            {
+                // Reset after both the create path and the top-up path have saved, and also when
+                // either throws.
+                languageChoise.loadOriginalValues = false;
+            }
         }
     }
 }

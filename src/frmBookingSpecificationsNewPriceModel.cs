@@ -966,7 +966,7 @@ namespace K3Daten
                 foreach (DataRow row in BookingMethods.dtRabattkartenTabelle.Rows)
                 {
                     string str = row["RabattBetrag"].ToString();
-                    decimal RabattBetrag = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
+                    decimal RabattBetrag = Convert.ToDecimal(str, CultureInfo.CurrentCulture);
                     // This changes BookingMethods.dtRabattkartenTabelle in place. Example: a card
                     // worth 60 over 3 payments leaves 20 in each row.
                     row["RabattBetrag"] = RabattBetrag / AnzahlZahlungen;
@@ -1010,15 +1010,14 @@ namespace K3Daten
                 else
                 if (PropertiesKO.RegelZurVerteilungDerExtrakostenBeiTeilzahlung == KursOrganizer.CProperties.teilZahlungsRegelExtrakosten.Einzelposition)
                 {
-                    // Einzelposition rule: every row gets the unit count of row 0 divided by the
-                    // number of payments. Example: 6 units over 3 payments gives 2 units per row.
+                    // Einzelposition rule: every row gets its own unit count divided by the
+                    // number of payments. Example: 6 units over 3 payments gives 2 units.
                     cashTerminExtrakostenbetrag = HelperClassStreamHelper.getExtraKostenBruttoSumme(BookingMethods.dtExtraKosten) / AnzahlZahlungen;
-
-                    string str = BookingMethods.dtExtraKosten.Rows[0]["AnzahlEinheiten"].ToString();
-                    decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.InvariantCulture);
 
                     foreach (DataRow r in BookingMethods.dtExtraKosten.Rows)
                     {
+                        string str = r["AnzahlEinheiten"].ToString();
+                        decimal cashteminsPreisVoll = Convert.ToDecimal(str, CultureInfo.CurrentCulture);
 
                         r["AnzahlEinheiten"] = cashteminsPreisVoll / AnzahlZahlungen;
                         HelperClassStreamHelper.getCalculatedDataRowExtrakosten(r);

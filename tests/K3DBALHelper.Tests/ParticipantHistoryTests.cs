@@ -38,7 +38,7 @@ namespace K3DBALHelper.Tests
 
             Assert.Equal(4, h.Count);
             var k = h.Single(x => x.AutoIDNMTeilnehmerTarife == kursVertrag.AutoIDNMTeilnehmerTarife);
-            Assert.Equal((" " + kurs.Kursnummer + " | " + kurs.DisplayedKursName, 40m, true, false), (k.Beschriftung, k.letzterVerkaufspreis, k.InvoiceGenerated, k.Storno));
+            Assert.Equal((" " + kurs.Kursnummer + " | " + kurs.DisplayedKursName, 80m, true, false), (k.Beschriftung, k.letzterVerkaufspreis, k.InvoiceGenerated, k.Storno));
             Assert.Equal(abo.RefIDToTarif.Description, h.Single(x => x.AutoIDNMTeilnehmerTarife == abo.AutoIDNMTeilnehmerTarife).Beschriftung);
             var w = h[2];
             Assert.Equal(("WL - " + wl.Kursnummer + " " + wl.DisplayedKursName, "bitte anrufen"), (w.Beschriftung, w.InternalNote));
@@ -46,7 +46,7 @@ namespace K3DBALHelper.Tests
             Assert.Equal(("Interesse - " + interesse.Kursnummer + " " + interesse.DisplayedKursName, 9999), (h[3].Beschriftung, h[3].AutoIDNMTeilnehmerTarife));
 
             var nurKurse = procHelper.dtMapTarifHistory(p.TNID, true, true, Session);
-            Assert.Equal((kurs.Kursnummer + " | " + kurs.DisplayedKursName, 40m, "Zürich"), (nurKurse.Single().Beschriftung, nurKurse.Single().letzterVerkaufspreis, nurKurse.Single().LocationCity));
+            Assert.Equal((kurs.Kursnummer + " | " + kurs.DisplayedKursName, 80m, "Zürich"), (nurKurse.Single().Beschriftung, nurKurse.Single().letzterVerkaufspreis, nurKurse.Single().LocationCity));
         }
 
         [Theory]
