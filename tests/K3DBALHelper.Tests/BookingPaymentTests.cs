@@ -48,7 +48,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J6_the_booking_server_books_a_tariff_for_whole_months_with_its_instalment_and_only_once()
+        public void The_booking_server_books_a_tariff_for_whole_months_with_its_instalment_and_only_once()
         {
             var teil = Person(Session);
             var bar = new paymentItem { NameDesZahlverfahrens = "Bar", anzahlZahlungen = 1 };
@@ -74,7 +74,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J6_tariff_instalments_with_lead_days_fall_due_before_the_start_and_then_every_30_days()
+        public void Tariff_instalments_with_lead_days_fall_due_before_the_start_and_then_every_30_days()
         {
             var teil = Person(Session);
             var quartal = new paymentItem { NameDesZahlverfahrens = "Quartal", anzahlZahlungen = 2, TerminGroup = "Quarter" };
@@ -91,7 +91,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J6_a_tariff_shared_with_the_course_booking_runs_a_year_is_invoiced_under_the_group_number_and_is_not_booked_twice()
+        public void A_tariff_shared_with_the_course_booking_runs_a_year_is_invoiced_under_the_group_number_and_is_not_booked_twice()
         {
             var teil = Person(Session);
             var main = Course(Session, 100);
@@ -119,7 +119,7 @@ namespace K3DBALHelper.Tests
         [Theory]
         [InlineData(CProperties.teilzahlungsRegelRechnungsnummerErzeugung._keine_neue_Rechnung, 0, 0, 0)]
         [InlineData(CProperties.teilzahlungsRegelRechnungsnummerErzeugung._neue_Rechnungserzeugung_pro_Zahlungssatz, 0, 1, 2)]
-        public void J7_instalments_split_the_amount_put_the_base_fee_on_the_first_and_number_their_invoices_by_rule(CProperties.teilzahlungsRegelRechnungsnummerErzeugung rule, int g0, int g1, int g2)
+        public void Instalments_split_the_amount_put_the_base_fee_on_the_first_and_number_their_invoices_by_rule(CProperties.teilzahlungsRegelRechnungsnummerErzeugung rule, int g0, int g1, int g2)
         {
             var teil = Person(Session);
             new tblKonto(Session) { RefTotblTeilnehmerKTO = teil, IBANCode = "CH93" }.Save();
@@ -139,7 +139,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J7_discount_cards_are_divided_over_the_instalments_also_where_the_decimal_separator_is_a_comma()
+        public void Discount_cards_are_divided_over_the_instalments_also_where_the_decimal_separator_is_a_comma()
         {
             var teil = Person(Session);
             var contract = CourseContract(teil, 10);
@@ -165,7 +165,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J7_the_single_posting_dates_instalments_by_lead_days_and_marks_only_the_first_as_paid_in_cash()
+        public void The_single_posting_dates_instalments_by_lead_days_and_marks_only_the_first_as_paid_in_cash()
         {
             var teil = Person(Session);
             var contract = CourseContract(teil, 40);
@@ -191,7 +191,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J7_a_SEPA_instalment_of_a_course_contract_takes_the_price_and_the_payers_account()
+        public void A_SEPA_instalment_of_a_course_contract_takes_the_price_and_the_payers_account()
         {
             var teil = Person(Session);
             var payer = Person(Session, "Zahler");
@@ -213,7 +213,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J7_a_course_contract_in_three_instalments_gets_an_entry_for_each()
+        public void A_course_contract_in_three_instalments_gets_an_entry_for_each()
         {
             var teil = Person(Session);
             var contract = CourseContract(teil, 10);

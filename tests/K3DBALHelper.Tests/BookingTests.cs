@@ -83,7 +83,7 @@ namespace K3DBALHelper.Tests
         internal static tblTarifeTeilnehmer Contract(Session s, tblTeilnehmer t) => s.Query<tblTarifeTeilnehmer>().Single(c => c.RefToTeilnehmer.TNID == t.TNID);
 
         [Fact]
-        public void J1_web_booking_books_every_date_and_writes_contract_instalment_and_invoice()
+        public void Web_booking_books_every_date_and_writes_contract_instalment_and_invoice()
         {
             var teil = Person(Session);
             var main = Course(Session, 300);
@@ -106,7 +106,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J1_a_desktop_booking_from_the_waiting_list_books_the_dates_and_removes_the_waiting_list_rows()
+        public void A_desktop_booking_from_the_waiting_list_books_the_dates_and_removes_the_waiting_list_rows()
         {
             var teil = Person(Session);
             var main = Course(Session);
@@ -122,7 +122,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J1_refuses_a_second_booking_blocked_customers_companies_called_off_courses_and_foreign_dates()
+        public void Refuses_a_second_booking_blocked_customers_companies_called_off_courses_and_foreign_dates()
         {
             var props = K3.classes.publicProperties.Instance().PropertiesClass;
             var teil = Person(Session);
@@ -174,7 +174,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J2_the_predecessor_check_needs_a_passed_test_in_a_course_of_a_predecessor_template()
+        public void The_predecessor_check_needs_a_passed_test_in_a_course_of_a_predecessor_template()
         {
             var first = Course(Session);
             var next = Course(Session);
@@ -194,7 +194,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J3_a_date_at_the_limit_is_full_one_below_the_minimum_waits_and_the_course_takes_the_highest_date_state()
+        public void A_date_at_the_limit_is_full_one_below_the_minimum_waits_and_the_course_takes_the_highest_date_state()
         {
             var main = Course(Session, dates: 2);
             main.KursIDReftblKursPool.TeilnehmerMin = 2;
@@ -235,7 +235,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J4_the_booking_specification_takes_the_active_dates_the_gross_price_and_the_first_method_without_account()
+        public void The_booking_specification_takes_the_active_dates_the_gross_price_and_the_first_method_without_account()
         {
             var teil = Person(Session);
             var main = Course(Session, 300, payments: Payments(new paymentItem { NameDesZahlverfahrens = "Lastschrift", anzahlZahlungen = 1, KontoRequired = true }, new paymentItem { NameDesZahlverfahrens = "Rechnung", anzahlZahlungen = 1 }));
@@ -258,7 +258,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J5_committing_with_a_debit_method_writes_the_contract_a_debit_instalment_from_the_account_and_the_invoice()
+        public void Committing_with_a_debit_method_writes_the_contract_a_debit_instalment_from_the_account_and_the_invoice()
         {
             var teil = Person(Session);
             new tblKonto(Session) { RefTotblTeilnehmerKTO = teil, IBANCode = "CH9300762011623852957", KontoInhaber = "Anna Muster" }.Save();

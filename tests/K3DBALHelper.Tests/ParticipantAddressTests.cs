@@ -37,7 +37,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J53_selected_addresses_are_exported_to_the_chosen_xml_file()
+        public void Selected_addresses_are_exported_to_the_chosen_xml_file()
         {
             var herr = Person(Session, Unique("Herr"), "Max");
             herr.Gender = "Männlich";
@@ -65,7 +65,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J54_new_addresses_take_street_number_placeholders_and_numbered_kinds()
+        public void New_addresses_take_street_number_placeholders_and_numbered_kinds()
         {
             var p = Person(Session, Unique("Adr"));
             HelperClassStreamHelper.setNewAdressData(null, "A-1010", "Wien", "Haupt_Str. 12,", p);
@@ -86,7 +86,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J54_addresses_are_updated_by_id_or_as_the_first_address()
+        public void Addresses_are_updated_by_id_or_as_the_first_address()
         {
             var p = Person(Session, Unique("Upd"));
             HelperClassStreamHelper.setNewAdressData("D", "10115", "Berlin", "Alte Str. 1", p);

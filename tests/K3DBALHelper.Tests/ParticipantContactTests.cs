@@ -29,7 +29,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J55_contact_details_are_created_in_configured_order_edited_and_read()
+        public void Contact_details_are_created_in_configured_order_edited_and_read()
         {
             var p = Person(Session, Unique("Kontakt"));
             var udf = new DataTable();
@@ -52,7 +52,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J55_the_fax_variant_takes_the_fax_and_a_configured_email_kind()
+        public void The_fax_variant_takes_the_fax_and_a_configured_email_kind()
         {
             var p = Person(Session, Unique("Fax"));
             var udf = new DataTable();
@@ -71,7 +71,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J56_contact_kinds_are_renamed_merged_overwritten_and_deleted()
+        public void Contact_kinds_are_renamed_merged_overwritten_and_deleted()
         {
             string alt = Unique("Alt"), neu = Unique("Neu"), dritt = Unique("Dritt");
             tblTeilnehmer a = Person(Session, Unique("A")), b = Person(Session, Unique("B")), c = Person(Session, Unique("C"));
@@ -95,7 +95,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J56_the_email_address_becomes_the_replication_key_of_the_person_and_its_group()
+        public void The_email_address_becomes_the_replication_key_of_the_person_and_its_group()
         {
             tblTeilnehmer chef = Person(Session, Unique("Chef")), mitarbeiter = Person(Session, Unique("Mit")), ohne = Person(Session, Unique("Ohne"));
             chef.GroupIndexRepGuid = "alt";
@@ -122,7 +122,7 @@ namespace K3DBALHelper.Tests
         };
 
         [Fact]
-        public void J57_registration_contact_data_are_merged_after_yes_no_prompts()
+        public void Registration_contact_data_are_merged_after_yes_no_prompts()
         {
             var neu = Person(Session, Unique("Neu"));
             HelperClassStreamHelper.changeKontaktDetails(neu, Anmeldung("01", "n@example.org"), "Musterkunde AG", null);
@@ -146,7 +146,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J57_an_address_with_gaps_is_filled_with_placeholders_only_when_the_setting_says_so()
+        public void An_address_with_gaps_is_filled_with_placeholders_only_when_the_setting_says_so()
         {
             var p = Person(Session, Unique("Lücke"));
             HelperClassStreamHelper.setNewAdressData("CH", "8000", null, "Hauptadresse", "Zürich", "Weg", null, p);
@@ -179,7 +179,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J57_address_and_bank_of_forms_and_duplicates_are_compared()
+        public void Address_and_bank_of_forms_and_duplicates_are_compared()
         {
             var p = Person(Session, Unique("Orig"));
             HelperClassStreamHelper.setNewAdressData("CH", "8000", "1", "Hauptadresse", "Zürich", "Weg", null, p);

@@ -31,7 +31,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J45_the_booking_history_lists_contracts_then_waiting_list_and_interest()
+        public void The_booking_history_lists_contracts_then_waiting_list_and_interest()
         {
             Setup();
             var h = procHelper.dtMapTarifHistory(p.TNID, true, Session, "test");
@@ -53,7 +53,7 @@ namespace K3DBALHelper.Tests
         [InlineData("Kursstorno", true, true)]
         [InlineData("Kursstorno", false, false)]
         [InlineData("Kursbuchung", true, false)]
-        public void J45_a_contract_counts_as_cancelled_only_when_expired_with_a_cancel_note(string vermerk, bool expired, bool storno)
+        public void A_contract_counts_as_cancelled_only_when_expired_with_a_cancel_note(string vermerk, bool expired, bool storno)
         {
             Setup();
             kursVertrag.Buchungsvermerk = vermerk;
@@ -64,7 +64,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J45_course_history_and_counts_of_a_participant()
+        public void Course_history_and_counts_of_a_participant()
         {
             Setup();
             DataTable t = procHelper.dtMapDistinctTeilnehmerHistory(p.TNID, Session);

@@ -23,7 +23,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J58_bosses_and_subordinates_follow_the_organisation_within_the_group()
+        public void Bosses_and_subordinates_follow_the_organisation_within_the_group()
         {
             string gruppe = Unique("G");
             tblTeilnehmer Glied(string name, tblTeilnehmer chef, string g = null)
@@ -52,7 +52,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J58_superior_segments_payer_and_login_user_are_found()
+        public void Superior_segments_payer_and_login_user_are_found()
         {
             var chef = Person(Session, Unique("Chef"));
             var p = Person(Session, Unique("Mit"));
@@ -93,7 +93,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J59_credit_points_of_attended_dates_are_summed_into_the_participant()
+        public void Credit_points_of_attended_dates_are_summed_into_the_participant()
         {
             var kurs = Course(Session, Unique("CP-"), DateTime.Today, DateTime.Today.AddDays(1));
             var pool = kurs.KursIDReftblKursPool;
@@ -129,7 +129,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J71_the_members_of_a_project_are_the_groups_of_its_attached_persons()
+        public void The_members_of_a_project_are_the_groups_of_its_attached_persons()
         {
             var projekt = new Projects(Session);
             projekt.Save();

@@ -109,7 +109,7 @@ namespace K3DBALHelper.Tests
         public PlanTests(TestEnvironment e) : base(e) { }
 
         [Fact]
-        public void J32_free_qualified_leaders_are_bookable_and_busy_or_unavailable_ones_are_not()
+        public void Free_qualified_leaders_are_bookable_and_busy_or_unavailable_ones_are_not()
         {
             var pool = Plan.Pool(Session);
             var room = Plan.Room(Session);
@@ -130,7 +130,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J34_a_room_clashes_with_overlapping_dates_but_not_with_touching_ones()
+        public void A_room_clashes_with_overlapping_dates_but_not_with_touching_ones()
         {
             var room = Plan.Room(Session);
             var course = Plan.Course(Session, Plan.Pool(Session), room, buchungsStatus.geplant, 120, Plan.Monday());
@@ -144,7 +144,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J35_a_course_leader_is_booked_onto_every_date_of_a_course_and_removed_again()
+        public void A_course_leader_is_booked_onto_every_date_of_a_course_and_removed_again()
         {
             var pool = Plan.Pool(Session);
             var course = Plan.Course(Session, pool, Plan.Room(Session), buchungsStatus.geplant, 90, Plan.Monday(), Plan.Monday(2));
@@ -162,7 +162,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J36_the_room_picked_in_the_dialog_becomes_room_and_location_of_the_date()
+        public void The_room_picked_in_the_dialog_becomes_room_and_location_of_the_date()
         {
             var course = Plan.Course(Session, buchungsStatus.geplant, Plan.Monday());
             var target = Plan.Room(Session);
@@ -177,7 +177,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J32_an_assigned_leader_is_listed_as_assigned_and_one_whose_booking_ends_at_the_start_stays_bookable()
+        public void An_assigned_leader_is_listed_as_assigned_and_one_whose_booking_ends_at_the_start_stays_bookable()
         {
             var pool = Plan.Pool(Session);
             var room = Plan.Room(Session);
@@ -198,7 +198,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J32_the_course_group_search_finds_leaders_of_related_courses_and_no_check_keeps_unavailable_ones()
+        public void The_course_group_search_finds_leaders_of_related_courses_and_no_check_keeps_unavailable_ones()
         {
             var pool = Plan.Pool(Session);
             var sibling = Plan.Pool(Session);
@@ -218,7 +218,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J32_a_period_request_yields_the_requested_weekday_slot_on_every_week_of_the_period()
+        public void A_period_request_yields_the_requested_weekday_slot_on_every_week_of_the_period()
         {
             var request = new PeriodAvailabilityRequest(new tblKursPool(Session), DayOfWeek.Tuesday, new DateTime(2010, 1, 1, 8, 0, 0), new DateTime(2010, 1, 1, 12, 0, 0),
                 new DateTime(2010, 1, 1), new DateTime(2010, 1, 30), TimeSpan.FromHours(1), false);
@@ -229,7 +229,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J34_a_person_counts_as_booked_where_an_existing_date_covers_the_requested_one()
+        public void A_person_counts_as_booked_where_an_existing_date_covers_the_requested_one()
         {
             var person = Plan.Person(Session, "Belegt", true);
             var day = Plan.Course(Session, Plan.Pool(Session), Plan.Room(Session), buchungsStatus.geplant, 8 * 60, Plan.Monday(1, 9));
@@ -243,7 +243,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J34_leaders_busy_on_an_overlapping_date_of_the_same_day_are_reported_with_course_or_holiday()
+        public void Leaders_busy_on_an_overlapping_date_of_the_same_day_are_reported_with_course_or_holiday()
         {
             var pool = Plan.Pool(Session);
             var room = Plan.Room(Session);
@@ -269,7 +269,7 @@ namespace K3DBALHelper.Tests
         [InlineData(false, DialogResult.No, false, 0)]
         [InlineData(false, DialogResult.Yes, true, 1)]
         [InlineData(true, DialogResult.Yes, true, 2)]
-        public void J35_a_clash_asks_and_books_the_free_dates_only_unless_overwriting(bool overwrite, DialogResult answer, bool result, int rows)
+        public void A_clash_asks_and_books_the_free_dates_only_unless_overwriting(bool overwrite, DialogResult answer, bool result, int rows)
         {
             var props = K3.classes.publicProperties.Instance().PropertiesClass;
             bool old = props.nutzeUeberschreibModusBeiKursleiterTerminierungen;
@@ -297,7 +297,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J35_removing_a_leader_keeps_the_last_one_and_billed_past_or_attended_dates()
+        public void Removing_a_leader_keeps_the_last_one_and_billed_past_or_attended_dates()
         {
             var leader = Plan.Person(Session, "Leiterin", true);
             var course = Plan.Course(Session, buchungsStatus.feststehend, DateTime.Today.AddDays(-7).AddHours(10), Plan.Monday(), Plan.Monday(2), Plan.Monday(3), Plan.Monday(4));
@@ -321,7 +321,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J35_requested_leaders_wait_for_confirmation_and_confirming_one_drops_the_other_requests()
+        public void Requested_leaders_wait_for_confirmation_and_confirming_one_drops_the_other_requests()
         {
             var course = Plan.Course(Session, buchungsStatus.geplant, Plan.Monday(), Plan.Monday(2));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
@@ -345,7 +345,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J35_requesting_a_leader_for_some_dates_ignores_clashes_on_the_other_dates_of_the_course()
+        public void Requesting_a_leader_for_some_dates_ignores_clashes_on_the_other_dates_of_the_course()
         {
             var leader = Plan.Person(Session, "Leiterin", true);
             var pool = Plan.Pool(Session);
@@ -362,7 +362,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J35_assistants_and_co_trainers_are_booked_with_their_role()
+        public void Assistants_and_co_trainers_are_booked_with_their_role()
         {
             var course = Plan.Course(Session, buchungsStatus.geplant, Plan.Monday(), Plan.Monday(2));
             var assistant = Plan.Person(Session, "Assistent");
@@ -377,7 +377,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J36_cancelling_the_room_dialog_leaves_the_date_unchanged()
+        public void Cancelling_the_room_dialog_leaves_the_date_unchanged()
         {
             var room = Plan.Room(Session);
             var date = Plan.Course(Session, Plan.Pool(Session), room, buchungsStatus.geplant, 90, Plan.Monday()).KursTimeLine[0];

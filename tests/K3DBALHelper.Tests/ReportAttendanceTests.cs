@@ -34,7 +34,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J43_attended_dates_not_yet_billed_per_participant_and_contract()
+        public void Attended_dates_not_yet_billed_per_participant_and_contract()
         {
             Setup();
             DataTable t = procHelper.dtMapCountAnwesenheitAbwesenheit();
@@ -46,7 +46,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J43_the_stored_procedure_counts_attended_and_booked_dates_with_billing_flags()
+        public void The_stored_procedure_counts_attended_and_booked_dates_with_billing_flags()
         {
             Setup();
             var nm = Dates(kurs)[0].TeilnehmerDesKurses.Single(n => n.RefIDtblTeilnehmer == da);
@@ -62,7 +62,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J43_the_attendance_list_of_the_store_takes_the_limit_of_the_location()
+        public void The_attendance_list_of_the_store_takes_the_limit_of_the_location()
         {
             Setup();
             var pool = kurs.KursIDReftblKursPool;

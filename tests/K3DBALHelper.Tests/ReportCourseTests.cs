@@ -11,7 +11,7 @@ namespace K3DBALHelper.Tests
         public ReportCourseTests(TestEnvironment e) : base(e) { }
 
         [Fact]
-        public void J40_places_of_a_course_count_each_person_once_per_role()
+        public void Places_of_a_course_count_each_person_once_per_role()
         {
             var kurs = Course(Session, Unique("K40-"), DateTime.Today.AddDays(-7), DateTime.Today.AddDays(7));
             Book(kurs, Person(Session, "Alt"), null, 0);

@@ -18,7 +18,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J46_the_waiting_list_holds_open_waiting_and_undecided_bookings()
+        public void The_waiting_list_holds_open_waiting_and_undecided_bookings()
         {
             var kurs = Course(Session, Unique("K46-"), DateTime.Today.AddDays(3), DateTime.Today.AddDays(4));
             tblTeilnehmer wart = Person(Session, Unique("Wart")), offen = Person(Session, Unique("Offen")), erledigt = Person(Session, Unique("Erl"));
@@ -40,7 +40,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J47_members_with_valid_access_leave_out_expired_used_and_terminated_contracts()
+        public void Members_with_valid_access_leave_out_expired_used_and_terminated_contracts()
         {
             var m = new tblMitgliedschaft(Session) { Description = Unique("Abo"), aktiv = true, StrikteEinmalNutzung = true };
             m.Save();
@@ -76,10 +76,10 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J48_open_payments_list_unpaid_instalments_with_payer_contract_and_course()
+        public void Open_payments_list_unpaid_instalments_with_payer_contract_and_course()
         {
             // The evaluation reads every instalment of the database and expects complete contracts: own database.
-            string name = "k3j48_" + TestEnvironment.Suffix;
+            string name = "k3openpayments_" + TestEnvironment.Suffix;
             Action drop = () =>
             {
                 using (var c = new MySqlConnection(TestEnvironment.MainConnection.Replace("Database=k3main_" + TestEnvironment.Suffix, "Database=")))
@@ -91,7 +91,7 @@ namespace K3DBALHelper.Tests
             drop();
             try
             {
-                J48(new Datenbank.DBAL.CDBAL(TestEnvironment.MainConnection.Replace("k3main_" + TestEnvironment.Suffix, name)).GetNewSession());
+                OpenPayments(new Datenbank.DBAL.CDBAL(TestEnvironment.MainConnection.Replace("k3main_" + TestEnvironment.Suffix, name)).GetNewSession());
             }
             finally
             {
@@ -99,9 +99,9 @@ namespace K3DBALHelper.Tests
             }
         }
 
-        private static void J48(DevExpress.Xpo.Session Session)
+        private static void OpenPayments(DevExpress.Xpo.Session Session)
         {
-            var kurs = Course(Session, Unique("K48-"), DateTime.Today);
+            var kurs = Course(Session, Unique("OP-"), DateTime.Today);
             var p = Person(Session, Unique("Zahler"));
             var vertrag = Contract(Session, p, Unique("Tarif"), kurs);
             var ohneKurs = Contract(Session, p, Unique("Abo"));
@@ -136,7 +136,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J49_leaders_and_assistants_of_a_course_and_the_courses_of_a_leader()
+        public void Leaders_and_assistants_of_a_course_and_the_courses_of_a_leader()
         {
             var kurs = Course(Session, Unique("K49-"), DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1));
             tblTeilnehmer leiter = Person(Session, Unique("Leiter"), "Lea"), assi = Person(Session, Unique("Assi")), co = Person(Session, Unique("Co"));
@@ -181,7 +181,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J51_contacts_of_a_course_location()
+        public void Contacts_of_a_course_location()
         {
             var ort = new tblKursstandorte(Session) { Standortname = Unique("Ort") };
             ort.Save();
@@ -199,7 +199,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J52_bank_code_tables_of_germany_and_switzerland()
+        public void Bank_code_tables_of_germany_and_switzerland()
         {
             string blz = Unique("B"), bank = Unique("Bank ");
             using (var c = new MySqlConnection(TestEnvironment.MainConnection))

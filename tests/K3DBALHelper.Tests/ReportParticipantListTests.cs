@@ -25,7 +25,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J44_the_participant_list_of_a_course_carries_roles_and_contract()
+        public void The_participant_list_of_a_course_carries_roles_and_contract()
         {
             Setup();
             var list = procHelper.dtMapDistinctTeilnehmer(kurs.GuidKursID, Session);
@@ -43,7 +43,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J44_the_stored_procedures_list_participants_by_role_and_date()
+        public void The_stored_procedures_list_participants_by_role_and_date()
         {
             Setup();
             string g = kurs.GuidKursID.ToString();
@@ -65,7 +65,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J44_course_details_and_counts_per_date()
+        public void Course_details_and_counts_per_date()
         {
             Setup();
             var row = Rows(procHelper.ExecviewKursDetails(Session)).Single(r => r[0].ToString() == kurs.GuidKursID.ToString());
@@ -81,7 +81,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J44_the_list_of_one_date_with_display_fields_and_booking_rows()
+        public void The_list_of_one_date_with_display_fields_and_booking_rows()
         {
             Setup();
             var list = procHelper.dtMapDistinctTeilnehmerForSingleAppointment(kurs.GuidKursID, Dates(kurs)[0]);
@@ -100,7 +100,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J44_the_list_without_leaders_takes_participants_and_makeup_persons_of_the_range()
+        public void The_list_without_leaders_takes_participants_and_makeup_persons_of_the_range()
         {
             Setup();
             var nach = Person(Session, Unique("Nach"));

@@ -64,7 +64,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J37_a_course_is_split_into_one_sub_course_per_segment_with_dates_bookings_and_contracts()
+        public void A_course_is_split_into_one_sub_course_per_segment_with_dates_bookings_and_contracts()
         {
             var course = SegmentedCourse(out tblTeilnehmer tn);
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
@@ -84,7 +84,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J37_an_unconfigured_or_already_split_course_is_left_as_it_is()
+        public void An_unconfigured_or_already_split_course_is_left_as_it_is()
         {
             var plain = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday());
             var unmarked = SegmentedCourse(out _);
@@ -104,7 +104,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J37_a_booking_and_its_cancellation_on_a_split_course_reach_its_sub_courses()
+        public void A_booking_and_its_cancellation_on_a_split_course_reach_its_sub_courses()
         {
             var course = SegmentedCourse(out _);
             course.SplitUpCoursesByDefienedSegments();
@@ -127,7 +127,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J37_the_booked_out_courses_of_pools_split_when_filled_are_listed_for_splitting()
+        public void The_booked_out_courses_of_pools_split_when_filled_are_listed_for_splitting()
         {
             var pool = Plan.Pool(Session);
             pool.OnCourseFilled = 1;
@@ -141,7 +141,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J38_a_date_added_after_the_last_one_moves_the_stored_course_end()
+        public void A_date_added_after_the_last_one_moves_the_stored_course_end()
         {
             var course = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday(), Plan.Monday(2));
             Assert.Equal(Plan.Monday(2).AddMinutes(90), course.EndTime);
@@ -157,7 +157,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J38_the_cached_counts_of_a_course_are_refreshed_only_by_the_update()
+        public void The_cached_counts_of_a_course_are_refreshed_only_by_the_update()
         {
             var course = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday());
             Participants(course.KursTimeLine[0], 1);
@@ -175,7 +175,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J39_only_dates_below_the_limit_have_free_space_and_the_next_free_one_is_found()
+        public void Only_dates_below_the_limit_have_free_space_and_the_next_free_one_is_found()
         {
             var course = Plan.Course(Session, Plan.Pool(Session, max: 2), Plan.Room(Session), buchungsStatus.feststehend, 90, Plan.Monday(), Plan.Monday(2), Plan.Monday(3));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
@@ -192,7 +192,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J39_a_course_limit_of_its_own_overrides_the_template_and_past_dates_are_not_offered()
+        public void A_course_limit_of_its_own_overrides_the_template_and_past_dates_are_not_offered()
         {
             var course = Plan.Course(Session, Plan.Pool(Session, max: 2), Plan.Room(Session), buchungsStatus.feststehend, 90, DateTime.Today.AddDays(-1).AddHours(10), Plan.Monday());
             var future = course.KursTimeLine.Single(d => d.StartTime > DateTime.Today);
@@ -211,7 +211,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J41_the_start_up_loads_active_courses_recent_dates_and_contacts_into_a_new_store()
+        public void The_start_up_loads_active_courses_recent_dates_and_contacts_into_a_new_store()
         {
             int lookBack = globaleWerte.Instance().rueckblickendeTageTermine;
             try
@@ -247,7 +247,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J41_a_second_load_appends_the_new_dates_and_the_dates_of_one_course_are_listed()
+        public void A_second_load_appends_the_new_dates_and_the_dates_of_one_course_are_listed()
         {
             var store = NewStore();
             store.xpKursTermineLoad();
@@ -261,7 +261,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J41_staff_planning_loads_the_leader_and_assistant_dates_of_the_look_back_window()
+        public void Staff_planning_loads_the_leader_and_assistant_dates_of_the_look_back_window()
         {
             int lookBack = globaleWerte.Instance().rueckblickendeTageTermine;
             try
@@ -287,7 +287,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J41_a_trainer_view_shows_the_trainers_courses_and_only_the_contacts_of_their_participants_groups()
+        public void A_trainer_view_shows_the_trainers_courses_and_only_the_contacts_of_their_participants_groups()
         {
             int group = new Random().Next(100000, int.MaxValue);
             var trainer = Plan.Person(Session, "Trainer", true);
@@ -322,7 +322,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J41_coordinators_get_the_dates_of_their_region_and_debtor_numbers_are_mapped_to_contacts()
+        public void Coordinators_get_the_dates_of_their_region_and_debtor_numbers_are_mapped_to_contacts()
         {
             string region = Plan.Name("Region");
             var pool = Plan.Pool(Session);
@@ -349,7 +349,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J42_utilisation_counts_booked_participants_per_date_and_keeps_the_peak_per_course()
+        public void Utilisation_counts_booked_participants_per_date_and_keeps_the_peak_per_course()
         {
             var course = Plan.Course(Session, Plan.Pool(Session, max: 10, min: 4), Plan.Room(Session), buchungsStatus.Angelegt, 90, Plan.Monday(), Plan.Monday(2));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
@@ -373,7 +373,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J42_the_waiting_list_and_the_make_up_list_count_their_own_entries_per_date()
+        public void The_waiting_list_and_the_make_up_list_count_their_own_entries_per_date()
         {
             var course = Plan.Course(Session, Plan.Pool(Session, min: 2), Plan.Room(Session), buchungsStatus.Angelegt, 90, Plan.Monday(), Plan.Monday(2));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
@@ -396,7 +396,7 @@ namespace K3DBALHelper.Tests
         [Theory]
         [InlineData(buchungsStatus.feststehend, 12)]
         [InlineData(buchungsStatus.KursÜberfüllt, 10)]
-        public void J42_reloading_one_course_updates_its_rows_with_the_course_limit_or_the_template_limit_when_overfull(buchungsStatus status, int max)
+        public void Reloading_one_course_updates_its_rows_with_the_course_limit_or_the_template_limit_when_overfull(buchungsStatus status, int max)
         {
             var course = Plan.Course(Session, Plan.Pool(Session, min: 3), Plan.Room(Session), status, 90, Plan.Monday(), Plan.Monday(2));
             course.MaxParticipantPersistent = 12;
@@ -419,7 +419,7 @@ namespace K3DBALHelper.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J42_reloading_the_waiting_or_make_up_list_of_a_course_clears_a_date_whose_entries_left(bool waitingList)
+        public void Reloading_the_waiting_or_make_up_list_of_a_course_clears_a_date_whose_entries_left(bool waitingList)
         {
             var course = Plan.Course(Session, buchungsStatus.gebucht, Plan.Monday());
             var date = course.KursTimeLine[0];
@@ -439,7 +439,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J42_the_peak_of_participants_plus_make_ups_of_a_planned_course_is_kept()
+        public void The_peak_of_participants_plus_make_ups_of_a_planned_course_is_kept()
         {
             var course = Plan.Course(Session, buchungsStatus.geplant, Plan.Monday());
             var date = course.KursTimeLine[0];
@@ -469,7 +469,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J42_the_figures_of_a_course_count_its_booked_dates_and_a_running_course_is_listed()
+        public void The_figures_of_a_course_count_its_booked_dates_and_a_running_course_is_listed()
         {
             var booked = BookedCourse();
             var running = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday(), Plan.Monday(2));
@@ -486,7 +486,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J42_the_single_loaders_count_the_booked_dates_each_into_its_own_list()
+        public void The_single_loaders_count_the_booked_dates_each_into_its_own_list()
         {
             var course = BookedCourse();
             Func<IEnumerable<auslastungsWrapper>, IEnumerable<int>> counts = l => l.Where(a => a.guid == course.GuidKursID).OrderBy(a => a.Datum).Select(a => a.Teilnehmer).ToList();
@@ -505,7 +505,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J42_the_background_load_takes_the_peak_counts_from_the_courses()
+        public void The_background_load_takes_the_peak_counts_from_the_courses()
         {
             var course = Plan.Course(Session, buchungsStatus.feststehend, Plan.Monday(), Plan.Monday(2));
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
@@ -521,7 +521,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J50_the_hourly_fee_of_a_course_leader_takes_the_higher_of_personal_and_course_rate_plus_the_location_surcharge()
+        public void The_hourly_fee_of_a_course_leader_takes_the_higher_of_personal_and_course_rate_plus_the_location_surcharge()
         {
             var leaderRow = FeeCase(dk => dk.TeamleaderHonorarJeStunde = 50);
 
@@ -578,7 +578,7 @@ namespace K3DBALHelper.Tests
         [InlineData(30, true, false, false, 35, abrechnungsWrapper.AbrechungsBetrag.streamTL)]
         [InlineData(30, false, true, false, 35, abrechnungsWrapper.AbrechungsBetrag.eigenerTL)]
         [InlineData(20, false, false, true, 27, abrechnungsWrapper.AbrechungsBetrag.streamASS)]
-        public void J50_the_hourly_fee_follows_reduced_and_no_fee_flags_role_and_location_surcharge(decimal personal, bool reduced, bool noFee, bool assistant, decimal fee, abrechnungsWrapper.AbrechungsBetrag rate)
+        public void The_hourly_fee_follows_reduced_and_no_fee_flags_role_and_location_surcharge(decimal personal, bool reduced, bool noFee, bool assistant, decimal fee, abrechnungsWrapper.AbrechungsBetrag rate)
         {
             var row = FeeCase(dk => { dk.TeamleaderHonorarJeStunde = personal; dk.AssistentenHonorarJeStunde = personal; dk.nutzeReduziertenHonorarbetragAusKursPool = reduced; dk.nutzeKeineHonorarAbrechnung = noFee; }, assistant);
 
@@ -592,7 +592,7 @@ namespace K3DBALHelper.Tests
         [Theory]
         [InlineData(false, 75)]
         [InlineData(true, 60)]
-        public void J50_with_hours_conversion_the_fee_is_hours_times_the_personal_rate_unless_the_course_rate_overrides(bool courseRate, decimal fee)
+        public void With_hours_conversion_the_fee_is_hours_times_the_personal_rate_unless_the_course_rate_overrides(bool courseRate, decimal fee)
         {
             var row = FeeCase(dk => dk.TeamleaderHonorarJeStunde = 50);
             row.RefIDtblKursTimeline.KursIDReftblKursPool.OverwriteLoanFromPersonalData = courseRate;
@@ -609,7 +609,7 @@ namespace K3DBALHelper.Tests
         [Theory]
         [InlineData(false, 40)]
         [InlineData(true, 30)]
-        public void J50_the_reduced_course_rate_applies_only_to_leaders_flagged_for_it(bool reduced, decimal fee)
+        public void The_reduced_course_rate_applies_only_to_leaders_flagged_for_it(bool reduced, decimal fee)
         {
             var row = FeeCase(dk => dk.nutzeReduziertenHonorarbetragAusKursPool = reduced);
             var pools = new Dictionary<int, tblKursPool> { { row.RefIDtblKursTimeline.KursIDReftblKursPool.IDKursPool, row.RefIDtblKursTimeline.KursIDReftblKursPool } };
@@ -622,7 +622,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J50_a_fee_per_participant_is_scaled_by_what_they_paid_and_dropped_below_the_minimum()
+        public void A_fee_per_participant_is_scaled_by_what_they_paid_and_dropped_below_the_minimum()
         {
             var store = centralTempDataStore.Instance();
             try
@@ -652,7 +652,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J50_the_regular_settlement_pays_a_share_per_paid_participant_and_reports_the_unpaid_ones()
+        public void The_regular_settlement_pays_a_share_per_paid_participant_and_reports_the_unpaid_ones()
         {
             var leaderRow = FeeCase(dk => dk.KursleiterHonorarInProzent = 0.3m);
             Participants(Plan.Course(Session, buchungsStatus.feststehend, DateTime.Today.AddMonths(-2)).KursTimeLine[0], 2);
@@ -675,7 +675,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J50_a_regional_manager_settles_leaders_by_share_of_the_billed_base_price_and_assistants_by_the_hour()
+        public void A_regional_manager_settles_leaders_by_share_of_the_billed_base_price_and_assistants_by_the_hour()
         {
             var leaderRow = FeeCase(dk => { dk.KursleiterHonorarInProzent = 0.3m; dk.KursleiterverwaltungInProzent = 0.1m; dk.Vorsteuerabzug = true; dk.VATCourseleader = 7.7m; });
             leaderRow.billedParticipants = 4;
@@ -694,7 +694,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J50_participant_dates_of_a_leader_not_yet_billed_before_the_date_are_listed_for_checking()
+        public void Participant_dates_of_a_leader_not_yet_billed_before_the_date_are_listed_for_checking()
         {
             var leaderRow = FeeCase(dk => dk.KursleiterHonorarInProzent = 0.4m);
             var date = leaderRow.RefIDtblKursTimeline;

@@ -26,7 +26,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J12_a_SEPA_method_of_the_course_takes_the_customers_IBAN_and_the_contract_gets_the_customers_mandate_reference()
+        public void A_SEPA_method_of_the_course_takes_the_customers_IBAN_and_the_contract_gets_the_customers_mandate_reference()
         {
             var t = Person(Session);
             new tblKonto(Session) { RefTotblTeilnehmerKTO = t, IBANCode = "CH9300762011623852957" }.Save();
@@ -59,7 +59,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J14_undoing_the_invoicing_of_a_course_deletes_its_instalments_and_flags_the_bookings_for_later_invoicing()
+        public void Undoing_the_invoicing_of_a_course_deletes_its_instalments_and_flags_the_bookings_for_later_invoicing()
         {
             var t = Person(Session);
             var other = Person(Session, "Anders");
@@ -78,7 +78,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J15_invoice_totals_come_from_the_loaded_cash_list_and_the_open_amount_from_the_database()
+        public void Invoice_totals_come_from_the_loaded_cash_list_and_the_open_amount_from_the_database()
         {
             var t = Person(Session);
             var contract = Contract(Session, t, null, 0, 0);
@@ -114,7 +114,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J22_a_voucher_counts_in_its_date_window_for_the_courses_of_its_filter_and_a_running_order_owns_the_product()
+        public void A_voucher_counts_in_its_date_window_for_the_courses_of_its_filter_and_a_running_order_owns_the_product()
         {
             var sport = Course(Session, DateTime.Today).KursIDReftblKursPool;
             var music = new tblKursPool(Session) { Kursgruppe = "Musik", repGuid = Guid.NewGuid().ToString() };
@@ -137,7 +137,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J12_without_course_or_tariff_the_customers_own_method_is_offered_else_the_clients_standard_methods()
+        public void Without_course_or_tariff_the_customers_own_method_is_offered_else_the_clients_standard_methods()
         {
             var t = Person(Session);
             t.PaymentMethodStorage = Xml(Lastschrift);
@@ -157,7 +157,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J12_the_mandate_reference_is_the_contract_id_per_tariff_or_for_a_customer_without_reference()
+        public void The_mandate_reference_is_the_contract_id_per_tariff_or_for_a_customer_without_reference()
         {
             CProperties settings = K3.classes.publicProperties.Instance().PropertiesClass;
             var mode = settings.SEPAMandatsIDErmittlung;
@@ -193,7 +193,7 @@ namespace K3DBALHelper.Tests
         [InlineData(100, true, false, true, false)]
         [InlineData(80, false, true, false, false)]
         [InlineData(80, false, false, true, true)]
-        public void J14_a_duplicate_invoicing_is_voided_unless_the_amounts_differ_on_a_running_order(int second, bool processed, bool runningOrder, bool originalVoided, bool comparerVoided)
+        public void A_duplicate_invoicing_is_voided_unless_the_amounts_differ_on_a_running_order(int second, bool processed, bool runningOrder, bool originalVoided, bool comparerVoided)
         {
             var contract = Contract(Session, Person(Session), null, 0, 0);
             if (runningOrder)
@@ -210,7 +210,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J15_the_open_amount_counts_credit_notes_on_the_invoice_and_skips_reminders_and_paid_invoices()
+        public void The_open_amount_counts_credit_notes_on_the_invoice_and_skips_reminders_and_paid_invoices()
         {
             var contract = Contract(Session, Person(Session), null, 0, 0);
             int invoice = random.Next(1000000, int.MaxValue);
@@ -235,7 +235,7 @@ namespace K3DBALHelper.Tests
         [InlineData(1, null, false)]
         [InlineData(null, -1, false)]
         [InlineData(-10, -1, false)]
-        public void J22_a_voucher_without_filter_counts_for_courses_products_and_tariffs_within_its_dates(int? from, int? till, bool valid)
+        public void A_voucher_without_filter_counts_for_courses_products_and_tariffs_within_its_dates(int? from, int? till, bool valid)
         {
             var v = Voucher(Session, from.HasValue ? DateTime.Today.AddDays(from.Value) : (DateTime?)null, till.HasValue ? DateTime.Today.AddDays(till.Value) : (DateTime?)null);
             var product = new tblProducts(Session) { ID = Guid.NewGuid() };
@@ -252,7 +252,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J22_a_voucher_filter_admits_only_its_products_tariffs_and_course_locations()
+        public void A_voucher_filter_admits_only_its_products_tariffs_and_course_locations()
         {
             var product = new tblProducts(Session) { ID = Guid.NewGuid() };
             product.Save();
@@ -285,7 +285,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J22_a_product_of_an_ended_contract_is_no_longer_owned()
+        public void A_product_of_an_ended_contract_is_no_longer_owned()
         {
             var t = Person(Session);
             var product = new tblProducts(Session) { ID = Guid.NewGuid() };

@@ -64,7 +64,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J9_a_visit_on_a_ten_visit_card_is_deducted_and_given_back()
+        public void A_visit_on_a_ten_visit_card_is_deducted_and_given_back()
         {
             var t = Person(Session);
             var main = Course(Session, DateTime.Today, DateTime.Today.AddDays(7));
@@ -94,7 +94,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J10_the_participants_discount_cards_become_discounts_of_the_booking()
+        public void The_participants_discount_cards_become_discounts_of_the_booking()
         {
             InSwissCulture(() =>
             {
@@ -115,7 +115,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J13_a_renewed_contract_reactivates_the_expired_course_contract_and_books_the_later_dates()
+        public void A_renewed_contract_reactivates_the_expired_course_contract_and_books_the_later_dates()
         {
             var t = Person(Session);
             var main = Course(Session, DateTime.Today.AddDays(-14).AddHours(10), DateTime.Today.AddDays(-7).AddHours(10), DateTime.Today.AddDays(7).AddHours(10), DateTime.Today.AddDays(14).AddHours(10));
@@ -142,7 +142,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J72_a_course_contract_is_described_by_course_number_and_title_and_its_booked_and_attended_minutes()
+        public void A_course_contract_is_described_by_course_number_and_title_and_its_booked_and_attended_minutes()
         {
             var t = Person(Session);
             var main = Course(Session, DateTime.Today, DateTime.Today.AddDays(7), DateTime.Today.AddDays(14));
@@ -189,7 +189,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J9_the_last_unit_asks_and_on_yes_voids_the_card_and_drops_the_open_dates_without_a_short_reason()
+        public void The_last_unit_asks_and_on_yes_voids_the_card_and_drops_the_open_dates_without_a_short_reason()
         {
             var t = Person(Session);
             var main = Course(Session, Enumerable.Range(0, 5).Select(i => DateTime.Today.AddDays(7 * i)).ToArray());
@@ -223,7 +223,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J9_visits_without_a_count_card_of_their_course_change_nothing_and_a_used_up_card_gives_nothing_back()
+        public void Visits_without_a_count_card_of_their_course_change_nothing_and_a_used_up_card_gives_nothing_back()
         {
             var t = Person(Session);
             var main = Course(Session, DateTime.Today, DateTime.Today.AddDays(7));
@@ -253,7 +253,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J10_loading_the_cards_takes_only_the_participants_running_cards_not_bound_to_a_course()
+        public void Loading_the_cards_takes_only_the_participants_running_cards_not_bound_to_a_course()
         {
             var t = Person(Session);
             var running = Card(Session, t, m => m.RabattInWaehrung = 10);
@@ -268,7 +268,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J10_a_booking_drops_stale_discounts_bills_third_party_cards_and_caps_unit_cards_at_the_booked_units()
+        public void A_booking_drops_stale_discounts_bills_third_party_cards_and_caps_unit_cards_at_the_booked_units()
         {
             InSwissCulture(() =>
             {
@@ -295,7 +295,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J10_the_report_lists_redeemed_cards_and_cash_discounts_of_course_invoices_and_the_card_contracts()
+        public void The_report_lists_redeemed_cards_and_cash_discounts_of_course_invoices_and_the_card_contracts()
         {
             var t = Person(Session, Unique("Report"));
             var main = Course(Session, DateTime.Today);
@@ -316,7 +316,7 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void J72_other_contracts_are_labelled_by_description_and_short_code_and_have_no_course_minutes()
+        public void Other_contracts_are_labelled_by_description_and_short_code_and_have_no_course_minutes()
         {
             var contract = Contract(Session, Person(Session), null, 0, 0);
             contract.RefIDToTarif.tarifDefinition = tblMitgliedschaft.tarifArt.Abonnement;
