@@ -1,7 +1,7 @@
 namespace K3
 {
     /// <summary>
-    /// Named by BookingMethods.3.cs only in `using static`; no member is used.
+    /// Named by BookingMethods.DiscountCards.cs only in `using static`; no member is used.
     /// </summary>
     public static class constants
     {
