@@ -43,35 +43,6 @@ namespace K3Daten
             catch
             {
                 throw;
-                XPQuery<tblTeilnehmer> vXPQuery1 = new XPQuery<tblTeilnehmer>(session);
-                tblTeilnehmer vTeilnehmer = (from c in vXPQuery1 select c)
-                                            .Take(1)
-                                            .SingleOrDefault();
-
-                XPQuery<tblKursstandorte> vXPQuery3 = new XPQuery<tblKursstandorte>(session);
-                tblKursstandorte vKursstandord = (from c in vXPQuery3 select c)
-                                                .Take(1)
-                                                .SingleOrDefault();
-
-                tblNMStandortTeilnehmer tbl = new tblNMStandortTeilnehmer(session);
-                tbl.RefIDtblStandort = vKursstandord;
-                tbl.RefIDtblTeilnehmer = vTeilnehmer.TNID;
-                tbl.Save();
-
-                vSData = session.ExecuteQuery(String.Format
-                                                (@"SELECT tblKursstandorte.KursStandortID,
-                                                             tblKursstandorte.Standortname,
-                                                             tblTeilnehmer.Anrede,
-                                                             tblTeilnehmer.Vorname,
-                                                             tblTeilnehmer.Nachname,
-                                                             tblTeilnehmer.MultiplikatorBeschreibung,
-                                                             tblTeilnehmer.TNID,
-                                                             tblNMStandortTeilnehmer.AutoIDNMStandortAnsprechpartner
-                                                    FROM tblTeilnehmer
-                                                    INNER JOIN (tblKursstandorte INNER JOIN tblNMStandortTeilnehmer ON tblKursstandorte.KursStandortID = tblNMStandortTeilnehmer.RefIDtblStandort) 
-                                                            ON tblTeilnehmer.TNID = tblNMStandortTeilnehmer.RefIDtblTeilnehmer
-                                                    WHERE tblKursstandorte.KursStandortID = {0};", guid));
-                return vSData;
             }
         }
 
