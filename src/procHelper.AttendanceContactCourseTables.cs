@@ -737,8 +737,6 @@ namespace K3Daten
                 // used for every row.
                 var item = allUsers.First();
 
-                int startIndex = 0;
-
                 foreach (var kursname in distinctKursname)
                 {
                     System.Data.DataRow dataRow = dataTable.NewRow();
@@ -752,8 +750,6 @@ namespace K3Daten
                     dataRow["repGuid"] = item.repGuid;
 
                     dataTable.Rows.Add(dataRow);
-
-                    startIndex++;
                 }
             }
 
