@@ -718,7 +718,7 @@ namespace K3Daten
 
             XPQuery<tblNMKurseTeilnehmer> qry = new XPQuery<tblNMKurseTeilnehmer>(ses);
 
-            // allUsers is a deferred query. Every Count, First and ElementAt below runs it again
+            // allUsers is a deferred query. Every Count and First below runs it again
             // against the session.
             IEnumerable<tblNMKurseTeilnehmer> allUsers = qry.Where(c => c.RefIDtblTeilnehmer.TNID == guid).Distinct();
 
