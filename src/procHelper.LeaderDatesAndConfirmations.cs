@@ -97,8 +97,8 @@ namespace K3Daten {
         /// <summary>
         /// Books the leader on every session date of the course (setDates true) or removes the
         /// leader from today's and later dates (setDates false). Returns false for a null leader or
-        /// entry, a cancelled course, a refused clash prompt, or when the last selected leader
-        /// would be removed.
+        /// entry, a cancelled course, a refused clash prompt, a date that could not be saved, or
+        /// when the last selected leader would be removed.
         /// </summary>
         public static bool setCourseLeadersDates(tblKursTimelineMainEntry m, tblTeilnehmer courseLeader, bool setDates, System.ComponentModel.BindingList<courseLeader> dtKursleiter, bool nutzeKollisionspruefung, IWin32Window window, SplashScreenManager splashScreenManager = null) {
             if (courseLeader == null || m == null || m.Status == buchungsStatus.Storniert) return false;
@@ -189,8 +189,8 @@ namespace K3Daten {
                                         ClosedCase = false
                                     };
                                     // A failed save or replication entry for one date is
-                                    // swallowed, so the remaining dates are still booked and the
-                                    // method still returns true.
+                                    // recorded, so the remaining dates are still booked but the
+                                    // method returns false.
                                     try {
                                         if (globaleWerte.Instance().nutzeReplikation) {
                                             T.repGuid = HelperClassStreamHelper.getGuid();
@@ -204,13 +204,14 @@ namespace K3Daten {
                                         Data.centralTempDataStore.Instance().xpKursTermineLeiterIntern.Add(T);
                                     }
                                     catch {
+                                        speicherFehler = true;
                                     }
                                 }
                             }
                         }
 
                         if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible) splashScreenManager.CloseWaitForm();
-                        return true;
+                        return !speicherFehler;
                     }
                 }
                 for (int i = 0; i < m.KursTimeLine.Count; i++) {
