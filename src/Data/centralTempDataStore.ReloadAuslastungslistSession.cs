@@ -34,7 +34,7 @@ namespace K3Daten.Data
             // same date and are taken with Max only to read them out of the group.
             var db = from c in new XPQuery<tblNMKurseTeilnehmer>(ses)
                      where status.Contains(c.RefIDtblKursTimeline.Status)
-                     && (c.Teilnehmer == true || c.Nachholer == true)
+                     && (c.Teilnehmer == true || c.Nachholer == true) && c.Assistent == false
                      && c.RefIDtblKursTimeline.GuidKursID.GuidKursID == guidDesKurses
                      orderby c.RefIDtblKursTimeline.StartTime
                      group c by c.RefIDtblKursTimeline.AutoIDKursDates into g

@@ -39,7 +39,7 @@ namespace K3Daten.Data
 
             var oOutput = from c in TempQuery1
                           where status.Contains(c.RefIDtblKursTimeline.Status) &&
-                                c.Teilnehmer == true &&
+                                c.Teilnehmer == true && c.Assistent == false &&
                                 c.RefIDtblKursTimeline.GuidKursID.GuidKursID == guidDesKurses
                           orderby c.RefIDtblKursTimeline.StartTime
                           group c by c.RefIDtblKursTimeline.AutoIDKursDates into g

@@ -14,8 +14,8 @@ namespace K3Daten.Data
 
         /// <summary>
         /// Rebuilds the make-up list for one course: counts make-up attendees per date, drops
-        /// cancelled dates and adds active dates that have a room but no entry yet. mainEntry is
-        /// read without a null check further down, so it must be non-null.
+        /// cancelled dates and adds active dates that have a room but no entry yet. A null
+        /// mainEntry adds no dates.
         /// </summary>
         public void reloadAuslastungslistNachholer(Guid guidDesKurses,tblKursTimelineMainEntry mainEntry,Session ses) {
             List<buchungsStatus> status = new List<buchungsStatus>();
@@ -105,9 +105,9 @@ namespace K3Daten.Data
 
             }
 
-            // Dates already in AuslastungsList are collected here so the loop below does not add
+            // Dates already in the make-up list are collected here so the loop below does not add
             // them again.
-            var cbr = from c in AuslastungsList.ToList()
+            var cbr = from c in AuslastungsListNachholer.ToList()
                       group c by c.AutoIDKursdates into g
                       select g.First();
 
@@ -115,14 +115,14 @@ namespace K3Daten.Data
 
             // Takes all of the course's dates whose status is in the same status list used for the
             // query.
-            var cab = mainEntry.KursTimeLine.Where(c => status.Contains(c.Status));
+            var cab = mainEntry != null ? mainEntry.KursTimeLine.Where(c => status.Contains(c.Status)) : Enumerable.Empty<tblKursTimeline>();
 
 
 
             //Hier prüfen ,wenn neuer Kurs  in Nachholerliste gelistet werden soll
             foreach (tblKursTimeline pro in cab) {
 
-                // Adds only dates with neither make-up attendees nor an entry in AuslastungsList.
+                // Adds only dates with neither make-up attendees nor an entry in the make-up list.
                 if (!cdb2.ContainsKey(pro.AutoIDKursDates) && !cbr2.ContainsKey(pro.AutoIDKursDates)) {
 
                     // Without a room there is no location for Stadt and Standort, so such dates
@@ -138,7 +138,7 @@ namespace K3Daten.Data
                                 Stadt = pro.KursRaumID.refTotblKurstandorte.Standort,
                                 Standort = pro.KursRaumID.refTotblKurstandorte.Standortname,
                                 Warteliste = 0,
-                                MindestTeilnehmer = pro.KursIDReftblKursPool.TeilnehmerMin
+                                MindestTeilnehmer = pro.KursIDReftblKursPool?.TeilnehmerMin ?? 0
                             };
 
                             AuslastungsListNachholer.Add(ausl);

@@ -26,7 +26,7 @@ namespace K3Daten.Data
 
             DevExpress.Xpo.XPQuery<tblNMKurseTeilnehmer> q = new DevExpress.Xpo.XPQuery<tblNMKurseTeilnehmer>(uow);
             var q2 = q
-                .Where(c => status.Contains(c.RefIDtblKursTimeline.Status) && (c.Teilnehmer == true || c.Nachholer == true) && c.RefIDtblKursTimeline.GuidKursID.GuidKursID == guidDesKurses)
+                .Where(c => status.Contains(c.RefIDtblKursTimeline.Status) && (c.Teilnehmer == true || c.Nachholer == true) && c.Assistent == false && c.RefIDtblKursTimeline.GuidKursID.GuidKursID == guidDesKurses)
                 .OrderBy(c => c.RefIDtblKursTimeline.StartTime)
                 .GroupBy(c => c.RefIDtblKursTimeline.AutoIDKursDates);
             

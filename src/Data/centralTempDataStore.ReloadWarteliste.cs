@@ -112,12 +112,12 @@ namespace K3Daten.Data
                 }
             }
 
-            // Same deduplication for the main occupancy list, keyed by course date, so several
+            // Same deduplication for the waitlist overview, keyed by course date, so several
             // entries for one date still yield one dictionary key.
-            var g2 = from x in AuslastungsList.ToList() group x by x.AutoIDKursdates;
+            var g2 = from x in AuslastungsListWarteliste.ToList() group x by x.AutoIDKursdates;
             var dic2 = (from x in g2 select x.First()).ToDictionary(x => x.AutoIDKursdates);
 
-            var datadb = from c in mainEntry.KursTimeLine
+            var datadb = from c in (mainEntry != null ? mainEntry.KursTimeLine : Enumerable.Empty<tblKursTimeline>())
                          where (status.Contains(c.Status))
                          select c;
 
@@ -125,7 +125,7 @@ namespace K3Daten.Data
             {
 
                 // A date is added with an empty waitlist only if it has no waitlisted participants
-                // and is not already in AuslastungsList; otherwise it would be counted twice.
+                // and is not already in the waitlist overview; otherwise it would be listed twice.
                 if (!data2.ContainsKey(pro.AutoIDKursDates) && !dic2.ContainsKey(pro.AutoIDKursDates))
                 {
                     // noch gar nicht enthalten
@@ -142,7 +142,7 @@ namespace K3Daten.Data
                             Stadt = pro.KursRaumID.refTotblKurstandorte.Standort,
                             Standort = pro.KursRaumID.refTotblKurstandorte.Standortname,
                             Warteliste = 0,
-                            MindestTeilnehmer = pro.KursIDReftblKursPool.TeilnehmerMin
+                            MindestTeilnehmer = pro.KursIDReftblKursPool?.TeilnehmerMin ?? 0
                         };
 
                         AuslastungsListWarteliste.Add(ein1);

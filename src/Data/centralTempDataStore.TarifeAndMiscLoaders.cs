@@ -117,9 +117,9 @@ namespace K3Daten.Data {
             if (this.dataTarife == null || !this.dataTarife.IsLoaded)
                 this.dataTarife = new XPCollection<tblTarifeTeilnehmer>(uow);
 
-            // A loaded but empty collection that still carries a filter is cleared and refetched,
-            // so this call always ends up with all tariffs.
-            if (this.dataTarife != null && this.dataTarife.Count == 0 && !String.IsNullOrEmpty(this.dataTarife.CriteriaString)) {
+            // A collection that still carries a filter is cleared and refetched, so this call
+            // always ends up with all tariffs.
+            if (this.dataTarife != null && !String.IsNullOrEmpty(this.dataTarife.CriteriaString)) {
                 dataTarife.Criteria = CriteriaOperator.Parse(String.Empty);
                 this.dataTarife.Reload();
             }

@@ -404,6 +404,7 @@ namespace K3DBALHelper.Tests
             var dates = course.KursTimeLine.OrderBy(d => d.StartTime).ToList();
             dates.ForEach(d => { d.Status = buchungsStatus.Aktiver_Kurs; d.Save(); });
             Participants(dates[0], 1);
+            Participants(dates[0], 1, b => b.Assistent = true);
             var store = NewStore();
             store.reloadAuslastungslist(course.GuidKursID);
             Participants(dates[0], 1);
@@ -414,6 +415,9 @@ namespace K3DBALHelper.Tests
             Assert.Equal(new[] { 2, 0 }, rows.Select(a => a.Teilnehmer));
             Assert.Equal(max, rows[0].MaxTeilnehmer);
             Assert.Equal(3, rows[1].MindestTeilnehmer);
+            Assert.Equal(new[] { 2, 0 }, store.AuslastungsListTeilnehmerPlusNachholer.Where(a => a.guid == course.GuidKursID).OrderBy(a => a.Datum).Select(a => a.Teilnehmer));
+            store.reloadAuslastungslist(course.GuidKursID, course, Session);
+            Assert.Equal(2, rows[0].Teilnehmer);
         }
 
         [Theory]
@@ -421,21 +425,43 @@ namespace K3DBALHelper.Tests
         [InlineData(false)]
         public void Reloading_the_waiting_or_make_up_list_of_a_course_clears_a_date_whose_entries_left(bool waitingList)
         {
-            var course = Plan.Course(Session, buchungsStatus.gebucht, Plan.Monday());
-            var date = course.KursTimeLine[0];
+            var course = Plan.Course(Session, buchungsStatus.gebucht, Plan.Monday(), Plan.Monday(2));
+            var date = course.KursTimeLine.OrderBy(d => d.StartTime).First();
+            var withoutPool = course.KursTimeLine.OrderBy(d => d.StartTime).Last();
+            withoutPool.KursIDReftblKursPool = null;
+            withoutPool.Save();
             var entry = Plan.Book(Session, Plan.Person(Session, "TN"), date, b => { b.WarteListe = waitingList; b.Nachholer = !waitingList; b.Teilnehmer = false; });
             var store = NewStore();
             store.xpKursTermineLoad();
-            store.loadAuslastungslist(true, 0, new List<Guid> { course.GuidKursID });
-            Action reload = () => { if (waitingList) store.reloadAuslastungslistWarteliste(course.GuidKursID, course, Session); else store.reloadAuslastungslistNachholer(course.GuidKursID, course, Session); };
+            Action<tblKursTimelineMainEntry> reloadWith = m => { if (waitingList) store.reloadAuslastungslistWarteliste(course.GuidKursID, m, Session); else store.reloadAuslastungslistNachholer(course.GuidKursID, m, Session); };
+            Action reload = () => reloadWith(course);
             Func<int> count = () => waitingList ? store.AuslastungsListWarteliste.Single(a => a.AutoIDKursdates == date.AutoIDKursDates).Warteliste : store.AuslastungsListNachholer.Single(a => a.AutoIDKursdates == date.AutoIDKursDates).Nachholer;
 
             reload();
             Assert.Equal(1, count());
             entry.Delete();
             reload();
+            reloadWith(null);
 
             Assert.Equal(0, count());
+        }
+
+        [Fact]
+        public void Loading_all_tariffs_after_the_not_expired_ones_lists_the_expired_too()
+        {
+            var tn = Plan.Person(Session, "TN");
+            var course = Plan.Course(Session, buchungsStatus.gebucht, Plan.Monday());
+            Contract(tn, course);
+            var expired = Contract(tn, course);
+            expired.Expired = true;
+            expired.Save();
+            var store = NewStore();
+
+            store.loadDataTarife(Session);
+            Assert.DoesNotContain(store.dataTarife, t => t.AutoIDNMTeilnehmerTarife == expired.AutoIDNMTeilnehmerTarife);
+            store.loadDataTarifeAll(Session);
+
+            Assert.Contains(store.dataTarife, t => t.AutoIDNMTeilnehmerTarife == expired.AutoIDNMTeilnehmerTarife);
         }
 
         [Fact]
