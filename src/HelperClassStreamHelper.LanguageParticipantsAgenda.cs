@@ -52,7 +52,7 @@ namespace K3Daten
                         init = true;
                         ParticipantsLanguages pl = new ParticipantsLanguages();
                         ParticipantsLanguageItems i = new ParticipantsLanguageItems();
-                        i.language = languageChoise.languages.German;
+                        i.language = languageChoise.languages.English;
                         
 
                     RichEditDocumentServer r = new RichEditDocumentServer();
@@ -117,20 +117,18 @@ namespace K3Daten
                         string extensionNotizIT = HTMLHelper.ReplaceAllImageNodes(r.HtmlText, out images);
                         result = client.TranslateHtml(extensionNotizIT, "it");
                         i.NotizExtension = HTMLHelper.ReplaceFooWithImageNodes(result.TranslatedText, images);
-                        i.NotizSonstiges = p.NotizSonstiges;
-                        i.NotizExtension = p.NotizExtension;
                         i.Qualifikationen = StringAndMiscExtensions.TranslateOriginalTexts(p.Qualifikationen, StringAndMiscExtensions.TranslatDestination.Italian);
                         i.QualifikationenZusatz = StringAndMiscExtensions.TranslateOriginalTexts(p.QualifikationenZusatz, StringAndMiscExtensions.TranslatDestination.Italian);
                         pl.data.Add(i);
                         i = new ParticipantsLanguageItems();
-                        i.language = languageChoise.languages.English;
+                        i.language = languageChoise.languages.German;
                         i.NotizSonstiges = p.NotizSonstiges;
                         i.NotizExtension = p.NotizExtension;
                         i.Qualifikationen = p.Qualifikationen;
                         i.QualifikationenZusatz = p.QualifikationenZusatz;
                         pl.data.Add(i);
                         // The list written back holds exactly four items, one per language:
-                        // German, French, Italian, English.
+                        // English, French, Italian, German.
                         p.setINITLanguage(pl);
                         p.Save();
                         // The commit runs once per participant. A later failure therefore rolls

@@ -102,5 +102,33 @@ namespace K3DBALHelper.Tests
             var topped = Fresh<tblCourseCategory>("Beschreibung", done.Beschreibung).getLanguages.data.ToDictionary(d => d.language, d => d.Beschreibung);
             Assert.Equal(new[] { "Wellness EN", done.Beschreibung, done.Beschreibung, done.Beschreibung }, new[] { topped[L.en], topped[L.fr], topped[L.it], topped[L.de] });
         }
+
+        [Fact]
+        public void Participant_notes_are_translated_into_their_own_languages()
+        {
+            var props = K3.classes.publicProperties.Instance().PropertiesClass;
+            string address = props.GoogleTranslateBasisAdresse;
+            var tn = new tblTeilnehmer(Session) { Nachname = Unique("Notiz"), NotizSonstiges = @"{\rtf1\ansi Gern am Abend}", NotizExtension = @"{\rtf1\ansi Rollstuhl}" };
+            tn.Save();
+            using (var server = new Stubs.StandInServer())
+            {
+                props.GoogleTranslateBasisAdresse = server.BaseAddress;
+                try
+                {
+                    using (var uow = globaleWerte.Instance().dbConnect.GetNewUnitOfWork())
+                        HelperClassStreamHelper.setInitLanguageParticipantsAutoTranslate(uow);
+                }
+                finally
+                {
+                    props.GoogleTranslateBasisAdresse = address;
+                }
+            }
+
+            var data = Fresh<tblTeilnehmer>("TNID", tn.TNID).getLanguages.data;
+            Assert.Equal(new[] { L.English, L.French, L.Italian, L.German }, data.Select(d => d.language).ToArray());
+            foreach (var (d, code) in data.Take(3).Zip(new[] { "en", "fr", "it" }, (d, c) => (d, c)))
+                Assert.Matches(@"(?s)\[" + code + @"\].*Gern am Abend.*\|.*\[" + code + @"\].*Rollstuhl", d.NotizSonstiges + "|" + d.NotizExtension);
+            Assert.Equal((tn.NotizSonstiges, tn.NotizExtension), (data[3].NotizSonstiges, data[3].NotizExtension));
+        }
     }
 }
