@@ -882,9 +882,9 @@ namespace K3Daten
 
             ESRReferenznummer = string.Format("{0}-{1}", ESRReferenznummer, streamHelperESR.pz(ESRReferenznummer));
 
-            // This drops the '-' after the two-digit prefix: "01-012345-7" becomes "01012345-7".
-            // The check digit was still computed over the dashed string.
-            ESRReferenznummer = ESRReferenznummer.Remove(3, 1);
+            // This drops a leading zero after the two-digit prefix: "01-012345-7" becomes
+            // "01-12345-7". The check digit was still computed with that zero.
+            if (ESRReferenznummer[3] == '0') ESRReferenznummer = ESRReferenznummer.Remove(3, 1);
 
             return ESRReferenznummer;
         }
@@ -1012,10 +1012,10 @@ namespace K3Daten
 
                 // An 8-character booking number is passed through unpadded by
                 // buchungsnummerConverter. In that case the customer number is zero-filled only to
-                // 10 positions instead of 14, so that the reference keeps the same overall length.
+                // 11 positions instead of 14, so that the reference keeps the same overall length.
                 if (part2_4.Length == 8)
                 {
-                    for (int i = part2_3.Length; i < 10; i++)
+                    for (int i = part2_3.Length; i < 11; i++)
                         part2_2 = part2_2 + "0";
                 }
                 else

@@ -107,11 +107,11 @@ namespace K3Daten
                 string kundennummerConverted = kundennummerConverter(Kundennummern);
                 string oben = string.Empty;
                 // An 8-character booking number is kept as is, and the customer part is filled to
-                // 10 characters. Shorter booking numbers are padded to 5, and the customer part is
+                // 11 characters. Shorter booking numbers are padded to 5, and the customer part is
                 // filled to 14. The zero fill only counts up from the customer length, so a
                 // customer part longer than its target gets no zeros.
                 if (buchungsnummerConverted.Length == 8)
-                    for (int i = kundennummerConverted.Length; i < 10; i++) oben += "0";
+                    for (int i = kundennummerConverted.Length; i < 11; i++) oben += "0";
                 else for (int i = kundennummerConverted.Length; i < 14; i++) oben += "0";
                 ZeileOben = datumSchluessel + buchungsnummerConverted + kundennummerConverted + oben;
 
@@ -159,10 +159,10 @@ namespace K3Daten
                 // pz strips the hyphens, so the digit is computed over the prefix and the
                 // reference only.
                 ReferenzVorderzeichen = String.Format("{0}-{1}", ReferenzVorderzeichen, pz(ReferenzVorderzeichen));
-                // Removes the character directly after the first hyphen. For example,
+                // Removes a leading zero directly after the first hyphen. For example,
                 // "03-012345-d" becomes "03-12345-d". The check digit was computed with that
-                // character still present.
-                ReferenzVorderzeichen = ReferenzVorderzeichen.Remove(3, 1);
+                // zero still present.
+                if (ReferenzVorderzeichen[3] == '0') ReferenzVorderzeichen = ReferenzVorderzeichen.Remove(3, 1);
                 return ReferenzVorderzeichen;
             }
         }
@@ -259,7 +259,7 @@ namespace K3Daten
                 string zusatzcodeSchluessel = string.Empty;
 
                 if (buchungsnummerSchluessel.Length == 8)
-                    for (int i = kundenIdentifikationSchlüssel.Length; i < 10; i++) zusatzcodeSchluessel += "0";
+                    for (int i = kundenIdentifikationSchlüssel.Length; i < 11; i++) zusatzcodeSchluessel += "0";
                 else for (int i = kundenIdentifikationSchlüssel.Length; i < 14; i++) zusatzcodeSchluessel += "0";
 
                 string referenzNummerCode = datumSchluessel + buchungsnummerSchluessel + kundenIdentifikationSchlüssel +

@@ -59,8 +59,18 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void The_account_text_drops_the_first_reference_digit_after_checking_it()
+        public void An_eight_digit_booking_number_keeps_the_reference_at_27_digits()
         {
+            Assert.Equal("00 02401 12345 67800 04200 00003", streamHelperESR.ESRKurz(new DateTime(2024, 3, 31), "42", "12345678", null));
+            Assert.Equal("000240112345678000420000003", streamHelperESR.ESRLang(new DateTime(2024, 3, 31), "42", "12345678", "10", Waehrung.firs, "162", null).Split('>', '+')[1]);
+            Assert.Equal("000240112345678000420000003", HelperClassStreamHelper.ESRLang(new DateTime(2024, 3, 31), "42", "12345678", "10", Waehrung._Franken, "162", null).Split('>', '+')[1]);
+        }
+
+        [Fact]
+        public void The_account_text_drops_a_leading_zero_of_the_reference_after_checking_it()
+        {
+            Assert.Equal("01-123456-9", streamHelperESR.ESREigeneReferenznummer("123456", Waehrung.firs, true));
+            Assert.Equal("01-123456-9", HelperClassStreamHelper.ESREigeneReferenznummer("123456", Waehrung._Franken, true));
             Assert.Equal("01-00162-8", streamHelperESR.ESREigeneReferenznummer("000162", Waehrung.firs, true));
             Assert.Equal("01-00162-8", streamHelperESR.ESREigeneReferenznummer("00162", Waehrung.firs, true));
             Assert.Equal("01-00162-8", HelperClassStreamHelper.ESREigeneReferenznummer("000162", Waehrung._Franken, true));
