@@ -494,8 +494,7 @@ namespace K3Daten
         }
 
         /// <summary>
-        /// Unlike the DataTable overload, this one treats the dunning fee as gross and computes the
-        /// net price from it.
+        /// Like the DataTable overload, this one treats the dunning fee as net.
         /// </summary>
         public static AdditionalPricesPerProducts extendExtrakostenTarife(AdditionalPricesPerProducts dtO, decimal mahngebuehr, int Mahnstufe, decimal ustWert, DataTable dtUST)
         {
@@ -503,7 +502,7 @@ namespace K3Daten
             prdt.VAT = ustWert;
             prdt.Selected = true;
 
-            prdt.PreisNetto = (KursOrganizer.classes.BruttoNetto.getCalculatedNettoValue(mahngebuehr, ustWert, K3.classes.publicProperties.Instance().PropertiesClass));
+            prdt.PreisNetto = mahngebuehr;
             prdt.Description = ("Mahngebühr Mahnstufe " + Mahnstufe.ToString());
 
             HelperClassStreamHelper.addRowdtUmsatzsteuer(dtUST, mahngebuehr, ustWert, true);

@@ -515,7 +515,7 @@ namespace K3Daten
                     }
                     #endregion
                     #region ZWEITES JAHR EINTRÄGE
-                    // The quarters before the current one are appended with the current year. A
+                    // The quarters before the current one are appended with the next year. A
                     // row that is missing or does not parse is skipped silently.
                     for (int i = 0; i < (aktuellerMonat - 1); i++)
                     {
@@ -523,7 +523,7 @@ namespace K3Daten
                         {
                             string _result = dtTermine.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year));
+                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 1));
                             dtDates.Rows.Add(dr);
                         }
                         catch { }
@@ -538,7 +538,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(2);
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(1);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -551,7 +551,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(3);
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(2);
                             dtDates.Rows.Add(dr);
                         }
                     }
@@ -564,7 +564,7 @@ namespace K3Daten
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(4);
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(3);
                             dtDates.Rows.Add(dr);
                         }
                     }

@@ -50,8 +50,15 @@ namespace K3DBALHelper.Tests
             Assert.Equal(daten.Take(12).Select(d => d.AddYears(1)), daten.Skip(12));
         }
 
+        [Fact]
+        public void Quarterly_instalments_run_from_the_current_quarter_into_the_next_year()
+        {
+            DateTime[] daten = Daten(tarifHandling.createDate(5, 6, "Quarter", Termine("Quarter")));
+
+            Assert.Equal(Enumerable.Range(0, 6).Select(i => new DateTime(DateTime.Today.Year, 4, 1).AddMonths(3 * i)), daten);
+        }
+
         [Theory]
-        [InlineData("Quarter", 6)]
         [InlineData("TwoMonth", 8)]
         public void Instalments_beyond_four_repeat_the_first_ones_two_years_later(string gruppe, int anzahl)
         {
@@ -107,6 +114,7 @@ namespace K3DBALHelper.Tests
 
             Assert.Equal(new object[] { "Mahngebühr Mahnstufe 2", 10m, 10.81m, 8.1m, true, "Mahngebühr Mahnstufe 2" }, dt.Rows[0].ItemArray);
             Assert.Equal(new object[] { "Gebühr Rücklastschrift ", 20m, 21.62m, 8.1m, true, "Gebühr Rücklastschrift" }, dt.Rows[1].ItemArray);
+            Assert.Equal(10m, HelperClassStreamHelper.extendExtrakostenTarife(new AdditionalPricesPerProducts(), 10m, 2, 8.1m, ust).PricesList.Single().PreisNetto);
         }
 
         [Fact]
