@@ -300,7 +300,7 @@ namespace K3Daten
 									Type = cack.Categories,
 									ProductIDInitialShortCode = cack.InternalShortCode,
 									URL = doc.URL,
-									URLWithAuthParameter = doc.URL + doc.validationCode(contract.repGuid, cack.ID.ToString(), session),
+									URLWithAuthParameter = doc.URL.TrimLastCharacter() + doc.validationCode(contract.repGuid, cack.ID.ToString(), session),
 									Product = cack.Categories,
 
 									Description = contract.Description,
@@ -515,7 +515,7 @@ namespace K3Daten
 								Titel = doc.Title,
 								Type = cackInformation.ProductInfos?.Categories,
 								URL = doc.URL,
-								URLWithAuthParameter = doc.URL + doc.validationCode(cackInformation.TarifReference.repGuid, cackInformation.ProductInfos?.ID.ToString(), session),
+								URLWithAuthParameter = doc.URL.TrimLastCharacter() + doc.validationCode(cackInformation.TarifReference.repGuid, cackInformation.ProductInfos?.ID.ToString(), session),
 								Product = cackInformation.ProductInfos?.Categories
 							};
 
@@ -689,7 +689,7 @@ namespace K3Daten
 								Titel = doc.Title,
 								Type = cack.Categories,
 								URL = doc.URL,
-								URLWithAuthParameter = doc.URL + doc.validationCode(ContractRepGuid, cack.ID.ToString(), session),
+								URLWithAuthParameter = doc.URL.TrimLastCharacter() + doc.validationCode(ContractRepGuid, cack.ID.ToString(), session),
 								Product = cack.Categories
 							};
 

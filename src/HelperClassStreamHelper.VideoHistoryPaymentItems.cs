@@ -445,7 +445,7 @@ namespace K3Daten
                             Type = item.ProductInfos?.Categories,
                             ProductIDInitialShortCode = item.ProductInfos?.InternalShortCode,
                             URL = multi.URL,
-                            URLWithAuthParameter = multi.URL + multi.validationCode(item.TarifReference.repGuid, item.ProductInfos?.ID.ToString() , session),
+                            URLWithAuthParameter = multi.URL.TrimLastCharacter() + multi.validationCode(item.TarifReference.repGuid, item.ProductInfos?.ID.ToString() , session),
                             Product = item.ProductInfos?.Categories,
                             Description = item.TarifReference.Description,
                             ToDate = item.ProductInfos != null ? item.ProductInfos.ExpiredDate == null ? DateTime.MaxValue : Convert.ToDateTime(item.ProductInfos?.ExpiredDate) : DateTime.MaxValue,

@@ -82,14 +82,14 @@ namespace K3
                             tblKursDetailsProc tblkursdet = dbLookUp.getWebKursByGuid(dr.GuidKursID.ToString(), uow);
 
                             // Existing web rows are only rewritten when mitUpdateAllerZeilen is
-                            // set. Otherwise the else branch runs even for an existing row and
-                            // adds another row for it.
+                            // set. Otherwise they are left as they are, and a row is only created
+                            // for a course that has none yet.
                             if (tblkursdet != null && mitUpdateAllerZeilen)
                             {
                                 copyEintragWebListe(dr, tblkursdet, updateTeilnehmer, window);
                                 uow.CommitChanges();
                             }
-                            else
+                            else if (tblkursdet == null)
                             {
                                 // A web row is only created when the course has a room with a
                                 // location and no attached customer. Customer courses and courses
@@ -334,7 +334,7 @@ namespace K3
                                         copyEintragWebListe(dr, tblkursdet, updateTeilnehmer, window);
                                         uow.CommitChanges();
                                     }
-                                    else
+                                    else if (tblkursdet == null)
                                     {
                                         // Unlike the single-language branch, there is no check for
                                         // a null room or an attached customer here.
@@ -634,7 +634,7 @@ namespace K3
                                 copyEintragWebListe(dr, tblkursdet, updateTeilnehmer, window);
                                 uow.CommitChanges();
                             }
-                            else
+                            else if (tblkursdet == null)
                             {
                                 // The room and location must be present. Without a location the
                                 // copy method would fail on refTotblKurstandorte.
@@ -695,7 +695,7 @@ namespace K3
                                     copyEintragWebListe(dr, tblkursdet, updateTeilnehmer, window);
                                     uow.CommitChanges();
                                 }
-                                else
+                                else if (tblkursdet == null)
                                 {
                                     // This branch does not check for a null room, and
                                     // copyEintragWebListe drops customer courses.
@@ -2293,7 +2293,7 @@ namespace K3
             tblkursdet.isWebPublished = dr.isVisibleOnWebSelection;
             tblkursdet.WebBemerkung = string.Empty;
             tblkursdet.TeilnehmerUnlimited = true;
-            tblkursdet.isNotBookable = dr.aktiv;
+            tblkursdet.isNotBookable = !dr.aktiv;
             // Inactive or hidden memberships keep their row but cannot be booked. This is how the
             // delete pass in EintragKursListeWebEinfach hides them.
             if (!dr.aktiv || !dr.isVisibleOnWebSelection)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
@@ -191,10 +192,14 @@ namespace K3DBALHelper.Tests
             Upload(Session, kurse: kurs);
             Upload(Session, kurse: kurs);
 
+            Assert.Single(WebRows("GuidKursID", kurs.GuidKursID.ToString()));
             var aboRow = Assert.Single(WebRows("RepGuidFromMitgliedschaften", abo.repGuid));
             Assert.Equal(12, aboRow.getKursStunden);
             Assert.Equal(tblKursPool.webSchnittstelleBuchungsmechanismus.warenkorb, aboRow.courseBookingOptionsGeneral);
-            Assert.Equal(tblKursPool.webSchnittstelleBuchungsmechanismus.kursIstNichtBuchbar, Assert.Single(WebRows("RepGuidFromMitgliedschaften", hidden.repGuid)).courseBookingOptionsGeneral);
+            Assert.False(aboRow.isNotBookable);
+            var hiddenRow = Assert.Single(WebRows("RepGuidFromMitgliedschaften", hidden.repGuid));
+            Assert.Equal(tblKursPool.webSchnittstelleBuchungsmechanismus.kursIstNichtBuchbar, hiddenRow.courseBookingOptionsGeneral);
+            Assert.True(hiddenRow.isNotBookable);
             var videoRow = Assert.Single(WebRows("GuidIDFromProducts", video.ID.ToString()));
             Assert.Equal(25m, videoRow.AnzeigePreis);
             Assert.True(videoRow.IsProductResource);
@@ -301,6 +306,18 @@ namespace K3DBALHelper.Tests
                     HelperClassStreamHelper.SkipOnlineValidation = true;
                 }
             }
+        }
+
+        [Fact]
+        public void Each_target_of_a_multi_target_product_gets_its_access_link_without_the_closing_slash()
+        {
+            var tn = Person(Session, Unique("Multi"));
+            var docs = new tblProducts(Session) { ProductName = Unique("Doku"), MultiTargetUrls = "[{\"Title\":\"Teil 1\",\"URL\":\"https://docs.test/a/\"}]", Available = true };
+            docs.Save();
+            new tblOrders(Session) { TarifReference = Contract(Session, tn, "Dokumente"), ProductID = docs.ID, URLToProduct = "https://shop.test/d/", IsOnlineResource = true }.Save();
+
+            Assert.StartsWith("https://docs.test/a?AuthCode=", Assert.Single(HelperClassStreamHelper.GetAllVideos(tn, Session)).URLWithAuthParameter);
+            Assert.StartsWith("https://docs.test/a?AuthCode=", Assert.Single(HelperClassStreamHelper.GetAllVideosForHistory(new List<tblTeilnehmer> { tn }, Session)).URLWithAuthParameter);
         }
 
         [Theory]
