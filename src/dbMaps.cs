@@ -280,7 +280,7 @@ namespace K3Daten
             tb.ReduzierterBetragEinzelstunden = teilO.ReduzierterBetragEinzelstunden;
             tb.ReduzierterBetragNetto = teilO.ReduzierterBetragNetto;
             tb.ReduzierterSonderBetrag = teilO.ReduzierterSonderBetrag;
-            tb.repGuid = new Guid().ToString();
+            tb.repGuid = Guid.NewGuid().ToString();
             tb.ReportTextBaustein = teilO.ReportTextBaustein;
             tb.roulierendeUnterrichtseinheiten = teilO.roulierendeUnterrichtseinheiten;
             tb.shadowDescription = teilO.shadowDescription;

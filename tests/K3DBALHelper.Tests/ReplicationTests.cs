@@ -49,6 +49,20 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void Each_copy_of_a_course_template_gets_a_replication_key_of_its_own()
+        {
+            var pool = new tblKursPool(Session) { KursBezeichung = Unique("Yoga"), repGuid = G() };
+            pool.Save();
+
+            var first = dbMaps.tblKursPoolCopy(pool, Session, Session);
+            var second = dbMaps.tblKursPoolCopy(pool, Session, Session);
+
+            Assert.Equal(pool.KursBezeichung, second.KursBezeichung);
+            Assert.Equal(3, new[] { pool.repGuid, first.repGuid, second.repGuid }.Distinct().Count());
+            Assert.NotEqual(Guid.Empty.ToString(), first.repGuid);
+        }
+
+        [Fact]
         public void A_participant_and_a_course_booking_are_copied_to_the_web_database()
         {
             DocumentTests.FieldList();
