@@ -19,6 +19,7 @@ namespace K3Daten
             //kann bei deaktiviertem courseleader auch null sein...
             if (courseLeader == null || m == null || m.Status == buchungsStatus.Storniert)
                 return false;
+            bool speicherFehler = false;
 
             // cnt is counted here but never read afterwards, so this block has no effect on what
             // happens next.
@@ -92,7 +93,7 @@ namespace K3Daten
 
                     // Reached when the user either declined overwrite mode or it is switched off,
                     // and still chose to book. Clashing dates are then left out, and the method
-                    // returns true without running the plain booking loop below.
+                    // returns without running the plain booking loop below.
                     if (!ueberschreiben)
                     {
                         //jetzt müssen wieder die anderen ikurstermine durch gegangen werden 
@@ -151,9 +152,9 @@ namespace K3Daten
                                     try
                                     {
                                         // When replication is on, the replication entry is written
-                                        // before Save. A failure in Save or later is swallowed by
-                                        // the empty catch, which can leave a replication entry
-                                        // without a saved row.
+                                        // before Save. A failure in Save or later is recorded, so
+                                        // the remaining dates are still booked but the method
+                                        // returns false.
                                         if (globaleWerte.Instance().nutzeReplikation == true)
                                         {
                                             ntm.repGuid = HelperClassStreamHelper.getGuid();
@@ -171,7 +172,7 @@ namespace K3Daten
                                     }
                                     catch
                                     {
-
+                                        speicherFehler = true;
                                     }
                                 }
                             }
@@ -179,9 +180,9 @@ namespace K3Daten
 
 
 
-                        // This early return skips the wait-form close at the end of the method, so
-                        // a wait form opened above stays visible on this path.
-                        return true;
+                        if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible)
+                            splashScreenManager.CloseWaitForm();
+                        return !speicherFehler;
                     }
                 }
 
@@ -228,7 +229,7 @@ namespace K3Daten
 						}
                         catch
                         {
-
+                            speicherFehler = true;
                         }
                     }
                 }
@@ -279,7 +280,7 @@ namespace K3Daten
                 splashScreenManager.CloseWaitForm();
 
 
-            return true;
+            return !speicherFehler;
         }
         /// <summary>
         /// Covers the full date range, from DateTime.MinValue to DateTime.MaxValue, using the

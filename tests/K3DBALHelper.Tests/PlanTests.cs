@@ -377,6 +377,32 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void A_co_trainer_with_a_clash_is_booked_on_the_free_dates_and_the_wait_form_closes()
+        {
+            var props = K3.classes.publicProperties.Instance().PropertiesClass;
+            bool old = props.nutzeUeberschreibModusBeiKursleiterTerminierungen;
+            try
+            {
+                props.nutzeUeberschreibModusBeiKursleiterTerminierungen = false;
+                var coTrainer = Plan.Person(Session, "CoTrainer");
+                var pool = Plan.Pool(Session);
+                Plan.Lead(Session, coTrainer, Plan.Course(Session, pool, Plan.Room(Session), buchungsStatus.geplant, 8 * 60, Plan.Monday(1, 9)).KursTimeLine[0]);
+                var course = Plan.Course(Session, pool, Plan.Room(Session), buchungsStatus.geplant, 90, Plan.Monday(), Plan.Monday(2));
+                var splash = new SplashScreenManager();
+
+                using (new Dialogs(DialogResult.Yes))
+                    Assert.True(procHelper.setCoAssistentenDates(course, coTrainer, true, new BindingList<courseLeader>(), true, null, splash));
+
+                Assert.False(splash.IsSplashFormVisible);
+                Assert.Equal(Plan.Monday(2), Plan.Rows(coTrainer).Single(r => r.GuidIDKurs == course.GuidKursID).RefIDtblKursTimeline.StartTime);
+            }
+            finally
+            {
+                props.nutzeUeberschreibModusBeiKursleiterTerminierungen = old;
+            }
+        }
+
+        [Fact]
         public void Cancelling_the_room_dialog_leaves_the_date_unchanged()
         {
             var room = Plan.Room(Session);
