@@ -584,9 +584,8 @@ namespace K3Daten
                         // null.
                         dr[18] = x.ReferenzTeilnehmerTarif.GuidIDFromCourse.DisplayedKursName;
                         dr[19] = x.ReferenzTeilnehmerTarif.GuidIDFromCourse.Kursnummer;
-                        // Index 21 is KursRaumID and index 20 (KursOrtID) is left unset here, so
-                        // it stays DBNull for rows that have a course; only the no-course branch
-                        // writes 0 into it.
+                        // Index 20 is the location of the course's room and index 21 the room.
+                        dr[20] = x.ReferenzTeilnehmerTarif.GuidIDFromCourse.KursRaumID.refTotblKurstandorte?.KursStandortID ?? 0;
                         dr[21] = x.ReferenzTeilnehmerTarif.GuidIDFromCourse.KursRaumID.IDtblStandortDetails;
                         dr[22] = x.ReferenzTeilnehmerTarif.GuidIDFromCourse.KursIDReftblKursPool.KursBezeichung;
 

@@ -128,6 +128,7 @@ namespace K3DBALHelper.Tests
             DataRow k = mine.Single(r => (string)r["Description"] == vertrag.RefIDToTarif.Description && !(bool)r["isProcessedCashTermine"]);
             Assert.Equal(new object[] { kurs.DisplayedKursName, kurs.Kursnummer + "-Raum", kurs.Kursnummer + "-Raum (" + kurs.Kursnummer + "-Ort)", kurs.KursIDReftblKursPool.KursBezeichung },
                 new[] { k["Kursname"], k["Raum"], k["Standort"], k["KursBezeichung"] });
+            Assert.Equal(kurs.KursRaumID.refTotblKurstandorte.KursStandortID, k["KursOrtID"]);
             Assert.Equal("n.A.", mine.Single(r => (string)r["Description"] == ohneKurs.RefIDToTarif.Description)["Kursname"]);
 
             var view = Rows(procHelper.getViewAuswertung(Session)).Where(v => (string)v[16] == p.Nachname).ToArray();
