@@ -86,13 +86,13 @@ namespace K3Daten
             foreach (tblTarifeTeilnehmer tar in gebuchteTarife)
             {
                 // Tariffs without a participant are only logged, not removed. They then match
-                // enrolments whose participant reference is null. The log line dereferences
-                // Besteller, so a null orderer throws here and aborts the whole call.
+                // enrolments whose participant reference is null. A null orderer is logged
+                // without its id.
                 if (tar.RefToTeilnehmer == null)
                 {
                     WriteFile(Path.Combine(HelperClassStreamHelper.AssemblyDirectory, "MissingBookingData.txt"),
-                   tar.AutoIDNMTeilnehmerTarife.ToString() + " - " + tar.Besteller.TNID.ToString());
-                    Console.WriteLine(tar.AutoIDNMTeilnehmerTarife.ToString() + " - " + tar.Besteller.TNID.ToString());
+                   tar.AutoIDNMTeilnehmerTarife.ToString() + " - " + tar.Besteller?.TNID.ToString());
+                    Console.WriteLine(tar.AutoIDNMTeilnehmerTarife.ToString() + " - " + tar.Besteller?.TNID.ToString());
                 }
             }
 

@@ -28,6 +28,7 @@ namespace K3DBALHelper.Tests
         public void The_participant_list_of_a_course_carries_roles_and_contract()
         {
             Setup();
+            Contract(Session, null, "Ohne Person", kurs);
             var list = procHelper.dtMapDistinctTeilnehmer(kurs.GuidKursID, Session);
 
             Assert.Equal(3, list.Count);
