@@ -218,8 +218,8 @@ namespace K3Daten.Data
 		/// </summary>
 		public static string VKalenderExporter(tblTeilnehmer teil)
 		{
-			// Any failure while querying or exporting returns this empty string. Callers cannot
-			// tell "no dates" from "export failed".
+			// Any failure while querying or exporting is passed on to the caller, so an empty
+			// result only means "no dates".
 			string sReturn = string.Empty;
 			try
 			{
@@ -265,6 +265,7 @@ namespace K3Daten.Data
 			}
 			catch
 			{
+				throw;
 			}
 			finally
 			{
@@ -315,7 +316,7 @@ namespace K3Daten.Data
 			}
 			catch
 			{
-
+				throw;
 
 
 			}
@@ -369,7 +370,7 @@ namespace K3Daten.Data
 			}
 			catch
 			{
-
+				throw;
 
 
 			}

@@ -112,6 +112,16 @@ namespace K3DBALHelper.Tests
             Assert.Equal(1, all.Split(new[] { "BEGIN:VEVENT" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("DTSTART:" + ahead.ToString("yyyyMMdd'T'HHmmss"), all);
             Assert.Equal(2, course.Split(new[] { "BEGIN:VEVENT" }, StringSplitOptions.None).Length - 1);
+            var storage = SchedulerInitialzer.schedulerData;
+            SchedulerInitialzer.schedulerData = null;
+            try
+            {
+                Assert.ThrowsAny<NullReferenceException>(() => SchedulerInitialzer.VKalenderExporter(tn));
+            }
+            finally
+            {
+                SchedulerInitialzer.schedulerData = storage;
+            }
         }
 
         [Fact]
