@@ -65,11 +65,29 @@ namespace K3DBALHelper.Tests
             Assert.All(tl, d => Assert.Equal("Trainerin", d.Qualifikationen));
         }
 
-        [Fact]
-        public void Course_categories_are_translated_through_the_translation_service()
+        /// <summary>Runs an auto-translation against the stand-in translation service.</summary>
+        private static void AutoTranslate(System.Action<UnitOfWork> translate)
         {
             var props = K3.classes.publicProperties.Instance().PropertiesClass;
             string address = props.GoogleTranslateBasisAdresse;
+            using (var server = new Stubs.StandInServer())
+            {
+                props.GoogleTranslateBasisAdresse = server.BaseAddress;
+                try
+                {
+                    using (var uow = globaleWerte.Instance().dbConnect.GetNewUnitOfWork())
+                        translate(uow);
+                }
+                finally
+                {
+                    props.GoogleTranslateBasisAdresse = address;
+                }
+            }
+        }
+
+        [Fact]
+        public void Course_categories_are_translated_through_the_translation_service()
+        {
             var cat = new tblCourseCategory(Session) { Beschreibung = Unique("Fitness"), BeschreibungsTextFormatiert = @"{\rtf1\ansi Kraft und Ausdauer}", Keywords = "Sport" };
             cat.Save();
             var done = new tblCourseCategory(Session) { Beschreibung = Unique("Wellness") };
@@ -77,19 +95,7 @@ namespace K3DBALHelper.Tests
             en.data.Add(new basisGruppenLanguageItem { language = L.en, Beschreibung = "Wellness EN" });
             done.setINITLanguage(en);
             done.Save();
-            using (var server = new Stubs.StandInServer())
-            {
-                props.GoogleTranslateBasisAdresse = server.BaseAddress;
-                try
-                {
-                    using (var uow = globaleWerte.Instance().dbConnect.GetNewUnitOfWork())
-                        HelperClassStreamHelper.setInitLanguageBasisGroupsKursCategoryAutoTranslate(uow);
-                }
-                finally
-                {
-                    props.GoogleTranslateBasisAdresse = address;
-                }
-            }
+            AutoTranslate(HelperClassStreamHelper.setInitLanguageBasisGroupsKursCategoryAutoTranslate);
 
             var data = Fresh<tblCourseCategory>("Beschreibung", cat.Beschreibung).getLanguages.data;
             Assert.Equal(new[] { L.en, L.fr, L.it, L.de }, data.Take(4).Select(d => d.language).ToArray());
@@ -106,23 +112,9 @@ namespace K3DBALHelper.Tests
         [Fact]
         public void Participant_notes_are_translated_into_their_own_languages()
         {
-            var props = K3.classes.publicProperties.Instance().PropertiesClass;
-            string address = props.GoogleTranslateBasisAdresse;
             var tn = new tblTeilnehmer(Session) { Nachname = Unique("Notiz"), NotizSonstiges = @"{\rtf1\ansi Gern am Abend}", NotizExtension = @"{\rtf1\ansi Rollstuhl}" };
             tn.Save();
-            using (var server = new Stubs.StandInServer())
-            {
-                props.GoogleTranslateBasisAdresse = server.BaseAddress;
-                try
-                {
-                    using (var uow = globaleWerte.Instance().dbConnect.GetNewUnitOfWork())
-                        HelperClassStreamHelper.setInitLanguageParticipantsAutoTranslate(uow);
-                }
-                finally
-                {
-                    props.GoogleTranslateBasisAdresse = address;
-                }
-            }
+            AutoTranslate(HelperClassStreamHelper.setInitLanguageParticipantsAutoTranslate);
 
             var data = Fresh<tblTeilnehmer>("TNID", tn.TNID).getLanguages.data;
             Assert.Equal(new[] { L.English, L.French, L.Italian, L.German }, data.Select(d => d.language).ToArray());
