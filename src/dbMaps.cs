@@ -900,7 +900,6 @@ namespace K3Daten
             tb.documentGenerated = teilO.documentGenerated;
             tb.GroupIndex = teilO.GroupIndex;
             tb.AdditionalPricesPerProduct = teilO.AdditionalPricesPerProduct;
-            tb.VerrechnungsID = teilO.VerrechnungsID;
             tb.ZurVerrechnungGenutzt = teilO.ZurVerrechnungGenutzt;
             tb.Save();
         }
@@ -1127,8 +1126,6 @@ namespace K3Daten
             {
                 tb.VerrechnungstarifTeilnahme = null;
             }
-            tb.VerrechnungsID = teilO.VerrechnungsID;
-            tb.VerrechnungstarifTeilnahme = teilO.VerrechnungstarifTeilnahme;
             tb.Save();
         }
 
@@ -1819,21 +1816,20 @@ namespace K3Daten
             teilNew.WebSpezielleKursleiterID = teilT;
 
             // If the save fails with a message containing "Duplicate", the entry gets a fresh
-            // GuidKursID and is saved once more. Any other failure is swallowed, and the unsaved
-            // object is still returned.
+            // GuidKursID and is saved once more. Any other failure is passed on to the caller.
             try
             {
                 teilNew.Save();
             }
             catch (Exception ex)
             {
-                // InnerException must be present here. An exception without one throws again from
-                // inside the catch.
-                if (ex.InnerException.ToString().Contains("Duplicate"))
+                if (ex.InnerException?.ToString().Contains("Duplicate") == true)
                 {
                     teilNew.GuidKursID = Guid.Parse(HelperClassStreamHelper.getGuid());
                     teilNew.Save();
                 }
+                else
+                    throw;
             }
            
             return teilNew;
@@ -1886,11 +1882,10 @@ namespace K3Daten
                 }
                 tblTarifeTeilnehmer verrT = null;
                 tblTarifeTeilnehmer verrT2 = null;
-                // The settlement tariff is looked up by its source AutoID, but in the target
-                // session. It is then mapped through repGuid, which only finds a match where that
-                // numeric ID exists in the target.
+                // The settlement tariff is looked up by its source AutoID in the source session.
+                // It is then mapped through repGuid to its copy in the target.
                 if (teilO.VerrechnungsID != null)
-                    verrT = dbLookUp.getTarifByID(teilO.VerrechnungsID.AutoIDNMTeilnehmerTarife.ToString(), sesToSaveTo);
+                    verrT = dbLookUp.getTarifByID(teilO.VerrechnungsID.AutoIDNMTeilnehmerTarife.ToString(), sesToReadFrom);
 
                 if (verrT != null)
                     verrT2 = dbLookUp.getTarifeTeilnehmerByRepID(verrT.repGuid, sesToSaveTo);
@@ -1957,7 +1952,7 @@ namespace K3Daten
             tblTarifeTeilnehmer verrT = null;
             tblTarifeTeilnehmer verrT2 = null;
             if (teilO.VerrechnungsID != null)
-                verrT = dbLookUp.getTarifByID(teilO.VerrechnungsID.AutoIDNMTeilnehmerTarife.ToString(), sesToSaveTo);
+                verrT = dbLookUp.getTarifByID(teilO.VerrechnungsID.AutoIDNMTeilnehmerTarife.ToString(), sesToReadFrom);
 
             if (verrT != null)
                 verrT2 = dbLookUp.getTarifeTeilnehmerByRepID(verrT.repGuid, sesToSaveTo);

@@ -122,6 +122,7 @@ namespace K3DBALHelper.Tests
                 dbMaps.tblTeilnehmerWrite(tn, web, Session, true);
                 dbMaps.tblMitgliedschaftWriteNew(abo, web, Session, true);
                 dbMaps.tblTarifeTeilnehmerWrite(contract, web, Session, true);
+                dbMaps.tblTarifeTeilnehmerWrite(contract, web, Session, false);
                 CopyCourse(date, web);
                 dbMaps.tblNMTeilnehmerTermineWrite(b, web, Session, true);
             }
@@ -129,9 +130,9 @@ namespace K3DBALHelper.Tests
             using (var web = globaleWerte.Instance().WebConnect.GetNewSession())
             {
                 var wc = Web<tblTarifeTeilnehmer>(web, contract.repGuid);
-                Assert.Equal(new[] { abo.repGuid, tn.repGuid, tn.repGuid }, new[] { wc.RefIDToTarif.repGuid, wc.RefToTeilnehmer.repGuid, wc.Besteller.repGuid });
+                Assert.Equal(new[] { abo.repGuid, tn.repGuid, tn.repGuid, contract.repGuid }, new[] { wc.RefIDToTarif.repGuid, wc.RefToTeilnehmer.repGuid, wc.Besteller.repGuid, wc.VerrechnungsID.repGuid });
                 var wb = Web<tblNMKurseTeilnehmer>(web, b.repGuid);
-                Assert.Equal(new[] { date.repGuid, tn.repGuid }, new[] { wb.RefIDtblKursTimeline.repGuid, wb.RefIDtblTeilnehmer.repGuid });
+                Assert.Equal(new[] { date.repGuid, tn.repGuid, contract.repGuid, abo.repGuid }, new[] { wb.RefIDtblKursTimeline.repGuid, wb.RefIDtblTeilnehmer.repGuid, wb.VerrechnungsID.repGuid, wb.VerrechnungstarifTeilnahme.repGuid });
             }
         }
 
@@ -186,11 +187,13 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void A_dunning_payment_points_at_the_copied_origin_payment()
+        public void Copied_tariffs_and_dunning_payments_point_at_the_copied_settlement_tariff_and_origin_payment()
         {
             DocumentTests.FieldList();
             var tn = DocumentTests.Person(Session, Unique("Zahler"));
-            var contract = new tblTarifeTeilnehmer(Session) { RefToTeilnehmer = tn, RefIDToTarif = new tblMitgliedschaft(Session) { Description = "Abo" }, repGuid = G() };
+            var settlement = new tblTarifeTeilnehmer(Session) { RefToTeilnehmer = tn, repGuid = G() };
+            settlement.Save();
+            var contract = new tblTarifeTeilnehmer(Session) { RefToTeilnehmer = tn, RefIDToTarif = new tblMitgliedschaft(Session) { Description = "Abo" }, VerrechnungsID = settlement, repGuid = G() };
             contract.Save();
             var origin = new tblCashTermine(Session) { ReferenzTeilnehmerTarif = contract, CashBetrag = 120m, repGuid = G() };
             origin.Save();
@@ -200,7 +203,8 @@ namespace K3DBALHelper.Tests
             using (var web = globaleWerte.Instance().WebConnect.GetNewSession())
             {
                 dbMaps.tblTeilnehmerWriteNew(tn, web, Session, true);
-                Assert.NotNull(dbMaps.tblTarifeTeilnehmerWriteNew(contract, web, Session, false));
+                dbMaps.tblTarifeTeilnehmerWriteNew(settlement, web, Session, false);
+                Assert.Equal(settlement.repGuid, dbMaps.tblTarifeTeilnehmerWriteNew(contract, web, Session, false).VerrechnungsID.repGuid);
                 var wo = dbMaps.tblCashTermineWriteNew(origin, web, Session, false);
                 var wd = dbMaps.tblCashTermineWriteNew(dunning, web, Session, false);
 
@@ -209,6 +213,7 @@ namespace K3DBALHelper.Tests
                 Assert.Equal(contract.repGuid, wd.ReferenzTeilnehmerTarif.repGuid);
                 Assert.Equal(tn.repGuid, wd.Besteller.repGuid);
                 Assert.Equal(string.Empty, wo.UrsprungsIDMahnung);
+                Assert.Equal(settlement.repGuid, dbMaps.tblTarifeTeilnehmerWriteNewCopy(contract, web, Session, true).VerrechnungsID.repGuid);
             }
         }
 
