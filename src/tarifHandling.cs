@@ -574,11 +574,11 @@ namespace K3Daten
                 case "TwoMonth":
                     #region FALL 2 MONATE
                     #region ZUERST ERSTES JAHR EINTRÄGE
-                    // The month is halved and rounded up. Example: month 7 gives 4, so the loop
-                    // starts at row 3 and only rows up to index 3 are read.
+                    // The month is halved and rounded up. Example: month 7 gives 4, so rows 3 to 5
+                    // come first and rows 0 to 2 follow in the next year.
                     aktuellerMonat = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(aktuellerMonat) / 2));
 
-                    for (int i = aktuellerMonat; i < 5; i++)
+                    for (int i = aktuellerMonat; i < 7; i++)
                     {
                         string _result = dtTermine.Rows[i - 1][0].ToString();
                         DataRow dr = dtDates.NewRow();
@@ -593,16 +593,29 @@ namespace K3Daten
                         {
                             string _result = dtTermine.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
-                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year));
+                            dr[0] = DateTime.Parse(_result + (DateTime.Today.Year + 1));
                             dtDates.Rows.Add(dr);
                         }
                         catch { }
                     }
                     #endregion
                     #region DRITTE JAHR EINTRÄGE
-                    if (countDates > 4)
+                    if (countDates > 6)
                     {
-                        for (int i = 0; i < countDates - 4; i++)
+                        for (int i = 0; i < countDates - 6; i++)
+                        {
+                            string _result = dtDates.Rows[i][0].ToString();
+                            DataRow dr = dtDates.NewRow();
+                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(1);
+                            dtDates.Rows.Add(dr);
+                        }
+                    }
+                    #endregion
+
+                    #region VIERTE JAHR EINTRÄGE
+                    if (countDates > 12)
+                    {
+                        for (int i = 0; i < countDates - 12; i++)
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
@@ -612,27 +625,14 @@ namespace K3Daten
                     }
                     #endregion
 
-                    #region VIERTE JAHR EINTRÄGE
-                    if (countDates > 8)
+                    #region FÜNFTE JAHR EINTRÄGE
+                    if (countDates > 18)
                     {
-                        for (int i = 0; i < countDates - 8; i++)
+                        for (int i = 0; i < countDates - 18; i++)
                         {
                             string _result = dtDates.Rows[i][0].ToString();
                             DataRow dr = dtDates.NewRow();
                             dr[0] = Convert.ToDateTime(_result).Date.AddYears(3);
-                            dtDates.Rows.Add(dr);
-                        }
-                    }
-                    #endregion
-
-                    #region FÜNFTE JAHR EINTRÄGE
-                    if (countDates > 12)
-                    {
-                        for (int i = 0; i < countDates - 12; i++)
-                        {
-                            string _result = dtDates.Rows[i][0].ToString();
-                            DataRow dr = dtDates.NewRow();
-                            dr[0] = Convert.ToDateTime(_result).Date.AddYears(4);
                             dtDates.Rows.Add(dr);
                         }
                     }

@@ -58,13 +58,12 @@ namespace K3DBALHelper.Tests
             Assert.Equal(Enumerable.Range(0, 6).Select(i => new DateTime(DateTime.Today.Year, 4, 1).AddMonths(3 * i)), daten);
         }
 
-        [Theory]
-        [InlineData("TwoMonth", 8)]
-        public void Instalments_beyond_four_repeat_the_first_ones_two_years_later(string gruppe, int anzahl)
+        [Fact]
+        public void Two_month_instalments_run_from_the_current_period_into_the_next_year()
         {
-            DateTime[] daten = Daten(tarifHandling.createDate(5, anzahl, gruppe, Termine(gruppe)));
+            DateTime[] daten = Daten(tarifHandling.createDate(9, 8, "TwoMonth", Termine("TwoMonth")));
 
-            Assert.Equal(daten.Take(anzahl - 4).Select(d => d.AddYears(2)), daten.Skip(4));
+            Assert.Equal(Enumerable.Range(0, 8).Select(i => new DateTime(DateTime.Today.Year, 9, 1).AddMonths(2 * i)), daten);
         }
 
         [Fact]
