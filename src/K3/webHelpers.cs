@@ -251,10 +251,9 @@ namespace K3
                     //Kurse welche in der Web DB auftauchen sind nicht vorhanden, dann diese löschen
                     var dictDeletedCourses = new XPQuery<tblKursDetailsProc>(uow);
 
-                    // Undated offers are excluded because their GuidKursID is Guid.Empty and never
-                    // appears in the local list. Product and membership rows also carry Guid.Empty
-                    // and have isUnscheduledCourse false, so they fall into this set as well.
-                    var dictDeletedCoursesGood = dictDeletedCourses.Where(c => !dict.Contains(c.GuidKursID) && c.isUnscheduledCourse == false);
+                    // Undated offers, products and memberships are excluded. Their GuidKursID is
+                    // Guid.Empty and never appears in the local list.
+                    var dictDeletedCoursesGood = dictDeletedCourses.Where(c => !dict.Contains(c.GuidKursID) && c.isUnscheduledCourse == false && c.GuidKursID != Guid.Empty.ToString());
 
                     //ist im Loading Prozess ein Hindernis - zum nächsten Feld weiterschalten beim Tastendruck problematisch
                     spla.CloseWaitForm();
@@ -429,11 +428,9 @@ namespace K3
 
                 foreach (var gestrichen in dirtyCoursesLocal)
                 {
-                    // Only the first matching row is deleted. In multi-language data there can be
-                    // one row per language for the same GUID.
-                    var listItem = testDict.Where(c => c.GuidKursID == gestrichen.GuidKursID.ToString()).FirstOrDefault();
-
-                    if (listItem != null)
+                    // In multi-language data there is one row per language for the same GUID, and
+                    // each of them is deleted.
+                    foreach (var listItem in testDict.Where(c => c.GuidKursID == gestrichen.GuidKursID.ToString()).ToList())
                     {
                         listItem.Delete();
                         uow.CommitChanges();
@@ -697,9 +694,9 @@ namespace K3
                                 }
                                 else if (tblkursdet == null)
                                 {
-                                    // This branch does not check for a null room, and
+                                    // Courses without a room or location are skipped, and
                                     // copyEintragWebListe drops customer courses.
-                                    if (dr.KursRaumID.tblKursstandorte != null)
+                                    if (dr.KursRaumID != null && dr.KursRaumID.tblKursstandorte != null)
                                     {//kurse ohne Kursort sind nicht relevant für die Anbindung
 
                                         tblkursdet = new tblKursDetailsProc(uow);
@@ -903,9 +900,9 @@ namespace K3
                 {
                     tblkursdet.NutzeTarife = true;
 
-                    // The values shown come from the first tariff row of the query. The flag above
-                    // is set by the first matching tariff.
-                    var geseldeterTarif = itrator1.FirstOrDefault();
+                    // The values shown come from the first matching tariff, which also set the
+                    // flag above.
+                    var geseldeterTarif = tarif;
                     if (!geseldeterTarif.RefIDToTarif.AsDefinedByCourse && !geseldeterTarif.RefIDToTarif.RabattkarteGet)
                     {
                         // When the course has a reworked web price, the course's gross price is
@@ -2233,10 +2230,10 @@ namespace K3
             //Trainer auswählen
             tblkursdet.DisplayedName = string.Empty;
 
-            // Memberships get a fixed end date, not one taken from the membership itself.
-            tblkursdet.EndTime = new DateTime(2025, 12, 31);
+            // Memberships are open-ended, one day below DateTime.MaxValue as for undated offers.
+            tblkursdet.EndTime = DateTime.MaxValue.AddDays(-1);
             tblkursdet.getKursStunden = 1;
-            tblkursdet.getRealLastDate = new DateTime(2025, 12, 31);
+            tblkursdet.getRealLastDate = DateTime.MaxValue.AddDays(-1);
             tblkursdet.GuidKursID = Guid.Empty.ToString();
             tblkursdet.IDKursPool = 0;
             tblkursdet.istSonderPreis = false;
@@ -2444,7 +2441,7 @@ namespace K3
 
             tblkursdet.Zielgruppen = dr.Zielgruppen;
             tblkursdet.isWebPublished = dr.isVisibleOnWebSelection;
-            tblkursdet.EndTime = new DateTime(2025, 12, 31);
+            tblkursdet.EndTime = DateTime.MaxValue.AddDays(-1);
 
             tblkursdet.VAT = dr.UmsatzsteuerWert.vatTranslator(dr.VeranstalterAdresse);
             tblkursdet.Kursnummer = dr.InternalShortCode;

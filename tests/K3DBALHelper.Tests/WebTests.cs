@@ -102,6 +102,24 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
+        public void The_web_row_shows_the_hours_and_price_of_the_first_tariff_not_defined_by_the_course()
+        {
+            var kurs = Course(Session, Unique("Tarif"), DateTime.Today.AddDays(9).AddHours(9));
+            kurs.BruttoPreis = kurs.KursIDReftblKursPool.getBruttoPreis(kurs.VeranstalterAdresse);
+            kurs.Save();
+            var byCourse = new tblMitgliedschaft(Session) { Description = "Kurs", AsDefinedByCourse = true, CountSingleEvents = 1, BasePrice = 10m };
+            var card = new tblMitgliedschaft(Session) { Description = "Zehner", CountSingleEvents = 10, BasePrice = 200m };
+            byCourse.Save(); card.Save();
+            new tblNMKurseTarife(Session) { RefToKursPool = kurs.KursIDReftblKursPool, RefIDToTarif = byCourse }.Save();
+            new tblNMKurseTarife(Session) { RefToKursPool = kurs.KursIDReftblKursPool, RefIDToTarif = card }.Save();
+
+            Upload(Session, kurse: kurs);
+
+            var row = Assert.Single(WebRows("GuidKursID", kurs.GuidKursID.ToString()));
+            Assert.Equal(new[] { 10m, card.getBruttoPreis }, new[] { row.getKursStunden, row.AnzeigePreis });
+        }
+
+        [Fact]
         public void Only_bookable_public_courses_with_a_location_reach_the_web()
         {
             var start = DateTime.Today.AddDays(5).AddHours(9);
@@ -190,11 +208,13 @@ namespace K3DBALHelper.Tests
             var kurs = Course(Session, Unique("Mit"), DateTime.Today.AddDays(4).AddHours(9));
 
             Upload(Session, kurse: kurs);
-            Upload(Session, kurse: kurs);
+            using (new Dialogs(DialogResult.OK, DialogResult.Yes))
+                Upload(Session, checkDeleted: true, kurse: kurs);
 
             Assert.Single(WebRows("GuidKursID", kurs.GuidKursID.ToString()));
             var aboRow = Assert.Single(WebRows("RepGuidFromMitgliedschaften", abo.repGuid));
             Assert.Equal(12, aboRow.getKursStunden);
+            Assert.True(aboRow.StartTime < aboRow.EndTime && aboRow.StartTime < aboRow.getRealLastDate);
             Assert.Equal(tblKursPool.webSchnittstelleBuchungsmechanismus.warenkorb, aboRow.courseBookingOptionsGeneral);
             Assert.False(aboRow.isNotBookable);
             var hiddenRow = Assert.Single(WebRows("RepGuidFromMitgliedschaften", hidden.repGuid));
@@ -399,22 +419,32 @@ namespace K3DBALHelper.Tests
         }
 
         [Fact]
-        public void Multi_language_upload_writes_one_row_per_language_and_updates_them_in_place()
+        public void Multi_language_upload_writes_one_row_per_language_updates_them_in_place_and_removes_them_when_cancelled()
         {
             var kurs = Course(Session, Unique("Multi"), DateTime.Today.AddDays(7).AddHours(9));
+            var noRoom = Course(Session, Unique("Ohne"), DateTime.Today.AddDays(7).AddHours(9));
+            noRoom.KursRaumID = null;
+            noRoom.Save();
             languageChoise.useMultiLanguageSupport = true;
             try
             {
                 Upload(Session, kurse: kurs);
                 Upload(Session, update: true, kurse: kurs);
+                webHelpers.EintragKursListeWebEinfachCoursesOnly(Only(Session, noRoom, kurs), globaleWerte.Instance().WebConnect.dbSessionDL(), new SplashScreenManager(), null);
+
+                var rows = WebRows("GuidKursID", kurs.GuidKursID.ToString());
+                Assert.Equal(Enum.GetValues(typeof(languageChoise.languages)).Cast<languageChoise.languages>().OrderBy(l => l), rows.Select(r => r.language).OrderBy(l => l));
+                Assert.Empty(WebRows("GuidKursID", noRoom.GuidKursID.ToString()));
+                kurs.Status = buchungsStatus.abgesagt;
+                kurs.Save();
+                Upload(Session, kurse: kurs);
             }
             finally
             {
                 languageChoise.useMultiLanguageSupport = false;
             }
 
-            var rows = WebRows("GuidKursID", kurs.GuidKursID.ToString());
-            Assert.Equal(Enum.GetValues(typeof(languageChoise.languages)).Cast<languageChoise.languages>().OrderBy(l => l), rows.Select(r => r.language).OrderBy(l => l));
+            Assert.Empty(WebRows("GuidKursID", kurs.GuidKursID.ToString()));
         }
     }
 }
