@@ -18,8 +18,8 @@ namespace K3Daten
     {
         /// <summary>
         /// Books a leader onto the given timeline dates of one course, or removes their future
-        /// unbilled entries when setDates is false. Returns false when nothing was done or the user
-        /// declined booking around clashes.
+        /// unbilled entries when setDates is false. Returns false when nothing was done, the user
+        /// declined booking around clashes, or a date failed to save.
         /// </summary>
         public static bool setCourseLeadersDatesAngefragtForTimeline(List<tblKursTimeline> DatesList, tblTeilnehmer courseLeader, bool setDates, bool nutzeKollisionspruefung, IWin32Window window, SplashScreenManager splashScreenManager = null)
         {
@@ -41,6 +41,7 @@ namespace K3Daten
             }
 
             var hersenteintraege = new XPQuery<tblNMKurseTeilnehmer>(m.Session);
+            bool speicherFehler = false;
 
             if (splashScreenManager != null && !splashScreenManager.IsSplashFormVisible)
             {
@@ -142,9 +143,9 @@ namespace K3Daten
                                     AppointmentToConfirm = true, // muss mit terminieren bestätigt werden, bei 1:1 termin sonst nicht
                                     AppointmentToConfirmForThisDate = DatesList.Count > 1 ? false : true
                                 };
-                                // A failing save or replication call is swallowed. That date is
-                                // left without an entry, the loop goes on, and the method still
-                                // reports true.
+                                // A failing save or replication call is recorded. That date is
+                                // left without an entry, the loop goes on, and the method
+                                // returns false.
                                 try
                                 {
                                     // The replication guid is set before Save, so the saved row
@@ -160,6 +161,7 @@ namespace K3Daten
                                 }
                                 catch
                                 {
+                                    speicherFehler = true;
                                 }
                             }
                         }
@@ -168,7 +170,7 @@ namespace K3Daten
                     if (splashScreenManager.IsSplashFormVisible)
                         splashScreenManager.CloseWaitForm();
 
-                    return true;
+                    return !speicherFehler;
                 }
 
                 // Books every date without collision filtering. This path is reached when there
@@ -210,6 +212,7 @@ namespace K3Daten
                         }
                         catch
                         {
+                            speicherFehler = true;
                         }
                     }
                 }
@@ -256,7 +259,7 @@ namespace K3Daten
             if (splashScreenManager.IsSplashFormVisible)
                 splashScreenManager.CloseWaitForm();
 
-            return true;
+            return !speicherFehler;
         }
 
         /// <summary>
@@ -271,6 +274,7 @@ namespace K3Daten
             }
 
             var hersenteintraege = new XPQuery<tblNMKurseTeilnehmer>(XpoDefault.Session);
+            bool speicherFehler = false;
 
             // For a course that is no longer in Eingegeben status, removal is refused with a
             // message when exactly one leader is selected in dtKursleiter.
@@ -370,6 +374,7 @@ namespace K3Daten
                             }
                             catch
                             {
+                                speicherFehler = true;
                             }
                         }
                     }
@@ -377,7 +382,7 @@ namespace K3Daten
                     if (splashScreenManager.IsSplashFormVisible)
                         splashScreenManager.CloseWaitForm();
 
-                    return true;
+                    return !speicherFehler;
                 }
 
                 goforintern:
@@ -416,6 +421,7 @@ namespace K3Daten
                     }
                     catch
                     {
+                        speicherFehler = true;
                     }
                 }
             }
@@ -456,7 +462,7 @@ namespace K3Daten
             if (splashScreenManager.IsSplashFormVisible)
                 splashScreenManager.CloseWaitForm();
 
-            return true;
+            return !speicherFehler;
         }
 
         /// <summary>
@@ -471,6 +477,7 @@ namespace K3Daten
             }
 
             var hersenteintraege = new XPQuery<tblNMKurseTeilnehmer>(XpoDefault.Session);
+            bool speicherFehler = false;
 
             if (m.Status != buchungsStatus.Eingegeben && !setDates)
             {
@@ -576,13 +583,14 @@ namespace K3Daten
                                 }
                                 catch
                                 {
+                                    speicherFehler = true;
                                 }
                             }
                         }
                     }
                     if (splashScreenManager != null && splashScreenManager.IsSplashFormVisible)
                         splashScreenManager.CloseWaitForm();
-                    return true;
+                    return !speicherFehler;
                 }
 
                 goforintern:
@@ -621,6 +629,7 @@ namespace K3Daten
                         }
                         catch
                         {
+                            speicherFehler = true;
                         }
                     }
                 }
@@ -658,7 +667,7 @@ namespace K3Daten
             if (splashScreenManager.IsSplashFormVisible)
                 splashScreenManager.CloseWaitForm();
 
-            return true;
+            return !speicherFehler;
         }
     }
 }
