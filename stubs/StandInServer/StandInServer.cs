@@ -57,6 +57,8 @@ namespace Stubs
                 }
                 using (HttpListenerResponse response = context.Response)
                 {
+                    // HttpListener may drop a kept-alive connection that the client then reuses for its next POST.
+                    response.KeepAlive = false;
                     JObject answer;
                     try
                     {

@@ -403,15 +403,17 @@ namespace K3DBALHelper.Tests
             kurs.BruttoPreis = 80m;
             kurs.Save();
             globaleWerte.Instance().NutzeWebShop = true;
+            // Mono's WinForms context posts to the thread that first made one, which a test thread
+            // need not be and cannot pump for: without a context the copy resumes on the thread pool.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             try
             {
-                var copy = webHelpers.copyEintragWebListeAsync(kurs, null, true, null);
-                while (!copy.IsCompleted)
-                    Application.DoEvents();
-                copy.Wait();
+                webHelpers.copyEintragWebListeAsync(kurs, null, true, null).Wait();
             }
             finally
             {
+                SynchronizationContext.SetSynchronizationContext(context);
                 globaleWerte.Instance().NutzeWebShop = false;
             }
 
